@@ -1,0 +1,45 @@
+using garvoVo.Logic.TXM.Model.Map;
+
+namespace garvoVo.Logic.TXM.Model.Actions
+{
+    [System.Serializable]
+    public class TerraformToColorAction : TXMActionBase
+    {
+        public TerraformToColorAction() : base()
+        {
+            Type                = global::garvoVo.Logic.TXM.Model.ActionType.TerraformToColor;
+        }
+
+        public FieldColor TargetColor { get; set; }
+
+        public int        ShovelCost { get; set; }
+
+        public int        FreeShovels { get; set; }
+
+        public bool       EndOfRound { get; set; }
+
+        public System.Collections.Generic.Dictionary<RessourceType, int> AdditionalUnownedCost { get; set; }
+
+        public System.Collections.Generic.Dictionary<RessourceType, int> AdditionalOwnedCost { get; set; }
+
+        public static TXMActionBase Copy(TXMActionBase action)
+        {
+            var ta = (TerraformToColorAction)action;
+
+            var ns = new TerraformToColorAction() { TargetColor = ta.TargetColor, ShovelCost = ta.ShovelCost, FreeShovels = ta.FreeShovels, EndOfRound = ta.EndOfRound };
+            if (ta.AdditionalUnownedCost != null)
+            {
+                ns.AdditionalUnownedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
+                ns.AdditionalOwnedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
+
+                foreach (var kvp in ta.AdditionalUnownedCost)
+                    ns.AdditionalUnownedCost[kvp.Key] = kvp.Value;
+
+                foreach (var kvp in ta.AdditionalOwnedCost)
+                    ns.AdditionalOwnedCost[kvp.Key] = kvp.Value;
+            }
+
+            return ns;
+        }
+    }
+}

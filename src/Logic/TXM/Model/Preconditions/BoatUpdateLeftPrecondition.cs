@@ -1,0 +1,13 @@
+using System;
+
+namespace garvoVo.Logic.TXM.Model.Preconditions
+{
+    [Serializable]
+    public class BoatUpdateLeftPrecondition : PreconditionBase
+    {
+        public BoatUpdateLeftPrecondition()
+        {
+            Type = PreconditionType.BoatUpdateLeft;
+        }
+    }
+}

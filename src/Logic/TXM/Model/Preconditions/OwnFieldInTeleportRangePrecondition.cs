@@ -1,0 +1,13 @@
+using System;
+
+namespace garvoVo.Logic.TXM.Model.Preconditions
+{
+    [Serializable]
+    public class OwnFieldInTeleportRangePrecondition : PreconditionBase
+    {
+        public OwnFieldInTeleportRangePrecondition()
+        {
+            Type = PreconditionType.OwnFieldInTeleportRange;
+        }
+    }
+}

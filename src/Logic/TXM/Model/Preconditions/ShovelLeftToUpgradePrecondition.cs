@@ -1,0 +1,13 @@
+using System;
+
+namespace garvoVo.Logic.TXM.Model.Preconditions
+{
+    [Serializable]
+    public class ShovelLeftToUpgradePrecondition : PreconditionBase
+    {
+        public ShovelLeftToUpgradePrecondition()
+        {
+            Type = PreconditionType.ShovelLeftToUpgrade;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using garvoVo.Logic.TXM.Model;
+
+namespace garvoVo.Logic.TXM.Model.Actions
+{
+    [System.Serializable]
+    public class UpgradeBoatAction : TXMActionBase
+    {
+        public UpgradeBoatAction() : base()
+        {
+            Type                = global::garvoVo.Logic.TXM.Model.ActionType.UpgradeBoat;
+        }
+
+        public static TXMActionBase Copy(TXMActionBase action)
+        {
+            var ns = new UpgradeBoatAction();
+
+            return ns;
+        }
+    }
+}

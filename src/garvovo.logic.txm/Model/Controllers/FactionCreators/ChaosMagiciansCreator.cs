@@ -1,0 +1,171 @@
+using System.Collections.Generic;
+using garvoVo.Logic.TXM.Model.Actions;
+using garvoVo.Logic.TXM.Model.Preconditions;
+using garvoVo.Logic.TXM.Model.Map;
+
+namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
+{
+    public static class ChaosMagiciansCreator
+    {
+        public static void Create(Player player, bool refit)
+        {
+            PlayerController.CreateBasePlayerInfo(player);
+
+            player.Faction = FactionType.ChaosMagicians;
+            player.Homefield = FieldColor.Wasteland;
+
+            if (!refit)
+            {
+                player.Ressources[(int)RessourceType.FreeWorker] = 4;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Tradehouses] = 2;
+                player.Ressources[(int)RessourceType.FreeVPs] = 5;
+                player.Ressources[(int)RessourceType.FreeBoats] = 7;
+                player.MinBoat = 0;
+                player.MaxBoat = 3;
+            }
+
+            player.BuildTempleAction = new UpgradeBuildingAction()
+            {
+                Preconditions = new List<PreconditionBase> {
+                    new MaxRessourcesPrecondition() 
+                    {
+                        MaxRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Temples, 2},
+                        }
+                    },
+                    new MinRessourcesPrecondition()
+                    {
+                        MinRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Tradehouses, 1},
+                            {RessourceType.Worker, 2},
+                            {RessourceType.Coin, 5}
+                        }
+                    }
+                },
+                PaymentDict = new Dictionary<RessourceType, int>()
+                {
+                    {RessourceType.Worker,2},
+                    {RessourceType.Coin,5},
+                    {RessourceType.Tradehouses,1},
+                },
+                FromBuilding = BuildingType.Tradehouse,
+                ToBuilding = BuildingType.Temple,
+                FollowUpActions = new List<TXMActionBase>() {
+                    new ChoseMiracleAction() {
+                        Preconditions = new List<PreconditionBase>() {
+                            new AvailableMiraclePrecondition()
+                        } ,
+                        FollowUpActions = new List<TXMActionBase>() {    
+                            new ChoseMiracleAction() {
+                                Preconditions = new List<PreconditionBase>() {
+                                    new AvailableMiraclePrecondition()
+                                }
+                            }
+                        }
+                    }
+                },
+                FollowUpTriggerType = ActionType.UpgradeToTemple
+            };
+
+            player.CastleIncomeActions = new List<EarnRessourceAction>()
+            {
+                new EarnRessourceAction() 
+                {
+                    RessourceDict =  new Dictionary<RessourceType, int>()
+                },
+                new EarnRessourceAction()
+                {
+                    RessourceDict =  new Dictionary<RessourceType, int>()
+                    {
+                        {RessourceType.Worker, 2}
+                    }
+                }
+            };
+
+            player.BuildCastleAction = new UpgradeBuildingAction()
+            {
+                Preconditions = new List<PreconditionBase> {
+                    new MaxRessourcesPrecondition() 
+                    {
+                        MaxRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Castles, 0},
+                        }
+                    },
+                    new MinRessourcesPrecondition()
+                    {
+                        MinRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Tradehouses, 1},
+                            {RessourceType.Worker, 4},
+                            {RessourceType.Coin, 4}
+                        }
+                    }
+                },
+                PaymentDict = new Dictionary<RessourceType, int>()
+                {
+                    {RessourceType.Worker,4},
+                    {RessourceType.Coin,4},
+                    {RessourceType.Tradehouses,1},
+                },
+                FollowUpActions = new List<TXMActionBase>()
+                {
+                    new AddPlayerActionAction()
+                    {
+                        NewAction = new DoubleActionAction(){Marker = MarkerType.FactionAction}
+                    } 
+                },
+                FromBuilding = BuildingType.Tradehouse,
+                ToBuilding = BuildingType.Castle,
+                FollowUpTriggerType = ActionType.UpgradeToCastle
+            };
+
+            player.BuildSanctuaryAction = new UpgradeBuildingAction()
+            {
+                Preconditions = new List<PreconditionBase> {
+                    new MaxRessourcesPrecondition() 
+                    {
+                        MaxRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Sanctuaries, 0},
+                        }
+                    },
+                    new MinRessourcesPrecondition()
+                    {
+                        MinRessources = new Dictionary<RessourceType, int>()
+                        {
+                            {RessourceType.Temples, 1},
+                            {RessourceType.Worker, 4},
+                            {RessourceType.Coin, 8}
+                        }
+                    }
+                },
+                PaymentDict = new Dictionary<RessourceType, int>()
+                {
+                    {RessourceType.Worker,4},
+                    {RessourceType.Coin,8},
+                    {RessourceType.Temples,1},
+                },
+                FromBuilding = BuildingType.Temple,
+                ToBuilding = BuildingType.Sanctuary,
+                FollowUpActions = new List<TXMActionBase>() {
+                    new ChoseMiracleAction() {
+                        Preconditions = new List<PreconditionBase>() {
+                            new AvailableMiraclePrecondition()
+                        } , FollowUpActions = new List<TXMActionBase>() {
+                            new ChoseMiracleAction() {
+                                Preconditions = new List<PreconditionBase>() {
+                                    new AvailableMiraclePrecondition()
+                                }
+                            }
+                        }
+                    }
+                },
+                FollowUpTriggerType = ActionType.UpgradeToSanctuary
+            };
+        }
+    }
+}

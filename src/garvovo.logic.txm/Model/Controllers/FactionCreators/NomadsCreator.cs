@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using garvoVo.Logic.TXM.Model.Actions;
+using garvoVo.Logic.TXM.Model.Map;
+using garvoVo.Logic.TXM.Model.Preconditions;
+
+namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
+{
+    public static class NomadsCreator
+    {
+        public static void Create(Player player, bool refit)
+        {
+            PlayerController.CreateBasePlayerInfo(player);
+            player.Faction = FactionType.Nomads;
+            player.Homefield = FieldColor.Desert;
+
+            if (!refit)
+            {
+                player.Ressources[1] = 2;
+                player.Ressources[0] = 15;
+
+                player.Ressources[3] = 1;
+                player.Ressources[5] = 1;
+
+                player.Ressources[7] = 5;
+                player.Ressources[8] = 7;
+
+                player.MinBoat = 0;
+                player.MaxBoat = 3;
+            }
+            player.TradeHouseIncomeActions = new List<EarnRessourceAction>
+			{
+				new EarnRessourceAction
+				{
+					RessourceDict = new Dictionary<RessourceType, int>
+					{
+					}
+				},
+				new EarnRessourceAction
+				{
+					RessourceDict = new Dictionary<RessourceType, int>
+					{
+						{RessourceType.Coin, 2},
+						{RessourceType.ManaPool1, 1}
+					}
+				},
+				new EarnRessourceAction
+				{
+					RessourceDict = new Dictionary<RessourceType, int>
+					{
+						{RessourceType.Coin, 4},
+						{RessourceType.ManaPool1, 2},
+					}
+				},
+				new EarnRessourceAction
+				{
+					RessourceDict = new Dictionary<RessourceType, int>
+					{
+						{RessourceType.Coin, 7},
+						{RessourceType.ManaPool1, 3},
+					}
+				},
+				new EarnRessourceAction
+				{
+					RessourceDict = new Dictionary<RessourceType, int>
+					{
+						{RessourceType.Coin, 11},
+						{RessourceType.ManaPool1, 4},
+					}
+				}
+			};
+            player.BuildCastleAction = new UpgradeBuildingAction
+            {
+                Preconditions = new List<PreconditionBase>
+                {
+                    new MaxRessourcesPrecondition
+                    {
+                        MaxRessources = new Dictionary<RessourceType, int>
+                        {
+                            {RessourceType.Castles, 0}
+                        }
+                    },
+                    new MinRessourcesPrecondition
+                    {
+                        MinRessources = new Dictionary<RessourceType, int>
+                        {
+							{ RessourceType.Tradehouses, 1},
+							{ RessourceType.Worker, 4},
+							{ RessourceType.Coin, 8}
+                        }
+                    }
+                },
+                PaymentDict = new Dictionary<RessourceType, int>
+                {
+                    {RessourceType.Worker, 4},
+                    {RessourceType.Coin, 8},
+                    {RessourceType.Tradehouses, 1}
+                },
+                FromBuilding = BuildingType.Tradehouse,
+                ToBuilding = BuildingType.Castle,
+                FollowUpTriggerType = ActionType.UpgradeToCastle,
+                FollowUpActions = new List<TXMActionBase>
+                {
+                    new AddPlayerActionAction
+                    {
+                        NewAction = new TerraformToColorAction
+                        {
+                            TargetColor = FieldColor.Desert,
+                            Marker = MarkerType.FactionAction,
+                            Preconditions = new List<PreconditionBase>
+                            {
+                                new FreeDirectNeighborFieldPrecondition()
+                            }
+                        }
+                    }
+                }
+            };
+            player.BuildSanctuaryAction = new UpgradeBuildingAction
+            {
+                Preconditions = new List<PreconditionBase>
+                {
+                    new MaxRessourcesPrecondition
+                    {
+                        MaxRessources = new Dictionary<RessourceType, int>
+                        {
+                            {RessourceType.Sanctuaries, 0}
+                        }
+                    },
+                    new MinRessourcesPrecondition
+                    {
+                        MinRessources = new Dictionary<RessourceType, int>
+                        {
+                            {RessourceType.Temples, 1},
+                            {RessourceType.Worker, 4},
+                            {RessourceType.Coin, 6}
+                        }
+                    }
+                },
+                PaymentDict = new Dictionary<RessourceType, int>
+                {
+                    {RessourceType.Worker, 4},
+                    {RessourceType.Coin, 6},
+                    {RessourceType.Temples, 1}
+                },
+                FromBuilding = BuildingType.Temple,
+                ToBuilding = BuildingType.Sanctuary,
+                FollowUpActions = new List<TXMActionBase>
+                {
+                    new ChoseMiracleAction
+                    {
+                        Preconditions = new List<PreconditionBase>
+                        {
+                            new AvailableMiraclePrecondition()
+                        }
+                    }
+                },
+                FollowUpTriggerType = ActionType.UpgradeToSanctuary
+            };
+        }
+    }
+}
