@@ -259,7 +259,7 @@ namespace garvoVo.Logic.TXM.AI
       }
       if (action.Type == ActionType.UpgradeBuilding)
       {
-        return (int)MasterActionNum.UpgradeBuildingAction + (int)((UpgradeBuildingAction)action).ToBuilding - (int)FieldConstruction.Town;
+        return (int)MasterActionNum.UpgradeBuildingAction + (int)((UpgradeBuildingAction)action).ToBuilding - (int)BuildingType.Tradehouse;
       }
       for (int i = 0; i < game.ExchangeActions.Count; i++)
       {

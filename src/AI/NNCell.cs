@@ -42,6 +42,7 @@ namespace garvoVo.Logic.TXM.AI
       TANH,
       FLAT_TANH,
       EXT_TANH,
+      LECUN_TANH = EXT_TANH,
       LOGISTIC,
       LIN_RECT,
     }

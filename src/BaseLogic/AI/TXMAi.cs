@@ -9,7 +9,6 @@ using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;
 using garvoVo.Logic.TXM.Model.Map;
 
-using Lgo=garvoVo.Logic.BaseThreading;
 
 namespace garvoVo.Logic.TXM.AI
 {

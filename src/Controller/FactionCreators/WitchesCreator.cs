@@ -18,11 +18,11 @@ namespace garvoVo.Logic.TXM.Controller.FactionCreators
             // base ressources
             if (refit == false)
             {
-                player.Ressources[(int)RessourceType.Castles] = 3;
-                player.Ressources[(int)RessourceType.Worker] = 15;
-                player.Ressources[(int)RessourceType.Houses] = 2;
-                player.Ressources[(int)RessourceType.Sanctuaries] = 5;
-                player.Ressources[(int)RessourceType.ManaPool1] = 7;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Air] = 2;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
             }
 
             // boat range from zero up to three

@@ -6,7 +6,6 @@ using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;
 using garvoVo.Logic.TXM.Model.Map;
 using garvoVo.Logic.TXM.Model.Preconditions;
-using garvoVo.Logic.TXM.Model.Gui;
 
 namespace garvoVo.Logic.TXM.Controller
 {

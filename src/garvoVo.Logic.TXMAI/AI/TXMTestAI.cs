@@ -257,7 +257,7 @@ namespace garvoVo.Logic.TXM.AI
                     MapField EachField = game.Map.FieldsAsList[EachOwnedFieldIndex];
                     if (EachField.Building != fromBuilding)
                         continue;
-                    List<int> TempList = MapController.GetForeignNeighbors(game, EachField.Id, true);
+                    List<Guid> TempList = MapController.GetForeignNeighbors(game, EachField.Id, true);
 
                     if (TempList.Count > 0)
                     {

@@ -3,10 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using garvoVo.BaseLogic.AI;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.Logic.TXM.Commands;
 using garvoVo.Logic.TXM.Model;
-using garvoVo.Logic.TXM.Model.AI;
-using garvoVo.Logic.TXM.Logic;
 using garvoVo.Logic.TXM.AI.Neural_Network;
 using garvoVo.Logic.TXM.Model.Map;
 

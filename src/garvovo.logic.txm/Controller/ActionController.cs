@@ -1,10 +1,9 @@
 using garvoVo.BaseLogic;
+using BaseModel = garvoVo.BaseLogic.BaseModel;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;
-using garvoVo.Logic.TXM.Model.LocaData;
 using garvoVo.Logic.TXM.Model.Preconditions;
-using garvoVo.Logic.TXM.View;
 using System;
 using System.Collections.Generic;
 

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using garvoVo.BaseLogic.AI;
-using garvoVo.BaseLogic.Model;
 using garvoVo.BaseLogic.Tools;
 using garvoVo.Logic.TXM.Model;
-using garvoVo.Logic.TXM.Tools;
+using Map = garvoVo.Logic.TXM.Model.Map;
 
 namespace garvoVo.Logic.TXM.AI
 {

@@ -1,7 +1,6 @@
 using System;
 using garvoVo.BaseLogic.AI;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.Logic.BaseThreading;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Map;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using garvoVo.BaseLogic.BaseController;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Map;
-using garvoVo.Logic.TXM.Model.MoveCommands;
 using System;
 using System.Collections.Generic;
 

@@ -21,11 +21,11 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[RessourceType.Worker] = 3;
-                player.Ressources[RessourceType.Coin] = 15;
-                player.Ressources[RessourceType.Fire] = 2;
-                player.Ressources[RessourceType.ManaPool1] = 4;
-                player.Ressources[RessourceType.ManaPool2] = 4;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Fire] = 2;
+                player.Ressources[(int)RessourceType.ManaPool1] = 4;
+                player.Ressources[(int)RessourceType.ManaPool2] = 4;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
 

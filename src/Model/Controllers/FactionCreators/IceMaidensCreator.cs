@@ -21,12 +21,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[RessourceType.Worker] = 3;
-                player.Ressources[RessourceType.Coin] = 15;
-                player.Ressources[RessourceType.Water] = 1;
-                player.Ressources[RessourceType.Air] = 1;
-                player.Ressources[RessourceType.ManaPool1] = 6;
-                player.Ressources[RessourceType.ManaPool2] = 6;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Water] = 1;
+                player.Ressources[(int)RessourceType.Air] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 6;
+                player.Ressources[(int)RessourceType.ManaPool2] = 6;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

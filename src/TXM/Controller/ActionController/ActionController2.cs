@@ -70,7 +70,7 @@ namespace garvoVo.Logic.TXM.Controller
                 game.Players[id].FieldsInTeleportRange.Remove(selectedField.Id);
             }
 
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteSpendOrBurnPowerAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -118,7 +118,7 @@ namespace garvoVo.Logic.TXM.Controller
                 AmountUsed[(int)RessourceType.Power1] = Action.Amount;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
-            DoFollowupAction(Action, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(Action, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompletePayChosenCultAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -144,7 +144,7 @@ namespace garvoVo.Logic.TXM.Controller
             AmountUsed[(int)game.RoundDescription.SelectedRessource] = Action.Amount;
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
 
-            DoFollowupAction(Action, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(Action, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteMermaidCityConnectionAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -155,7 +155,7 @@ namespace garvoVo.Logic.TXM.Controller
                 throw new Exception("Couldn't build a city for the mermaids!");
             }
             game.RoundDescription.MermaidCityAction = true;
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteChoseFactionAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -370,7 +370,7 @@ namespace garvoVo.Logic.TXM.Controller
                 game.Players[id].FieldsInTeleportRange.Remove(selectedField.Id);
             }
 
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteChoseCityBonusAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -408,7 +408,7 @@ namespace garvoVo.Logic.TXM.Controller
                     game.RoundDescription.EnqueuedActions.Add(new PlayerTurnAction { Id = activeplayer.Id });
                 }
             }
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteChangeColorAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -466,7 +466,7 @@ namespace garvoVo.Logic.TXM.Controller
                 game.RoundDescription.EnqueuedActions.Insert(0, new SpendOrBurnPowerAction { Amount = 5 });
             }
 
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteAddPlacementSpecialAbilityAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -544,7 +544,7 @@ namespace garvoVo.Logic.TXM.Controller
             MapController.SetOpenFieldsInRange(game, activeplayer, false);
 
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
-            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, docurrentfollowup: true);
         }
 
         private static void CompleteEarnChosenCultAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
@@ -558,7 +558,7 @@ namespace garvoVo.Logic.TXM.Controller
             EarnRessourceAction action = new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int> { { game.RoundDescription.SelectedRessource, Action.Amount } }, IncomeSource = IncomeSource.Cult };
             game.RoundDescription.EnqueuedActions.Insert(0, action);
 
-            DoFollowupAction(Action, game, activeplayer, messageManager, completingAfterExecution: true);
+            DoFollowupAction(Action, game, activeplayer, messageManager, docurrentfollowup: true);
         }
         
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using garvoVo.Logic.Base.BaseController;
 using garvoVo.Logic.Base.garvoVoMessaging;
 using garvoVo.Logic.TXM.Controller;
 using garvoVo.Logic.TXM.Messages.Messages;
@@ -9,8 +8,6 @@ using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Map;
 using garvoVo.BaseLogic.garvoVoMessaging;
 using garvoVo.Logic.TXM.Model;
-using garvoVo.BaseLogic.garvoVoMessaging.Messages;
-using garvoVo.BaseLogic.Messages.Messages;
 
 namespace garvoVo.Logic.TXM.Messages.Manager
 {

@@ -24,5 +24,7 @@ namespace garvoVo.Logic.TXM.Model
         /// Game option. Cant be set, required for replay server
         /// </summary>
         public bool UseMapScores { get; set; }
+        public CustomGameTimeoutMode CustomGameTimeoutMode { get; set; }
+        public int TurnTimeInMinutes { get; set; }
     }
 }

@@ -236,7 +236,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         Exception eP = null;
                         while(!exceptions.IsEmpty)
                         {
-                            if(exceptions.TryDequeue(out eP))
+                            if(exceptions.TryDequeue(ref eP))
                             exceptionString += eP + "\n\n\n";
                         }
                         throw new Exception("Exception in NNHexConvLayer::refreshLayer:\n" + 

@@ -7,7 +7,6 @@ using garvoVo.BaseLogic.BaseController;
 using garvoVo.BaseLogic.BaseModel;
 using garvoVo.BaseLogic.garvoVoMessaging;
 using garvoVo.BaseLogic.MatchMaking;
-using garvoVo.BaseLogic.Social;
 using garvoVo.BaseLogic.Tools;
 using garvoVo.Logic.TXM.AI;
 using garvoVo.Logic.TXM.EmbeddedMaps;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using garvoVo.Logic.BaseLogic;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;
 using garvoVo.Logic.TXM.Model.Map;
 using garvoVo.Logic.TXM.Model.Preconditions;
-using garvoVo.Logic.BaseLogic.Extensions;
 
 namespace garvoVo.Logic.TXM.Controller
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using garvoVo.Logic.TXM.Controller.Card;
-using garvoVo.Logic.TXM.Controller.Round;
-using garvoVo.Logic.TXM.Controller.Turmdrache;
 
-using garvoVo.Logic.TXM.Model.Card;
 using garvoVo.Logic.TXM.Model.Map;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;

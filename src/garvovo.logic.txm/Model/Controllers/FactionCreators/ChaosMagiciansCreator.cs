@@ -16,11 +16,11 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[(int)RessourceType.FreeWorker] = 4;
+                player.Ressources[(int)RessourceType.Worker] = 4;
                 player.Ressources[(int)RessourceType.Coin] = 15;
-                player.Ressources[(int)RessourceType.Tradehouses] = 2;
-                player.Ressources[(int)RessourceType.FreeVPs] = 5;
-                player.Ressources[(int)RessourceType.FreeBoats] = 7;
+                player.Ressources[(int)RessourceType.Fire] = 2;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

@@ -16,12 +16,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[(int)RessourceType.FreeWorker] = 3;
+                player.Ressources[(int)RessourceType.Worker] = 3;
                 player.Ressources[(int)RessourceType.Coin] = 15;
-                player.Ressources[(int)RessourceType.Sanctuaries] = 1;
-                player.Ressources[(int)RessourceType.Tradehouses] = 1;
-                player.Ressources[(int)RessourceType.FreeVPs] = 5;
-                player.Ressources[(int)RessourceType.FreeBoats] = 7;
+                player.Ressources[(int)RessourceType.Earth] = 1;
+                player.Ressources[(int)RessourceType.Fire] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

@@ -17,14 +17,14 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[(int)RessourceType.FreeWorker] = 1;
+                player.Ressources[(int)RessourceType.Worker] = 1;
                 player.Ressources[(int)RessourceType.Priest] = 1;
                 player.Ressources[(int)RessourceType.PriestsLeft] = 6;
                 player.Ressources[(int)RessourceType.Coin] = 15;
-                player.Ressources[(int)RessourceType.Castles] = 1;
-                player.Ressources[(int)RessourceType.Sanctuaries] = 1;
-                player.Ressources[(int)RessourceType.FreeVPs] = 5;
-                player.Ressources[(int)RessourceType.FreeBoats] = 7;
+                player.Ressources[(int)RessourceType.Water] = 1;
+                player.Ressources[(int)RessourceType.Earth] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
                 player.MinShovelWorkerCost = -1;

@@ -20,12 +20,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
             #region Starting Resources
             if (!refit)
             {
-                player.Ressources[RessourceType.Worker] = 3;
-                player.Ressources[RessourceType.Coin] = 15;
-                player.Ressources[RessourceType.Water] = 1;
-                player.Ressources[RessourceType.Air] = 1;
-                player.Ressources[RessourceType.ManaPool1] = 5;
-                player.Ressources[RessourceType.ManaPool2] = 7;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Water] = 1;
+                player.Ressources[(int)RessourceType.Air] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

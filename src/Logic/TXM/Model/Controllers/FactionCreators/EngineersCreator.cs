@@ -20,10 +20,10 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
             #region Starting Resources
             if (!refit)
             {
-                player.Ressources[RessourceType.Worker] = 2;
-                player.Ressources[RessourceType.Coin] = 10;
-                player.Ressources[RessourceType.ManaPool1] = 3;
-                player.Ressources[RessourceType.ManaPool2] = 9;
+                player.Ressources[(int)RessourceType.Worker] = 2;
+                player.Ressources[(int)RessourceType.Coin] = 10;
+                player.Ressources[(int)RessourceType.ManaPool1] = 3;
+                player.Ressources[(int)RessourceType.ManaPool2] = 9;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

@@ -1,7 +1,6 @@
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Controllers;
-using garvoVo.Logic.TXM.Model.GameItemEnums;
 using garvoVo.Logic.TXM.Model.Map;
 using garvoVo.Logic.TXM.Model.Preconditions;
 
@@ -653,7 +652,7 @@ namespace garvoVo.Logic.TXM.Controller
             foreach (int Id in activePlayer.OwnedFields)
             {
                 MapField activeField = game.Map.FieldsAsList[Id];
-                if (activeField.Building == FieldBuilding.Empty)
+                if (activeField.Building == BuildingType.None)
                 {
                     foreach (int neighborid in activeField.NeighborIds)
                     {

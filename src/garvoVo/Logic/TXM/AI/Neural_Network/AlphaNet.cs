@@ -6,7 +6,7 @@ using garvoVo.BaseLogic.Concurrent;
 using garvoVo.BaseLogic.ParallelLib.Threading.Tasks;
 using garvoVo.BaseLogic.Tools;
 using System.IO;
-using static garvoVo.Logic.TXM.TXMAlphaAI;
+using static garvoVo.Logic.TXM.AI.TXMAlphaAI;
 
 namespace garvoVo.Logic.TXM.AI.Neural_Network
 {
@@ -443,10 +443,10 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         {
                             string message = "";
 
-                            Exception ex;
+                            Exception ex = null;
                             while (!exceptions.IsEmpty)
                             {
-                                if (exceptions.TryDequeue(out ex))
+                                if (exceptions.TryDequeue(ref ex))
                                 {
                                     message += ex + "\n\n\n";
                                 }

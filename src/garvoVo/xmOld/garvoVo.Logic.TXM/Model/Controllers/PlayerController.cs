@@ -27,8 +27,8 @@ namespace garvoVo.Logic.TXM.Model.Controllers
 
         public static void CreateBasePlayerInfo(Player player)
         {
-            player.Ressources[(int)RessourceType.Shovels] = 7;
-            player.Ressources[(int)RessourceType.Houses] = 3;
+            player.Ressources[(int)RessourceType.PriestsLeft] = 7;
+            player.Ressources[(int)RessourceType.Bridge] = 3;
             player.TerraformAction = new TerraformAction()
                 {
                     Repeatable = true,

@@ -13,12 +13,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
             player.Homefield = Model.Map.FieldColor.Swamp ;
             if (refit == false)
             {
-                player.Ressources[(int) RessourceType.Coin] = 3;
-                player.Ressources[(int) RessourceType.Worker] = 15;
-                player.Ressources[(int)RessourceType.Priest] = 1;
-                player.Ressources[(int)RessourceType.ManaPool1] = 1;
-                player.Ressources[(int)RessourceType.Houses] = 5;
-                player.Ressources[(int)RessourceType.Shovels] = 7;
+                player.Ressources[(int) RessourceType.Worker] = 3;
+                player.Ressources[(int) RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Fire] = 1;
+                player.Ressources[(int)RessourceType.Water] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
             }

@@ -26,14 +26,14 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[RessourceType.ShovelWorker] = 3;
-                player.Ressources[RessourceType.Worker] = 15;
-                player.Ressources[RessourceType.PowerCult] = 3;
-                player.Ressources[RessourceType.WaterCult] = 3;
-                player.Ressources[RessourceType.EarthCult] = 3;
-                player.Ressources[RessourceType.FireCult] = 3;
-                player.Ressources[RessourceType.Temples] = 6;
-                player.Ressources[RessourceType.Tradehouses] = 6;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Fire] = 3;
+                player.Ressources[(int)RessourceType.Water] = 3;
+                player.Ressources[(int)RessourceType.Air] = 3;
+                player.Ressources[(int)RessourceType.Earth] = 3;
+                player.Ressources[(int)RessourceType.ManaPool1] = 6;
+                player.Ressources[(int)RessourceType.ManaPool2] = 6;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
                 player.MinShovelWorkerCost = -1;

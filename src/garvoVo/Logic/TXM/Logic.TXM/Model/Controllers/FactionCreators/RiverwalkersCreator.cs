@@ -26,12 +26,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[RessourceType.ShovelWorker] = 3;
-                player.Ressources[RessourceType.Worker] = 15;
-                player.Ressources[RessourceType.PowerCult] = 1;
-                player.Ressources[RessourceType.EarthCult] = 1;
-                player.Ressources[RessourceType.Temples] = 10;
-                player.Ressources[RessourceType.Tradehouses] = 2;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Fire] = 1;
+                player.Ressources[(int)RessourceType.Air] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 10;
+                player.Ressources[(int)RessourceType.ManaPool2] = 2;
                 player.MinBoat = 1;
                 player.MaxBoat = 1;
                 player.CurrentBoat = 1;

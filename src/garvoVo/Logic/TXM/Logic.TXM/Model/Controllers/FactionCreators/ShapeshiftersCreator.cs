@@ -26,12 +26,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[RessourceType.ShovelWorker] = 3;
-                player.Ressources[RessourceType.Worker] = 15;
-                player.Ressources[RessourceType.WaterCult] = 1;
-                player.Ressources[RessourceType.PowerCult] = 1;
-                player.Ressources[RessourceType.Temples] = 4;
-                player.Ressources[RessourceType.Tradehouses] = 4;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Water] = 1;
+                player.Ressources[(int)RessourceType.Fire] = 1;
+                player.Ressources[(int)RessourceType.ManaPool1] = 4;
+                player.Ressources[(int)RessourceType.ManaPool2] = 4;
                 player.MinBoat = 0;
                 player.MaxBoat = 3;
                 player.MinShovelWorkerCost = 3;

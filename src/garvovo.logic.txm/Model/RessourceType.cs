@@ -1,0 +1,34 @@
+using System;
+
+namespace garvoVo.Logic.TXM.Model
+{
+	/// <summary>
+	/// Enum for the 20 slots of Player.Ressources (and of the int[20] cost arrays).
+	/// Names standing on one line name the same slot.
+	/// </summary>
+	[Serializable]
+	public enum RessourceType
+	{
+		Coin = 0, Coins = Coin,
+		Worker = 1, Workers = Worker,
+		Priest = 2,
+		CultFire = 3, FireCult = CultFire, Fire = CultFire, Fire2C = CultFire,
+		CultWater = 4, WaterCult = CultWater, Water = CultWater,
+		CultEarth = 5, EarthCult = CultEarth, Earth = CultEarth,
+		CultAir = 6, AirCult = CultAir, Air = CultAir,
+		ManaPool1 = 7, Power1 = ManaPool1, Mana = ManaPool1, ManaToken = ManaPool1, WorkerP2P2 = ManaPool1,
+		ManaPool2 = 8, Power2 = ManaPool2, BookOfTransition = ManaPool2, WorkerS1 = ManaPool2,
+		ManaPool3 = 9, Power3 = ManaPool3, Scroll = ManaPool3, Spade = ManaPool3,
+		Bridge = 10,
+		Houses = 11, House = Houses, TownTile = Houses, WorkerP1 = Houses, TradingHouse = Houses,
+		Tradehouses = 12, TradeHouse = Tradehouses, Tradehouse = Tradehouses, WorkerP3 = Tradehouses, Miracle10 = Tradehouses,
+		Castles = 13, Castle = Castles, WorkerP4 = Castles,
+		Temples = 14, Temple = Temples, WorkerP5 = Temples,
+		Sanctuaries = 15, Sanctuary = Sanctuaries, WorkerP6 = Sanctuaries,
+		AnyCult = 16, CultBalance = AnyCult,
+		Shovel = 17,
+		PriestsLeft = 18, PriestPool = PriestsLeft, PriestSupply = PriestsLeft, BlackPriest = PriestsLeft, OccupiedPriest = PriestsLeft, PriestOnCult = PriestsLeft, Stronghold = PriestsLeft,
+		Key = 19, CultOver9 = Key, CultMovement = Key, PassRank1 = Key,
+		NUM_RESOURCE_TYPES = 20
+	};
+}
