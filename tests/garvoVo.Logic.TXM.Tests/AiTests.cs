@@ -1,26 +1,29 @@
+using garvoVo.BaseLogic.Tools;
 using garvoVo.Logic.TXM.AI;
+using garvoVo.Logic.TXM.AI.Neural_Network;
 using garvoVo.Logic.TXM.Controller;
 using garvoVo.Logic.TXM.Messages.Manager;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace garvoVo.Logic.TXM.Tests
 {
-    public class AiTests
+    /// <summary>
+    /// Games of AI seats run the way the platform runs them (JOBS.md 2.1). With Random faction selection the
+    /// seeds avoid Riverwalkers and Shapeshifters: nothing gives them a colour then, so no house can be placed for them.
+    /// </summary>
+    public static class AiGames
     {
         private const int MaxSteps = 5000;
 
-        /// <summary>
-        /// Runs a game of AI seats the way the platform does (JOBS.md 2.1) until it ends.
-        /// runAi plays the seat whose turn it is, as GameLogicController.RunServerAI would.
-        /// </summary>
-        private static Game PlayOnServer(Game game, GameLogicController gl, Func<Game, ItxmAI> createAi, Action<ServerMessageManager, ItxmAI> runAi)
+        public static Game PlayOnServer(Game game, GameLogicController gl, ItxmAI ai, Action<ServerMessageManager> runAi)
         {
             var mm = (ServerMessageManager)gl.CreateServerMessageManager(game, game.PlayerGuidsSorted.ToList());
-            ItxmAI ai = createAi(game);
             mm.AI = ai;
             gl.StartGame(game, mm);
             for (int step = 0; !game.MetaGameInfos.GameEnded; step++)
@@ -32,29 +35,182 @@ namespace garvoVo.Logic.TXM.Tests
                 }
                 else
                 {
-                    runAi(mm, ai);
+                    runAi(mm);
                 }
             }
             return game;
         }
 
-        private static void AssertScored(Game game)
+        /// <summary>
+        /// Calls the AI the way GameLogicController.RunServerAI calls a TXMUctAI (it casts to that class).
+        /// </summary>
+        public static void RunLikeServer(Game game, ITXMMessageManager mm, ItxmAI ai)
+        {
+            Player player = game.Players[game.GetCurrentPlayer()];
+            TXMActionBase pending = game.RoundDescription.ActionToComplete;
+            switch (game.GamePhase)
+            {
+                case GamePhases.FirstBuildingPlacement:
+                    ai.PlaceHouseFreely(game, player, mm);
+                    return;
+                case GamePhases.FirstScrollSelection:
+                    ai.ExchangeScroll(game, player, mm);
+                    return;
+                case GamePhases.FactionSelection:
+                    ai.ChooseFaction(game, player, mm);
+                    return;
+            }
+            if (pending is OptionalAction optional)
+            {
+                ai.Optional(optional.LocaString, optional.LocaValue, game, player, mm);
+            }
+            else if (pending is EarnChosenCultAction cult)
+            {
+                ai.EarnChosenCult(game, player, mm, cult.Amount);
+            }
+            else if (pending is TerraformAction terraform)
+            {
+                ai.ChooseTerraformField(game, player, mm, terraform.EndOfRound);
+            }
+            else if (pending is TerraformToColorAction toColor)
+            {
+                ai.ChooseTerraformField(game, player, mm, toColor.EndOfRound);
+            }
+            else if (pending is SetVulcanColorAction)
+            {
+                ai.ChooseVulcanColor(game, player, mm);
+            }
+            else
+            {
+                ai.PlayerTurn(game, player, mm);
+            }
+        }
+
+        /// <summary>
+        /// Starts a game on the AI's own AIMessageManager (what StartGame does for Random selection) and runs the
+        /// queued turns; with it the AI answers every choice and continues its turn after an exchange itself.
+        /// </summary>
+        public static AIMessageManager StartOnOwnManager(Game game, TXMRandomAI ai)
+        {
+            AIMessageManager mm = ai.AiMessageManager;
+            mm.Game = game;
+            mm.Ai = ai;
+            GameLogicController.SetRandomFactions(game, mm);
+            return mm;
+        }
+
+        public static void AssertScored(Game game)
         {
             Assert.True(game.MetaGameInfos.GameEnded);
             Assert.Equal(5, game.RoundIndex);
             Assert.All(game.Players.Values, p => Assert.True(p.ScoreDetail.TotalScore > 0));
             Assert.Equal(game.Players.Count, game.MetaGameInfos.PlayerIdRankDictionary.Count);
         }
+    }
 
+    public class AiTests
+    {
         [Fact]
         public void UctAiPlaysAFireAndIceGameToItsEnd()
         {
             var gl = new GameLogicController();
             var game = TestGame.Create(gl, seats: 3, ai: true, seed: 9, fireAndIce: true);
+            var ai = new TXMUctAI(false, game, 1, false, 0, FactionType.None);
 
-            PlayOnServer(game, gl, g => new TXMUctAI(false, g, 1, false, 0, FactionType.None), (mm, ai) => gl.RunServerAI(game, mm, ai));
+            AiGames.PlayOnServer(game, gl, ai, mm => gl.RunServerAI(game, mm, ai));
 
-            AssertScored(game);
+            AiGames.AssertScored(game);
+            Assert.Contains(game.Players.Values, p => p.Faction == FactionType.Acolytes);
+        }
+
+        /// <summary>
+        /// On the server manager TXMRandomAI would take two turns after an exchange (the manager hands the turn back to
+        /// the AI, and the AI calls itself again), so it runs on its own AIMessageManager.
+        /// </summary>
+        [Fact]
+        public void RandomAiPlaysAGameToItsEndOnItsOwnManager()
+        {
+            var gl = new GameLogicController();
+            var game = TestGame.Create(gl, seats: 4, ai: true, seed: 15, fireAndIce: true);
+            var ai = new TXMRandomAI(game);
+
+            AIMessageManager mm = AiGames.StartOnOwnManager(game, ai);
+            for (int step = 0; !game.MetaGameInfos.GameEnded && mm.QueuedCommands.Count > 0; step++)
+            {
+                Assert.True(step < 5000, "the game does not end");
+                mm.RunNextQueuedCommand();
+            }
+
+            AiGames.AssertScored(game);
+        }
+
+        [Fact]
+        public void TestAiPlaysABaseGameToItsEnd()
+        {
+            var gl = new GameLogicController();
+            var game = TestGame.Create(gl, seats: 3, ai: true, seed: 1);
+            var ai = new TXMTestAI();
+
+            AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
+
+            AiGames.AssertScored(game);
+        }
+    }
+
+    /// <summary>
+    /// TXMAlphaAI keeps its search tree and nets in static fields, so its games run one after the other and each starts
+    /// without the last game's tree and net.
+    /// </summary>
+    public class AlphaAiTests
+    {
+        private static void ForgetLastGame()
+        {
+            typeof(TXMAlphaAI).GetField("tree", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(TXMAlphaAI).GetField("currNode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            TXMAlphaAI.alphaStandardNet = null;
+            TXMAlphaAI.alphaConvNet = null;
+        }
+
+        [Fact]
+        public void AlphaAiWithADenseNetPlaysAFourPlayerGame()
+        {
+            ForgetLastGame();
+            var gl = new GameLogicController();
+            var game = TestGame.Create(gl, seats: 4, ai: true, seed: 4, fireAndIce: true);
+            var ai = new TXMAlphaAI(false, game, 2, false, 0, FactionType.None, new TXMAlphaAI.NetworkConfig { hiddenLayerSize = 20 });
+
+            AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
+
+            AiGames.AssertScored(game);
+        }
+
+        [Fact]
+        public void AlphaAiWithAConvolutionalNetLoadsItsWeightsAndPlaysAFourPlayerGame()
+        {
+            ForgetLastGame();
+            string baseDir = TXMAlphaAI.filepath_baseDir;
+            string dir = Path.Combine(Path.GetTempPath(), "txm-alpha-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var written = new AlphaNet(true, 1, 2, 1, new[] { 4 }, .0001f, "", new CoreClrRandom(7), false, true);
+                written.saveWeights(dir + "residWeights_1_2_4P.csv");
+                TXMAlphaAI.filepath_baseDir = dir;
+                var gl = new GameLogicController();
+                var game = TestGame.Create(gl, seats: 4, ai: true, seed: 15, fireAndIce: true);
+                var config = new TXMAlphaAI.NetworkConfig { convolutional = true, residual = true, blocks = 1, filterChannels = 2, hiddenLayerSize = 4 };
+                var ai = new TXMAlphaAI(false, game, 2, false, 0, FactionType.None, config);
+
+                Assert.Equal(written.residualBlocks[0].weightsToOutput[3][1][0].value, TXMAlphaAI.alphaConvNet.residualBlocks[0].weightsToOutput[3][1][0].value);
+                AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
+
+                AiGames.AssertScored(game);
+            }
+            finally
+            {
+                TXMAlphaAI.filepath_baseDir = baseDir;
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

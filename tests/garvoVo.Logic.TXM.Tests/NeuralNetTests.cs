@@ -1,0 +1,95 @@
+using garvoVo.BaseLogic.Tools;
+using garvoVo.Logic.TXM.AI;
+using garvoVo.Logic.TXM.AI.Neural_Network;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace garvoVo.Logic.TXM.Tests
+{
+    public class NeuralNetTests
+    {
+        private static string TempFile()
+        {
+            return Path.Combine(Path.GetTempPath(), "txm-net-" + Guid.NewGuid().ToString("N") + ".csv");
+        }
+
+        [Fact]
+        public void NeuralNetLearnsAndLoadsTheWeightsItSaved()
+        {
+            int[] layers = { 5, 6, 2 };
+            float[] learning = { 0.05f, 0.05f };
+            var squashing = new[] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.EXT_TANH, NNNeuron.SQUASHING.LINEAR };
+            var net = new NeuralNet(true, 1, layers, learning, squashing, "", new CoreClrRandom(5), false);
+            float[] input = { 0.5f, -1f, 0.25f, 1f };
+            float[] target = { 0.3f, -0.2f };
+            Func<NeuralNet, float[]> run = n =>
+            {
+                n.setInputs(input);
+                n.refreshAll();
+                return n.outputs.Select(o => o.output).ToArray();
+            };
+            Func<float> error = () => run(net).Zip(target, (o, t) => (t - o) * (t - o)).Sum();
+
+            float before = error();
+            for (int step = 0; step < 20; step++)
+            {
+                net.train(input, (float[])target.Clone());
+            }
+            Assert.True(error() < before / 4, "training does not lower the error");
+
+            string path = TempFile();
+            try
+            {
+                net.saveWeights(path);
+                var loaded = new NeuralNet(false, 1, layers, learning, squashing, path, new CoreClrRandom(99), false);
+                Assert.Equal(run(net), run(loaded));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
+        {
+            var net = new AlphaNet(true, 1, 2, 1, new[] { 4 }, 0.01f, "", new CoreClrRandom(3), false, true);
+            var input = new float[TXMAlphaAI.NUM_4P_INPUTS];
+            for (int i = 0; i < input.Length; i += 7)
+            {
+                input[i] = 1f;
+            }
+            var moves = new List<int> { 300, 5, 120 };
+            var scores = new List<float> { 0f, 10f, -5f, 3f };
+
+            net.runNet(input);
+            float[] first = net.train(moves, scores, false);
+            float[] last = first;
+            for (int step = 0; step < 10; step++)
+            {
+                net.runNet(input);
+                last = net.train(moves, scores, false);
+            }
+            Assert.True(last[1] < first[1], "training does not lower the score error");
+            Assert.True(last[0] > first[0], "training does not raise the chosen move's probability");
+
+            string path = TempFile();
+            try
+            {
+                net.saveWeights(path);
+                var loaded = new AlphaNet(false, 1, 2, 1, new[] { 4 }, 0.01f, path, new CoreClrRandom(99), false, true);
+                net.runNet(input);
+                loaded.runNet(input);
+                Assert.Equal(net.moveOutputs, loaded.moveOutputs);
+                Assert.Equal(net.scoreNet.outputs.Select(o => o.output), loaded.scoreNet.outputs.Select(o => o.output));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
