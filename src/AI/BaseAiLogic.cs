@@ -651,7 +651,7 @@ namespace garvoVo.Logic.TXM.AI
         /// <summary>
         /// The answers to the pending optional action (CompleteOptionalAction) or spend-or-burn question
         /// (CompleteSpendOrBurnPowerAction). Yes is left out when what it starts would find nothing to act on or could not be paid.
-        /// The optional is read from the game, so locaString and locaValue may be empty; b is set by every caller.
+        /// The question is read from the game, so locaString, locaValue and b are not needed (TXMAlphaAI passes no locaString).
         /// </summary>
         public static List<bool> AllOptionalActions(string locaString, int locaValue, Game game, Player player, bool b)
         {
@@ -876,14 +876,14 @@ namespace garvoVo.Logic.TXM.AI
         #region Heuristics
 
         /// <summary>
-        /// Whether the player should take the power offered without thinking: the power can all be taken, accepting gives
-        /// no cultist or shapeshifter anything, and it is free, or costs one point in the first three rounds.
+        /// Whether the player should take the power a neighbour's building offers without searching: all of it can be
+        /// charged, taking it gives the neighbour (cultists, shapeshifters) nothing, and it is free (one power) or costs
+        /// one point (two power) in the first three rounds.
         /// </summary>
-        public static bool easyAccept(Game game, Player player, int twoTwenteCoins, bool nonWhiteMagician)
+        public static bool easyAccept(Game game, Player player, int power, bool neighbourGains)
         {
-            int power = twoTwenteCoins;
             int chargeable = 2 * player.Ressources[(int)RessourceType.ManaPool1] + player.Ressources[(int)RessourceType.ManaPool2];
-            if (nonWhiteMagician || chargeable < power)
+            if (neighbourGains || chargeable < power)
             {
                 return false;
             }
