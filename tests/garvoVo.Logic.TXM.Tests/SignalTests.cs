@@ -321,6 +321,26 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void BlockPowerActionPaysAndTakesTheActionWithoutItsEffect()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);
+            var witches = d.CurrentPlayer;
+            Give(witches, (RessourceType.ManaPool3, 4));
+            var expected = witches.Ressources.ToArray();
+            expected[(int)RessourceType.ManaPool3] -= 4;
+            expected[(int)RessourceType.ManaPool1] += 4;
+            d.ForgetSent();
+
+            d.Send(new RequestBlockPowerActionSignal(d.Id, 2));
+
+            Assert.True(d.Game.PowerActions[2].Exhausted);
+            Assert.Equal(expected, witches.Ressources);
+            Assert.True(d.Game.RoundDescription.WaitingForEndTurn);
+            var message = Assert.IsType<RequestBlockPowerActionMessage>(Assert.Single(d.Sent));
+            Assert.Equal((witches.Id, 2), (message.PlayerId, message.ActionIndex));
+        }
+
+        [Fact]
         public void ExchangeActionNeedsNoTurnAndKeepsTheTurnOpen()
         {
             var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);
@@ -611,7 +631,7 @@ namespace garvoVo.Logic.TXM.Tests
         public static TheoryData<object> ActionSignals => new TheoryData<object>
         {
             new RequestTerraformSignal(), new RequestUpgradeShipSignal(), new RequestUpgradeShovelSignal(), new RequestUpgradeBuildingSignal(Guid.Empty, BuildingType.Tradehouse),
-            new RequestPlacePriestSignal(), new RequestSpendPriestSignal(), new RequestPowerActionSignal(Guid.Empty, 1),
+            new RequestPlacePriestSignal(), new RequestSpendPriestSignal(), new RequestPowerActionSignal(Guid.Empty, 1), new RequestBlockPowerActionSignal(Guid.Empty, 2),
             new RequestSpecialActionSignal(Guid.Empty, 0), new RequestPassSignal()
         };
 

@@ -2154,6 +2154,11 @@ namespace garvoVo.Logic.TXM.Controller
                     mm.RequestPowerAction(garvoVoAccountId, step.ActionIndex);
 
                 })
+                .Case<RequestBlockPowerActionSignal>((step) =>
+                {
+                    RequestBlockPowerAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    mm.RequestBlockPowerAction(garvoVoAccountId, step.ActionIndex);
+                })
                 .Case<RequestPassSignal>((step) =>
                 {
                     RequestPass(g, garvoVoAccountId, mm);
