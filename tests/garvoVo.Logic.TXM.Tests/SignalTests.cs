@@ -397,6 +397,34 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void FactionActionOfTheEngineersBuildsABridgeAgainAndAgain()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Engineers, FactionType.Witches);
+            var engineers = d.CurrentPlayer;
+            var index = engineers.AdditionalActions.FindIndex(a => a.Marker == MarkerType.FactionAction);
+            var from = d.Game.Map.FieldsAsList[engineers.OwnedFields.First(id => d.Game.Map.FieldsAsList[id].BridgesIds.Count > 0)];
+            var to = d.Game.Map.FieldsAsList[from.BridgesIds[0]];
+            var (bridges, workers) = (Has(engineers, RessourceType.Bridge), Has(engineers, RessourceType.Worker));
+            d.ForgetSent();
+
+            d.Send(new RequestSpecialActionSignal(d.Id, index));
+            Assert.Equal(ReplyType.Integer2Reply, d.Game.RoundDescription.ReplyType);
+            d.Send(new RequestCompleteChooseInteger2Signal(from.Id, to.Id, d.Id));
+
+            Assert.False(from.Locked[to.Id] || to.Locked[from.Id]);
+            Assert.Equal((bridges - 1, workers - 2), (Has(engineers, RessourceType.Bridge), Has(engineers, RessourceType.Worker)));
+            Assert.False(engineers.AdditionalActions[index].Exhausted);
+            Assert.True(d.Game.RoundDescription.WaitingForEndTurn);
+            Assert.Collection(d.Sent,
+                m => Assert.Equal(index, Assert.IsType<RequestSpecialActionMessage>(m).ActionIndex),
+                m =>
+                {
+                    var answer = Assert.IsType<RequestCompleteChooseInteger2Message>(m);
+                    Assert.Equal((from.Id, to.Id), (answer.ChosenInteger1, answer.ChosenInteger2));
+                });
+        }
+
+        [Fact]
         public void PassReturnsTheScrollTakesAnotherAndLeavesTheRound()
         {
             var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);

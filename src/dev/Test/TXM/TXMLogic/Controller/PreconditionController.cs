@@ -622,7 +622,7 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static bool EvaluateCanBuildBridgePrecondition(PreconditionBase precondition, Game game, Player activePlayer)
         {
-            if (activePlayer.Ressources[(int)RessourceType.Key] < 1)
+            if (activePlayer.Ressources[(int)RessourceType.Bridge] < 1)
             {
                 return false;
             }
