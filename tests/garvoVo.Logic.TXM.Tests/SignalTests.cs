@@ -731,6 +731,30 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void AShortfallIsPaidWithPowerFromTheThirdBowlWithoutItTheActionIsVoid()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);
+            var witches = d.CurrentPlayer;
+            Give(witches, (RessourceType.Coin, 3), (RessourceType.ManaPool2, 0), (RessourceType.ManaPool3, 0));
+            var before = witches.Ressources.ToArray();
+
+            d.Send(new RequestUpgradeShipSignal(d.Id));
+
+            Assert.Equal(0, witches.CurrentBoat);
+            Assert.Equal(before, witches.Ressources);
+            Assert.True(d.Game.RoundDescription.WaitingForEndTurn);
+
+            d.EndTurn();
+            d.Pass();
+            Give(witches, (RessourceType.ManaPool3, 1));
+            var bowl1 = Has(witches, RessourceType.ManaPool1);
+            d.Send(new RequestUpgradeShipSignal(d.Id));
+
+            Assert.Equal(1, witches.CurrentBoat);
+            Assert.Equal((0, 0, bowl1 + 1), (Has(witches, RessourceType.Coin), Has(witches, RessourceType.ManaPool3), Has(witches, RessourceType.ManaPool1)));
+        }
+
+        [Fact]
         public void ExchangesAndTakenPowerActionsBeyondTheRulesAreRefused()
         {
             var d = SignalDriver.InActionPhase(FactionType.Riverwalkers, FactionType.Witches);

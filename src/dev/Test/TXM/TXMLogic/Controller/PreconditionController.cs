@@ -294,9 +294,9 @@ namespace garvoVo.Logic.TXM.Controller
                 Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, 20);
             }
             int powerNeeded = 0;
-            powerNeeded = game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool1];
+            powerNeeded = game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool3];
             powerNeeded += game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool2] / 2;
-            int powerAvailable = activePlayer.Ressources[(int)RessourceType.ManaPool1] + (activePlayer.Ressources[(int)RessourceType.ManaPool2] / 2);
+            int powerAvailable = activePlayer.Ressources[(int)RessourceType.ManaPool3] + (activePlayer.Ressources[(int)RessourceType.ManaPool2] / 2);
             foreach (KeyValuePair<RessourceType, int> cost in costs)
             {
                 if (cost.Key == RessourceType.AnyCult)
@@ -378,10 +378,10 @@ namespace garvoVo.Logic.TXM.Controller
 
             if (powerNeeded > 0)
             {
-                int inneedfrom2 = Math.Max(0, powerNeeded - activePlayer.Ressources[(int)RessourceType.ManaPool1]) * 2;
-                if (activePlayer.Ressources[(int)RessourceType.ManaPool1] > 0)
+                int inneedfrom2 = Math.Max(0, powerNeeded - activePlayer.Ressources[(int)RessourceType.ManaPool3]) * 2;
+                if (activePlayer.Ressources[(int)RessourceType.ManaPool3] > 0)
                 {
-                    game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool1] = Math.Min(powerNeeded, activePlayer.Ressources[(int)RessourceType.ManaPool1]);
+                    game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool3] = Math.Min(powerNeeded, activePlayer.Ressources[(int)RessourceType.ManaPool3]);
                 }
                 if (inneedfrom2 > 0)
                 {
