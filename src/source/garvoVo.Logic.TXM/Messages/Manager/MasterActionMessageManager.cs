@@ -692,6 +692,7 @@ namespace garvoVo.Logic.TXM.Messages.Manager
                 .Case<RequestSpecialActionMessage>(
                     step => RequestSpecialAction(step.PlayerId, step.ActionIndex, false))
                 .Case<RequestPowerActionMessage>(step => RequestPowerAction(step.PlayerId, step.ActionIndex))
+                .Case<RequestBlockPowerActionMessage>(step => RequestBlockPowerAction(step.PlayerId, step.ActionIndex))
                 .Case<RequestPassMessage>(step => RequestPass(step.PlayerId))
                 .Case<RequestCompleteChooseRessourceMessage>(
                     step => RequestCompleteChooseRessource(step.ChosenRessource, step.PlayerId))
