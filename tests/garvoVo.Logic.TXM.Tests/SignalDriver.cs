@@ -142,11 +142,6 @@ namespace garvoVo.Logic.TXM.Tests
                 }
                 d.EndTurn();
             }
-            while (d.Game.GamePhase == GamePhases.VulcanCultureColorPicking)
-            {
-                d.Send(new RequestCompleteChooseColorSignal(d.FreeColor, d.Id));
-                d.EndTurn();
-            }
             d.FinishSetup();
             return d;
         }
