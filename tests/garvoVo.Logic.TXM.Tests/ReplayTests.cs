@@ -14,7 +14,7 @@ namespace garvoVo.Logic.TXM.Tests
 {
     public class ReplayTests
     {
-        private const int Seed = 15;
+        private const int Seed = 6;
 
         private static Game StartReplay(GameLogicController gl, RecordedGame recorded, out ReloadMessageManager reload)
         {
