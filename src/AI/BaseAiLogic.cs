@@ -1026,13 +1026,11 @@ namespace garvoVo.Logic.TXM.AI
                 }
             }
             if ((player.Faction == FactionType.Dwarves || player.Faction == FactionType.Fakirs) && !endOfRound && player.TeleportCost != null
-                && player.TeleportCost.All(cost => player.Ressources[(int)cost.Key] >= cost.Value))
+                && PreconditionController.CheckRessourceAndPowerCosts(game, player, player.TeleportCost, true))
             {
                 // CompleteTerraformAction pays the teleport before the colour is chosen
-                foreach (var cost in player.TeleportCost)
-                {
-                    player.Ressources[(int)cost.Key] -= cost.Value;
-                }
+                int[] stock = (int[])player.Ressources.Clone();
+                ActionController.ExecutePayment(player.TeleportCost, game, player, new TXMDummyMessageManager());
                 try
                 {
                     foreach (int id in player.FieldsInTeleportRange.Distinct())
@@ -1055,10 +1053,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 finally
                 {
-                    foreach (var cost in player.TeleportCost)
-                    {
-                        player.Ressources[(int)cost.Key] += cost.Value;
-                    }
+                    Array.Copy(stock, player.Ressources, stock.Length);
                 }
             }
             return preferHome && homeFields.Count > 0 ? homeFields : fields;

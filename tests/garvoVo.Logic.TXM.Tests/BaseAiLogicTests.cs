@@ -91,40 +91,43 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         /// <summary>
-        /// The preconditions count bowl I as power to pay with, CompleteTerraformAction pays spades with bowl III (and II):
-        /// a terraform only bowl I would pay is not offered; one the workers pay is.
+        /// With no home-coloured field in reach a terraform needs its spade paid (CompleteTerraformAction): by workers, or by
+        /// power three to a worker. One worker short, it is not offered.
         /// </summary>
         [Fact]
-        public void NoTerraformIsOfferedThatTheSpadesCannotBePaidFor()
+        public void ATerraformIsOfferedExactlyWhenItsSpadeCanBePaid()
         {
             var (game, player) = FirstTurn();
             foreach (int id in player.OpenFieldsInRange.Where(id => game.Map.FieldsAsList[id].Color == player.Homefield))
             {
                 game.Map.FieldsAsList[id].Color = FieldColor.Lake;
             }
-            SetRessources(player, 0, 0, 0, 12, 0, 0);
+            int workers = player.ShovelWorkerCost;
 
-            Assert.True(PreconditionController.CheckAllPreconditions(player.TerraformAction, game, player));
+            SetRessources(player, 0, workers - 1, 0, 0, 0, 0);
             Assert.DoesNotContain(player.TerraformAction, TurnActions(game, player));
-
-            player.Ressources[(int)RessourceType.Worker] = player.ShovelWorkerCost;
+            SetRessources(player, 0, workers, 0, 0, 0, 0);
+            Assert.Contains(player.TerraformAction, TurnActions(game, player));
+            SetRessources(player, 0, workers - 1, 0, 0, 0, 3);
             Assert.Contains(player.TerraformAction, TurnActions(game, player));
         }
 
         /// <summary>
-        /// RequestExchangeAction takes the payment straight from the stock: power in bowl I does not buy a coin.
+        /// RequestExchangeAction takes the payment straight from the stock, while the preconditions would burn bowl II
+        /// for the missing power: without power in bowl III no power is exchanged for a coin.
         /// </summary>
         [Fact]
         public void AnExchangeIsOfferedOnlyWhenItsPaymentIsInStock()
         {
             var (game, player) = FirstTurn();
             int powerForCoin = game.ExchangeActions.FindIndex(a => a.enumerableNumber == EnumerableActions.PowerForCoin);
-            SetRessources(player, 3, 3, 0, 5, 0, 0);
+            SetRessources(player, 3, 3, 0, 0, 4, 0);
 
+            Assert.True(PreconditionController.CheckAllPreconditions(game.ExchangeActions[powerForCoin], game, player));
             Assert.DoesNotContain(game.ExchangeActions[powerForCoin], TurnActions(game, player));
             Assert.ThrowsAny<Exception>(() => GameLogicController.RequestExchangeAction(game, player.Id, powerForCoin, new TXMDummyMessageManager()));
 
-            player.Ressources[(int)RessourceType.ManaPool3] = 1;
+            SetRessources(player, 3, 3, 0, 0, 4, 1);
             Assert.Contains(game.ExchangeActions[powerForCoin], TurnActions(game, player));
         }
 
