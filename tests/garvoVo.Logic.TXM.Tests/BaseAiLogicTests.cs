@@ -87,7 +87,7 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.True(sent > 1000);
             Assert.Superset(new HashSet<ActionType> { ActionType.Terraform, ActionType.TerraformToColor, ActionType.UpgradeBuilding, ActionType.UpgradeBoat,
                 ActionType.UpgradeShovel, ActionType.EarnRessource, ActionType.EarnChosenCult, ActionType.EarnScore, ActionType.PlacePriestForCult,
-                ActionType.SpendPriestForCult, ActionType.Pass }, kinds);
+                ActionType.SpendPriestForCult, ActionType.PlaceBridge, ActionType.Pass }, kinds);
         }
 
         /// <summary>
