@@ -1008,23 +1008,27 @@ namespace garvoVo.Logic.TXM.AI
             }
             FieldColor home = HomeColor(game, player);
             var homeFields = new List<int>();
-            foreach (int id in player.OpenFieldsInRange.Distinct())
+            void AddFields(IEnumerable<int> ids)
             {
-                MapField field = game.Map.FieldsAsList[id];
-                if (!CanBeTerraformed(player, field))
+                foreach (int id in ids.Distinct())
                 {
-                    continue;
-                }
-                List<FieldColor> colors = TerraformColors(game, player, field, terraform.FreeAmount, endOfRound);
-                if (colors.Count > 0)
-                {
-                    fields.Add(id);
-                    if (colors.Contains(home))
+                    MapField field = game.Map.FieldsAsList[id];
+                    if (fields.Contains(id) || !CanBeTerraformed(player, field))
                     {
-                        homeFields.Add(id);
+                        continue;
+                    }
+                    List<FieldColor> colors = TerraformColors(game, player, field, terraform.FreeAmount, endOfRound);
+                    if (colors.Count > 0)
+                    {
+                        fields.Add(id);
+                        if (colors.Contains(home))
+                        {
+                            homeFields.Add(id);
+                        }
                     }
                 }
             }
+            AddFields(player.OpenFieldsInRange);
             if ((player.Faction == FactionType.Dwarves || player.Faction == FactionType.Fakirs) && !endOfRound && player.TeleportCost != null
                 && PreconditionController.CheckRessourceAndPowerCosts(game, player, player.TeleportCost, true))
             {
@@ -1033,23 +1037,7 @@ namespace garvoVo.Logic.TXM.AI
                 ActionController.ExecutePayment(player.TeleportCost, game, player, new TXMDummyMessageManager());
                 try
                 {
-                    foreach (int id in player.FieldsInTeleportRange.Distinct())
-                    {
-                        MapField field = game.Map.FieldsAsList[id];
-                        if (fields.Contains(id) || !CanBeTerraformed(player, field))
-                        {
-                            continue;
-                        }
-                        List<FieldColor> colors = TerraformColors(game, player, field, terraform.FreeAmount, endOfRound);
-                        if (colors.Count > 0)
-                        {
-                            fields.Add(id);
-                            if (colors.Contains(home))
-                            {
-                                homeFields.Add(id);
-                            }
-                        }
-                    }
+                    AddFields(player.FieldsInTeleportRange);
                 }
                 finally
                 {
