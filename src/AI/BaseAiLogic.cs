@@ -155,7 +155,7 @@ namespace garvoVo.Logic.TXM.AI
                         fields.Add(field.Id);
                     }
                 }
-                else if (CanBuildOn(game, player, field.Color))
+                else if (MapController.CanBuildOn(game, player, field.Color))
                 {
                     fields.Add(field.Id);
                 }
@@ -847,7 +847,7 @@ namespace garvoVo.Logic.TXM.AI
                 return new List<int>();
             }
             return player.OpenFieldsInRange.Concat(player.FieldsInTeleportRange).Distinct()
-                .Where(id => IsFree(game.Map.FieldsAsList[id]) && CanBuildOn(game, player, game.Map.FieldsAsList[id].Color)).ToList();
+                .Where(id => IsFree(game.Map.FieldsAsList[id]) && MapController.CanBuildOn(game, player, game.Map.FieldsAsList[id].Color)).ToList();
         }
 
         /// <summary>
@@ -868,7 +868,7 @@ namespace garvoVo.Logic.TXM.AI
                 return new List<int>();
             }
             return MapController.GetOpenFieldsInRiverwalkerRange(game, player, true)
-                .Where(id => IsFree(game.Map.FieldsAsList[id]) && CanBuildOn(game, player, game.Map.FieldsAsList[id].Color)).ToList();
+                .Where(id => IsFree(game.Map.FieldsAsList[id]) && MapController.CanBuildOn(game, player, game.Map.FieldsAsList[id].Color)).ToList();
         }
 
         #endregion
@@ -921,14 +921,6 @@ namespace garvoVo.Logic.TXM.AI
         private static SpecialAbility BuildAbility(FieldColor color)
         {
             return (SpecialAbility)(int)color;
-        }
-
-        /// <summary>
-        /// PlayerController.CheckPlayerFieldColor: the home colour, or a land colour the player has the right to build on.
-        /// </summary>
-        private static bool CanBuildOn(Game game, Player player, FieldColor color)
-        {
-            return color == HomeColor(game, player) || (LandColors.Contains(color) && player.SpecialAbilities.Contains(BuildAbility(color)));
         }
 
         /// <summary>

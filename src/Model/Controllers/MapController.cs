@@ -270,9 +270,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers
             return map.FieldsAsList.Where(f => f.Owner == player.Id && f.Building != BuildingType.None).Select(f => f.Id).ToList();
         }
 
-        private static bool CanBuildOn(Game game, Player player, FieldColor color)
+        /// <summary>
+        /// PlayerController.CheckPlayerFieldColor's rule: the home colour, or a land colour the player has the right to build on.
+        /// </summary>
+        internal static bool CanBuildOn(Game game, Player player, FieldColor color)
         {
-            return color == HomeColor(game, player.Homefield)
+            return color == (player.Homefield == FieldColor.Colorless ? game.ColorToColorless : player.Homefield)
                 || (LandColors.Contains(color) && player.SpecialAbilities.Contains((SpecialAbility)(int)color));
         }
 
