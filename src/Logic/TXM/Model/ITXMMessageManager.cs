@@ -49,10 +49,7 @@ namespace garvoVo.Logic.TXM.Model
         void RequestCompleteChooseInteger2(int chosenInteger1, int chosenInteger2, Guid playerId);
         void RequestTerraform(Guid playerId);
         void RequestPass(Guid playerId);
-        void DisplayEarnScorePerRessource(Guid playerId, RessourceType ressourceType, int earnedscore);
         void DisplayRemoveActionTypeTrigger(Guid playerId, ActionType actionType, List<TXMActionBase> actionstoremove);
-        void DisplayEarnRessourcePerRessource(Guid playerId, int multiplicator, RessourceType fromRessource, Dictionary<RessourceType, int> ressourceDict);
-        void DisplayDraw(List<Guid> scoreorder);
         void DisplayVictory(List<Guid> scoreorder);
         void RequestUpgradeBuilding(Guid playerId, BuildingType buildingType);
         void DisplayEarnScore(Guid playerId, int amount, IncomeSource source);
@@ -66,18 +63,6 @@ namespace garvoVo.Logic.TXM.Model
         void RequestUpgradeShip(Guid playerId);
         void RequestPlacePriest(Guid playerId);
         void RequestSpendPriest(Guid playerId);
-        void DisplayCompleteChooseColor(FieldColor fieldColor, Guid playerId, bool priority = false);
-        void DisplayCompleteChooseInteger(int id, Guid playerId, bool priority = false);
-        void DisplayCompleteChooseBoolean(bool boolean, Guid playerId, bool priority = false);
-        void DisplayCompleteChooseRessource(RessourceType chosenRessource, Guid playerId, bool priority = false);
-        void DisplayCompleteChooseInteger2(int chosenInteger1, int chosenInteger2, Guid playerId, bool priority = false);
-        void DisplayTerraform(Guid playerId, bool priority = false);
-        void DisplayPass(Guid playerId, bool priority = false);
-        void DisplayUpgradeBuilding(Guid playerId, BuildingType buildingType, bool priority = false);
-        void DisplayPowerAction(Guid playerId, int actionIndex, bool priority = false);
-        void DisplaySpecialAction(Guid playerId, int actionIndex, bool priority = false);
-        void DisplayUpgradeShovel(Guid playerId, bool priority = false);
-        void DisplayUpgradeShip(Guid playerId, bool priority = false);
         void InteractionChooseNewPlacementSpecialAbility(Guid playerId);
         void DisplayNewBuildSpecialAbility(Guid playerId, FieldColor newColor);
         void InteractionChooseNewHomeColor(Guid playerId);
@@ -87,7 +72,6 @@ namespace garvoVo.Logic.TXM.Model
         void DisplayEarnNewManaToken(Guid playerId, int amount);
         void InteractionChooseFaction(Guid playerId);
         void RequestCompleteChooseFaction(FactionType factionType, Guid playerId);
-        void DisplayFactionSelected(Guid playerId, FactionType factionType);
         void InteractionTeleport(Guid playerId);
         void RequestExchangeAction(Guid playerId, int actionIndex, bool priority);
         void RequestFactionAction(Guid playerId, int actionIndex);
@@ -101,15 +85,8 @@ namespace garvoVo.Logic.TXM.Model
         void RequestSetPowerPreferences(Guid playerId, int maxpower, Boolean acolytes, Boolean cultists, Boolean manualpower, Boolean blockair, Boolean blockfire, Boolean blockearth, Boolean blockwater);
         void DisplayNewRound();
         void RequestEndTurn(Guid playerId);
+        void RequestBlockPowerAction(Guid playerId, int actionIndex);
         void RequestRiverwalkerExchangeAction(FieldColor fieldColor, Guid playerId);
         void DisplayAITakeover(Guid playerId);
-        void RequestBlockPowerAction(Guid playerId, int actionIndex);
-        void DisplayBlockPowerAction(Guid playerId, int actionIndex, bool priority = false);
-        void DisplayPlacePriest(Guid playerId, bool priority = false);
-        void DisplaySpendPriest(Guid playerId, bool priority = false);
-        void DisplayCompleteChooseFaction(FactionType factionType, Guid playerId, bool priority = false);
-        void DisplayExchangeAction(Guid playerId, int actionIndex, bool priority = false);
-        void DisplayFactionAction(Guid playerId, int actionIndex, bool priority = false);
-        void DisplaySetPowerPreferences(Guid playerId, int maxpower, Boolean acolytes, Boolean cultists, Boolean manualpower, Boolean blockair, Boolean blockfire, Boolean blockearth, Boolean blockwater, bool priority = false);
     }
 }
