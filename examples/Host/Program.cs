@@ -38,7 +38,7 @@ public static class Program
     public const int NewestVersion = 55;
 
     /// <summary>Creates a game as the platform does: validate the options, create the game, finalize the options.</summary>
-    public static Game CreateGame(GameLogicController gl, int seats, bool ai, TXMAdditionalGameData data)
+    public static Game CreateGame(GameLogicController gl, List<PlayerIdNamePic> seats, TXMAdditionalGameData data)
     {
         data.CustomGameTimeoutMode = CustomGameTimeoutMode.JustAI;
         data = (TXMAdditionalGameData)gl.ValidateAndPopulateAdditionalDataForCustomGame(Guid.NewGuid(), data, new List<string>());
@@ -49,17 +49,22 @@ public static class Program
             TurnTimeInMinutes = 5,
             CustomGameTimeoutMode = CustomGameTimeoutMode.JustAI,
             AdditionalGameData = data,
-            SortedPlayerNamePairs = Enumerable.Range(1, seats).Select(i => new PlayerIdNamePic { Id = Guid.NewGuid(), Name = "P" + i, ImageUrl = "pic", isAI = ai }).ToList()
+            SortedPlayerNamePairs = seats
         });
         gl.FinalizeAdditionalDataForCustomGame(game, data);
         game.NetworkGameInfos = new NetworkGameInfos { Version = NewestVersion, AdditionalGameData = data };
         return game;
     }
 
+    public static List<PlayerIdNamePic> Seats(int seats, bool ai)
+    {
+        return Enumerable.Range(1, seats).Select(i => new PlayerIdNamePic { Id = Guid.NewGuid(), Name = "P" + i, ImageUrl = "pic", isAI = ai }).ToList();
+    }
+
     private static void Run(int seats, TXMAdditionalGameData data, int iterations)
     {
         var gl = new GameLogicController();
-        var game = CreateGame(gl, seats, true, data);
+        var game = CreateGame(gl, Seats(seats, true), data);
         var mm = (ServerMessageManager)gl.CreateServerMessageManager(game, game.PlayerGuidsSorted);
         var ai = new TXMUctAI(false, game, iterations, false, 0, FactionType.None);
         mm.AI = ai;

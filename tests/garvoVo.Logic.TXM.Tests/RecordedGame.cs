@@ -62,28 +62,15 @@ namespace garvoVo.Logic.TXM.Tests
         public Game NewGameLikeIt(GameLogicController gl)
         {
             var stored = (TXMAdditionalGameData)Game.NetworkGameInfos.AdditionalGameData;
-            var data = (TXMAdditionalGameData)gl.ValidateAndPopulateAdditionalDataForCustomGame(Guid.NewGuid(), new TXMAdditionalGameData
+            return Program.CreateGame(gl, Seats, new TXMAdditionalGameData
             {
                 MapName = stored.MapName,
                 RandomSeed = stored.RandomSeed,
                 FireAndIceExpansion = stored.FireAndIceExpansion,
                 SelectionMode = stored.SelectionMode,
                 KeepPassOrder = stored.KeepPassOrder,
-                UseMapScores = stored.UseMapScores,
-                CustomGameTimeoutMode = stored.CustomGameTimeoutMode
-            }, new List<string>());
-            var game = gl.CreateNewGame(new CustomGameDescription
-            {
-                GameId = Game.Id,
-                GameType = Game.MetaGameInfos.GameType,
-                TurnTimeInMinutes = (int)Game.MetaGameInfos.TimeForTurn.TotalMinutes,
-                CustomGameTimeoutMode = data.CustomGameTimeoutMode,
-                AdditionalGameData = data,
-                SortedPlayerNamePairs = Seats
+                UseMapScores = stored.UseMapScores
             });
-            gl.FinalizeAdditionalDataForCustomGame(game, data);
-            game.NetworkGameInfos = new NetworkGameInfos { Version = Game.NetworkGameInfos.Version, AdditionalGameData = data };
-            return game;
         }
 
         /// <summary>TXMTestAI, noting for each callback the index of the message it sent.</summary>

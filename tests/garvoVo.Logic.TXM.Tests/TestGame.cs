@@ -13,7 +13,7 @@ namespace garvoVo.Logic.TXM.Tests
         public static Game Create(GameLogicController gl, string mapName = "Map1", int seats = 2, bool ai = false, int seed = 1,
             bool fireAndIce = false, FactionSelectionMode selectionMode = FactionSelectionMode.Random)
         {
-            return Program.CreateGame(gl, seats, ai, new TXMAdditionalGameData
+            return Program.CreateGame(gl, Program.Seats(seats, ai), new TXMAdditionalGameData
             {
                 MapName = mapName,
                 RandomSeed = seed,
