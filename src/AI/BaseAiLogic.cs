@@ -17,14 +17,6 @@ namespace garvoVo.Logic.TXM.AI
     /// </summary>
     public static class BaseAiLogic
     {
-        /// <summary>
-        /// The land colours in the order of the terraform wheel; their values are the MasterAction colour codes.
-        /// </summary>
-        private static readonly FieldColor[] LandColors =
-        {
-            FieldColor.Fields, FieldColor.Swamp, FieldColor.Lake, FieldColor.Forest, FieldColor.Mountain, FieldColor.Wasteland, FieldColor.Desert
-        };
-
         private static readonly RessourceType[] Cults =
         {
             RessourceType.CultFire, RessourceType.CultWater, RessourceType.CultEarth, RessourceType.CultAir
@@ -71,7 +63,7 @@ namespace garvoVo.Logic.TXM.AI
         public static List<FactionType> AllChooseFactionActions(Game game, Player player)
         {
             var factions = new List<FactionType>();
-            bool freeLandColor = LandColors.Any(color => !game.ReservedColors.Contains(color));
+            bool freeLandColor = MapController.LandColors.Any(color => !game.ReservedColors.Contains(color));
             foreach (var faction in FactionColors)
             {
                 if (!game.FireAndIce && FireAndIceFactions.Contains(faction.Key))
@@ -120,7 +112,7 @@ namespace garvoVo.Logic.TXM.AI
             {
                 return colors;
             }
-            colors.AddRange(LandColors.Where(color => !game.ReservedColors.Contains(color)));
+            colors.AddRange(MapController.LandColors.Where(color => !game.ReservedColors.Contains(color)));
             return colors;
         }
 
@@ -150,7 +142,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 if (converts)
                 {
-                    if (LandColors.Contains(field.Color) && (convertedColor == FieldColor.None || field.Color == convertedColor))
+                    if (MapController.LandColors.Contains(field.Color) && (convertedColor == FieldColor.None || field.Color == convertedColor))
                     {
                         fields.Add(field.Id);
                     }
@@ -808,7 +800,7 @@ namespace garvoVo.Logic.TXM.AI
         public static List<FieldColor> AllChooseNewPlacementSpecialAbilityActions(Game game, Player player)
         {
             FieldColor home = HomeColor(game, player);
-            return LandColors.Where(color => color != home && !player.SpecialAbilities.Contains(BuildAbility(color))
+            return MapController.LandColors.Where(color => color != home && !player.SpecialAbilities.Contains(BuildAbility(color))
                 && (IsOthersColor(game, color) ? 2 : 1) <= player.Ressources[(int)RessourceType.Coin]).ToList();
         }
 
@@ -822,7 +814,7 @@ namespace garvoVo.Logic.TXM.AI
             {
                 return new List<FieldColor>();
             }
-            return LandColors.Where(color => color != game.ColorToColorless && !IsOthersColor(game, color)).ToList();
+            return MapController.LandColors.Where(color => color != game.ColorToColorless && !IsOthersColor(game, color)).ToList();
         }
 
         /// <summary>
@@ -1050,7 +1042,7 @@ namespace garvoVo.Logic.TXM.AI
                 return colors;
             }
             FieldColor home = HomeColor(game, player);
-            IEnumerable<FieldColor> candidates = player.Homefield == FieldColor.Ice ? LandColors.Concat(new[] { FieldColor.Ice }) : LandColors;
+            IEnumerable<FieldColor> candidates = player.Homefield == FieldColor.Ice ? MapController.LandColors.Concat(new[] { FieldColor.Ice }) : MapController.LandColors;
             foreach (FieldColor color in candidates)
             {
                 if (color == field.Color)

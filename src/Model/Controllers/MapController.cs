@@ -13,7 +13,10 @@ namespace garvoVo.Logic.TXM.Model.Controllers
     /// </summary>
     public static class MapController
     {
-        private static readonly List<FieldColor> LandColors = new List<FieldColor>
+        /// <summary>
+        /// The land colours in the order of the terraform wheel.
+        /// </summary>
+        internal static readonly List<FieldColor> LandColors = new List<FieldColor>
         {
             FieldColor.Fields, FieldColor.Swamp, FieldColor.Lake, FieldColor.Forest, FieldColor.Mountain, FieldColor.Wasteland, FieldColor.Desert
         };
