@@ -557,8 +557,11 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal((3, 4), (witches.ScoreDetail.RessourceScore, halflings.ScoreDetail.RessourceScore));
             Assert.Equal((18, 0), (witches.ScoreDetail.FIAreaScore, halflings.ScoreDetail.FIAreaScore));
             Assert.Equal(new[] { witches.Id }, d.Game.AdditionalRankings[0]);
+            Assert.All(new[] { witches, halflings }, p => Assert.Equal(p.Score + p.ScoreDetail.AreaScore + p.ScoreDetail.RessourceScore + p.ScoreDetail.FIAreaScore
+                + p.ScoreDetail.CultScores.Values.Sum(), p.ScoreDetail.TotalScore));
             var (winner, loser) = witches.ScoreDetail.TotalScore > halflings.ScoreDetail.TotalScore ? (witches, halflings) : (halflings, witches);
             Assert.Equal((1, 0), (d.Game.MetaGameInfos.PlayerIdRankDictionary[winner.Id], d.Game.MetaGameInfos.PlayerIdRankDictionary[loser.Id]));
+            Assert.Equal(d.Game.MetaGameInfos.PlayerIdRankDictionary, d.Gl.GetCurrentGamePosition(d.Game));
         }
 
         [Fact]

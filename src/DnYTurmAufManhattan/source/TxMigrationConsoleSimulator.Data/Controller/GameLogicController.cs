@@ -582,7 +582,7 @@ namespace garvoVo.Logic.TXM.Controller
 
             foreach (var kv in game.Players)
             {
-                kv.Value.ScoreDetail.TotalScore = (int)(kv.Value.Score + kv.Value.ScoreDetail.AreaScore + kv.Value.ScoreDetail.RessourceScore + kv.Value.ScoreDetail.CultScores[RessourceType.CultFire]
+                kv.Value.ScoreDetail.TotalScore = (int)(kv.Value.Score + kv.Value.ScoreDetail.AreaScore + kv.Value.ScoreDetail.RessourceScore + kv.Value.ScoreDetail.FIAreaScore + kv.Value.ScoreDetail.CultScores[RessourceType.CultFire]
                     + kv.Value.ScoreDetail.CultScores[RessourceType.CultAir] + kv.Value.ScoreDetail.CultScores[RessourceType.CultWater] + kv.Value.ScoreDetail.CultScores[RessourceType.CultEarth]);
 
 
