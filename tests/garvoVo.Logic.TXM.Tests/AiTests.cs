@@ -14,8 +14,7 @@ using Xunit;
 namespace garvoVo.Logic.TXM.Tests
 {
     /// <summary>
-    /// Games of AI seats run the way the platform runs them (JOBS.md 2.1). With Random faction selection the
-    /// seeds avoid Riverwalkers and Shapeshifters: nothing gives them a colour then, so no house can be placed for them.
+    /// Games of AI seats run the way the platform runs them (JOBS.md 2.1).
     /// </summary>
     public static class AiGames
     {

@@ -115,6 +115,28 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void RandomFireAndIceFactionsGetAFreeColourForTheirFirstHouses()
+        {
+            var d = SignalDriver.Create(seats: 3, seed: 8, fireAndIce: true);
+            d.Start();
+            var (yetis, riverwalkers) = (d.Seat(1), d.Seat(2));
+            Assert.Equal((FactionType.Yetis, FactionType.Riverwalkers), (yetis.Faction, riverwalkers.Faction));
+            var given = d.Game.ColorToColorless;
+            Assert.Equal(given, d.Game.FirstColorToColorless);
+            var again = SignalDriver.Create(seats: 3, seed: 8, fireAndIce: true);
+            again.Start();
+            Assert.Equal((d.Game.ColorToIce, given), (again.Game.ColorToIce, again.Game.ColorToColorless)); // the seed gives them back on a replay
+            Assert.Equal(3, new[] { d.Seat(0).Homefield, d.Game.ColorToIce, given }.Where(c => c < FieldColor.NUM_FIELD_COLORS).Distinct().Count());
+
+            d.FinishSetup();
+
+            Assert.Equal(GamePhases.Action, d.Game.GamePhase);
+            Assert.All(new[] { yetis, riverwalkers }, p => Assert.NotEmpty(p.OwnedFields));
+            Assert.All(yetis.OwnedFields, id => Assert.Equal(FieldColor.Ice, d.Game.Map.FieldsAsList[id].Color));
+            Assert.All(riverwalkers.OwnedFields, id => Assert.Equal(given, d.Game.Map.FieldsAsList[id].Color));
+        }
+
+        [Fact]
         public void LinearSelectionLetsIceMaidensChooseTheirIceColourAndAMiracle()
         {
             var d = SignalDriver.Create(selectionMode: FactionSelectionMode.Linear, fireAndIce: true);

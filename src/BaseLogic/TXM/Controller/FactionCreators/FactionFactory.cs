@@ -167,7 +167,7 @@ namespace garvoVo.Logic.TXM.Controller.FactionCreators
             {
                 availableColors.Remove(color);
             }
-            availableColors = availableColors.OrderBy(color => Guid.NewGuid()).ToList();
+            availableColors = availableColors.OrderBy(color => game.RandGenerator.Next()).ToList();
 
             return availableColors[0];
         }
