@@ -357,9 +357,11 @@ namespace garvoVo.Logic.TXM.AI
             }
             foreach (TXMActionBase exchange in game.ExchangeActions)
             {
-                // RequestExchangeAction pays straight from the stock, without turning power into what is missing
+                // RequestExchangeAction pays straight from the stock, without turning power into what is missing,
                 if (exchange.enumerableNumber == EnumerableActions.BurnPower || !PreconditionController.CheckAllPreconditions(exchange, game, player)
-                    || exchange.PaymentDict.Any(cost => player.Ressources[(int)cost.Key] < cost.Value))
+                    || exchange.PaymentDict.Any(cost => player.Ressources[(int)cost.Key] < cost.Value)
+                    // nor adds a priest the supply no longer has (the preconditions waive that for the Riverwalkers)
+                    || exchange is EarnRessourceAction earn && earn.RessourceDict.TryGetValue(RessourceType.Priest, out int priests) && player.Ressources[(int)RessourceType.PriestsLeft] < priests)
                 {
                     continue;
                 }

@@ -3,8 +3,10 @@ using garvoVo.Logic.TXM.AI;
 using garvoVo.Logic.TXM.AI.Neural_Network;
 using garvoVo.Logic.TXM.Controller;
 using garvoVo.Logic.TXM.Messages.Manager;
+using garvoVo.Logic.TXM.Messages.Signals;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
+using garvoVo.Logic.TXM.Model.Map;
 using System;
 using System.IO;
 using System.Linq;
@@ -25,6 +27,12 @@ namespace garvoVo.Logic.TXM.Tests
             var mm = (ServerMessageManager)gl.CreateServerMessageManager(game, game.PlayerGuidsSorted.ToList());
             mm.AI = ai;
             gl.StartGame(game, mm);
+            return Play(game, gl, mm, runAi);
+        }
+
+        /// <summary>The platform's loop over a started game: ends the turns the game waits for, else lets the AI play.</summary>
+        public static Game Play(Game game, GameLogicController gl, ServerMessageManager mm, Action<ServerMessageManager> runAi)
+        {
             for (int step = 0; !game.MetaGameInfos.GameEnded; step++)
             {
                 Assert.True(step < MaxSteps, "the game does not end");
@@ -120,6 +128,28 @@ namespace garvoVo.Logic.TXM.Tests
 
             AiGames.AssertScored(game);
             Assert.Contains(game.Players.Values, p => p.Faction == FactionType.Acolytes);
+        }
+
+        [Fact]
+        public void UctAiPlaysTheRiverwalkersWithoutGainingPriestsBeyondTheirSupply()
+        {
+            var d = new SignalDriver(TestGame.Create(new GameLogicController(), "LoonLakes", 3, seed: 7, fireAndIce: true, selectionMode: FactionSelectionMode.Linear));
+            d.Start();
+            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Riverwalkers, d.Id));
+            d.Send(new RequestCompleteChooseColorSignal(FieldColor.Fields, d.Id));
+            d.EndTurn();
+            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Witches, d.Id));
+            d.EndTurn();
+            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Mermaids, d.Id));
+            d.EndTurn();
+            var ai = new TXMUctAI(false, d.Game, 3, false, 0, FactionType.None);
+            d.Mm.AI = ai;
+            d.Game.Players.Values.ToList().ForEach(p => p.IsAI = true);
+
+            AiGames.Play(d.Game, d.Gl, d.Mm, mm => d.Gl.RunServerAI(d.Game, mm, ai));
+
+            AiGames.AssertScored(d.Game);
+            Assert.True(d.Seat(0).Ressources[(int)RessourceType.PriestsLeft] >= 0);
         }
 
         /// <summary>
