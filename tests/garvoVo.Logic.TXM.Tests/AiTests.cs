@@ -173,11 +173,15 @@ namespace garvoVo.Logic.TXM.Tests
             AiGames.AssertScored(game);
         }
 
-        [Fact]
-        public void TestAiPlaysABaseGameToItsEnd()
+        /// <summary>Seeds 23 and 10 bring a seat spades it pays with workers, and the Darklings spades they pay with priests.</summary>
+        [Theory]
+        [InlineData(3, 1)]
+        [InlineData(2, 23)]
+        [InlineData(2, 10)]
+        public void TestAiPlaysABaseGameToItsEnd(int seats, int seed)
         {
             var gl = new GameLogicController();
-            var game = TestGame.Create(gl, seats: 3, ai: true, seed: 1);
+            var game = TestGame.Create(gl, seats: seats, ai: true, seed: seed);
             var ai = new TXMTestAI();
 
             AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
