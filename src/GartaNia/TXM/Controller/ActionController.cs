@@ -296,6 +296,26 @@ namespace garvoVo.Logic.TXM.Controller
             DoFollowupAction(game.RoundDescription.ActionToComplete, game, activeplayer, messageManager, true);
         }
 
+        /// <summary>Gives a faction its land colour; the Ice and colourless factions build on it.</summary>
+        internal static void SetFactionColor(Game game, FactionType faction, FieldColor fieldColor)
+        {
+            game.ReservedColors.Add(fieldColor);
+            if (faction == FactionType.IceMaidens ||
+                faction == FactionType.Yetis)
+            {
+                game.ColorToIce = fieldColor;
+                game.ReservedColors.Add(FieldColor.Ice);
+            }
+            else if (faction == FactionType.Riverwalkers ||
+                faction == FactionType.Shapeshifters)
+            {
+                game.ColorToColorless = fieldColor;
+                game.FirstColorToColorless = fieldColor;
+                game.ReservedColors.Add(FieldColor.Colorless);
+                game.HasShapeshifters = faction == FactionType.Shapeshifters;
+            }
+        }
+
         private static void CompleteSetVulcanColorAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
         {
             if (activeplayer.Faction == FactionType.Acolytes ||
@@ -319,21 +339,7 @@ namespace garvoVo.Logic.TXM.Controller
                 FactionFactory.AddFactionToPlayer(game, activeplayer, game.RoundDescription.SelectedFaction);
                 if (game.ReservedColors.Contains(fieldColor))
                     throw new Exception($"Can't give {fieldColor} to {game.RoundDescription.SelectedFaction} because someone else has it");
-                game.ReservedColors.Add(fieldColor);
-                if (game.RoundDescription.SelectedFaction == FactionType.IceMaidens ||
-                    game.RoundDescription.SelectedFaction == FactionType.Yetis)
-                {
-                    game.ColorToIce = fieldColor;
-                    game.ReservedColors.Add(FieldColor.Ice);
-                }
-                else if (game.RoundDescription.SelectedFaction == FactionType.Riverwalkers ||
-                    game.RoundDescription.SelectedFaction == FactionType.Shapeshifters)
-                {
-                    game.ColorToColorless = fieldColor;
-                    game.FirstColorToColorless = fieldColor;
-                    game.ReservedColors.Add(FieldColor.Colorless);
-                    game.HasShapeshifters = game.RoundDescription.SelectedFaction == FactionType.Shapeshifters;
-                }
+                SetFactionColor(game, game.RoundDescription.SelectedFaction, fieldColor);
 
                 var index = game.PlayerGuidsSorted.IndexOf(activeplayer.Id);
                 index++;

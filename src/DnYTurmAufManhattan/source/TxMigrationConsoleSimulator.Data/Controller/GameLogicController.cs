@@ -279,18 +279,9 @@ namespace garvoVo.Logic.TXM.Controller
 
             foreach (var player in game.Players.Values)
             {
-                if (player.Faction != FactionType.IceMaidens && player.Faction != FactionType.Yetis && player.Faction != FactionType.Riverwalkers && player.Faction != FactionType.Shapeshifters) continue;
-                var fieldColor = FactionFactory.GetFreeColor(game);
-                game.ReservedColors.Add(fieldColor);
-                if (player.Faction == FactionType.IceMaidens || player.Faction == FactionType.Yetis)
+                if (player.Homefield == FieldColor.Ice || player.Homefield == FieldColor.Colorless)
                 {
-                    game.ColorToIce = fieldColor;
-                }
-                else
-                {
-                    game.ColorToColorless = fieldColor;
-                    game.FirstColorToColorless = fieldColor;
-                    game.HasShapeshifters = player.Faction == FactionType.Shapeshifters;
+                    ActionController.SetFactionColor(game, player.Faction, FactionFactory.GetFreeColor(game));
                 }
             }
 
