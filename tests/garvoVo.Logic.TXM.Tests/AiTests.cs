@@ -3,7 +3,6 @@ using garvoVo.Logic.TXM.AI;
 using garvoVo.Logic.TXM.AI.Neural_Network;
 using garvoVo.Logic.TXM.Controller;
 using garvoVo.Logic.TXM.Messages.Manager;
-using garvoVo.Logic.TXM.Messages.Signals;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Map;
@@ -134,14 +133,8 @@ namespace garvoVo.Logic.TXM.Tests
         public void UctAiPlaysTheRiverwalkersWithoutGainingPriestsBeyondTheirSupply()
         {
             var d = new SignalDriver(TestGame.Create(new GameLogicController(), "LoonLakes", 3, seed: 7, fireAndIce: true, selectionMode: FactionSelectionMode.Linear));
-            d.Start();
-            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Riverwalkers, d.Id));
-            d.Send(new RequestCompleteChooseColorSignal(FieldColor.Fields, d.Id));
-            d.EndTurn();
-            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Witches, d.Id));
-            d.EndTurn();
-            d.Send(new RequestCompleteChooseFactionSignal(FactionType.Mermaids, d.Id));
-            d.EndTurn();
+            d.ChooseFactions(FactionType.Riverwalkers, FactionType.Witches, FactionType.Mermaids);
+            Assert.Equal(FieldColor.Fields, d.Game.ColorToColorless);
             var ai = new TXMUctAI(false, d.Game, 3, false, 0, FactionType.None);
             d.Mm.AI = ai;
             d.Game.Players.Values.ToList().ForEach(p => p.IsAI = true);

@@ -126,22 +126,28 @@ namespace garvoVo.Logic.TXM.Tests
         public void RunAi() => ((ItxmAI)Mm.AI).PlayerTurn(Game, CurrentPlayer, Mm);
 
         /// <summary>
-        /// A game with Linear selection in which the seats choose the given factions in turn (and, for the
-        /// factions that need one, the first free colour), driven through the setup to the first seat's first turn.
+        /// Starts a game with Linear selection in which the seats choose the given factions in turn (and, for the
+        /// factions that need one, the first free colour).
         /// </summary>
+        public void ChooseFactions(params FactionType[] factions)
+        {
+            Start();
+            foreach (var faction in factions)
+            {
+                Send(new RequestCompleteChooseFactionSignal(faction, Id));
+                if (!Game.RoundDescription.WaitingForEndTurn)
+                {
+                    Send(new RequestCompleteChooseColorSignal(FreeColor, Id));
+                }
+                EndTurn();
+            }
+        }
+
+        /// <summary>A game whose seats choose the given factions (ChooseFactions), driven through the setup to the first seat's first turn.</summary>
         public static SignalDriver InActionPhase(int seed, params FactionType[] factions)
         {
             var d = Create(factions.Length, seed, FactionSelectionMode.Linear, factions.Any(f => f >= FactionType.IceMaidens));
-            d.Start();
-            foreach (var faction in factions)
-            {
-                d.Send(new RequestCompleteChooseFactionSignal(faction, d.Id));
-                if (!d.Game.RoundDescription.WaitingForEndTurn)
-                {
-                    d.Send(new RequestCompleteChooseColorSignal(d.FreeColor, d.Id));
-                }
-                d.EndTurn();
-            }
+            d.ChooseFactions(factions);
             d.FinishSetup();
             return d;
         }
