@@ -393,9 +393,8 @@ namespace garvoVo.Logic.TXM.AI
             switch (action.Type)
             {
                 case ActionType.Terraform:
-                    return HasTerraformTarget(game, player, (TerraformAction)action);
                 case ActionType.TerraformToColor:
-                    return TerraformFields(game, player, action, ((TerraformToColorAction)action).EndOfRound, false).Count > 0;
+                    return HasTerraformFieldOncePaid(game, player, action);
                 case ActionType.RiverwalkerPlaceHouse:
                     return AllRiverwalkerPlaceHouseActions(game, player).Count > 0;
                 case ActionType.PlaceHouseFreely:
@@ -693,9 +692,8 @@ namespace garvoVo.Logic.TXM.AI
             switch (inner.Type)
             {
                 case ActionType.Terraform:
-                    return HasTerraformTarget(game, player, (TerraformAction)inner);
                 case ActionType.TerraformToColor:
-                    return TerraformFields(game, player, inner, ((TerraformToColorAction)inner).EndOfRound, false).Count > 0;
+                    return HasTerraformFieldOncePaid(game, player, inner);
                 case ActionType.PlaceBridge:
                     return AllPlaceBridgeActions(game, player).Count > 0;
                 case ActionType.AddPlacementSpecialAbility:
@@ -1015,22 +1013,51 @@ namespace garvoVo.Logic.TXM.AI
                 }
             }
             AddFields(player.OpenFieldsInRange);
-            if ((player.Faction == FactionType.Dwarves || player.Faction == FactionType.Fakirs) && !endOfRound && player.TeleportCost != null
-                && PreconditionController.CheckRessourceAndPowerCosts(game, player, player.TeleportCost, true))
+            if ((player.Faction == FactionType.Dwarves || player.Faction == FactionType.Fakirs) && !endOfRound && player.TeleportCost != null)
             {
                 // CompleteTerraformAction pays the teleport before the colour is chosen
-                int[] stock = (int[])player.Ressources.Clone();
-                ActionController.ExecutePayment(player.TeleportCost, game, player, new TXMDummyMessageManager());
-                try
+                OncePaid(game, player, player.TeleportCost, () =>
                 {
                     AddFields(player.FieldsInTeleportRange);
-                }
-                finally
-                {
-                    Array.Copy(stock, player.Ressources, stock.Length);
-                }
+                    return true;
+                });
             }
             return preferHome && homeFields.Count > 0 ? homeFields : fields;
+        }
+
+        /// <summary>
+        /// A terraform or terraform-to-colour action has a start field once CheckAndExecuteAction has paid its PaymentDict.
+        /// </summary>
+        private static bool HasTerraformFieldOncePaid(Game game, Player player, TXMActionBase action)
+        {
+            return OncePaid(game, player, action.PaymentDict, () => action.Type == ActionType.Terraform
+                ? HasTerraformTarget(game, player, (TerraformAction)action)
+                : TerraformFields(game, player, action, ((TerraformToColorAction)action).EndOfRound, false).Count > 0);
+        }
+
+        /// <summary>
+        /// Looks on the stock that is left once the payment is made (false if it can't be made), then puts the stock back.
+        /// </summary>
+        private static bool OncePaid(Game game, Player player, Dictionary<RessourceType, int> payment, Func<bool> look)
+        {
+            if (payment == null || payment.Count == 0)
+            {
+                return look();
+            }
+            if (!PreconditionController.CheckRessourceAndPowerCosts(game, player, payment, true))
+            {
+                return false;
+            }
+            int[] stock = (int[])player.Ressources.Clone();
+            ActionController.ExecutePayment(payment, game, player, new TXMDummyMessageManager());
+            try
+            {
+                return look();
+            }
+            finally
+            {
+                Array.Copy(stock, player.Ressources, stock.Length);
+            }
         }
 
         /// <summary>

@@ -129,12 +129,17 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Contains(game.Players.Values, p => p.Faction == FactionType.Acolytes);
         }
 
-        [Fact]
-        public void UctAiPlaysTheRiverwalkersWithoutGainingPriestsBeyondTheirSupply()
+        /// <summary>
+        /// Every seat is played by the server AI: the Riverwalkers gain no priest beyond their supply (seed 7), and a
+        /// spade power action is offered only when a field can still take its spades once the power is paid (seed 2).
+        /// </summary>
+        [Theory]
+        [InlineData(7, new[] { FactionType.Riverwalkers, FactionType.Witches, FactionType.Mermaids })]
+        [InlineData(2, new[] { FactionType.Fakirs, FactionType.Witches, FactionType.Darklings, FactionType.Engineers })]
+        public void UctAiPlaysEverySeatOfAFireAndIceGameToItsEnd(int seed, FactionType[] factions)
         {
-            var d = new SignalDriver(TestGame.Create(new GameLogicController(), "LoonLakes", 3, seed: 7, fireAndIce: true, selectionMode: FactionSelectionMode.Linear));
-            d.ChooseFactions(FactionType.Riverwalkers, FactionType.Witches, FactionType.Mermaids);
-            Assert.Equal(FieldColor.Fields, d.Game.ColorToColorless);
+            var d = new SignalDriver(TestGame.Create(new GameLogicController(), "LoonLakes", factions.Length, seed: seed, fireAndIce: true, selectionMode: FactionSelectionMode.Linear));
+            d.ChooseFactions(factions);
             var ai = new TXMUctAI(false, d.Game, 3, false, 0, FactionType.None);
             d.Mm.AI = ai;
             d.Game.Players.Values.ToList().ForEach(p => p.IsAI = true);
@@ -142,7 +147,7 @@ namespace garvoVo.Logic.TXM.Tests
             AiGames.Play(d.Game, d.Gl, d.Mm, mm => d.Gl.RunServerAI(d.Game, mm, ai));
 
             AiGames.AssertScored(d.Game);
-            Assert.True(d.Seat(0).Ressources[(int)RessourceType.PriestsLeft] >= 0);
+            Assert.All(d.Game.Players.Values, p => Assert.True(p.Ressources[(int)RessourceType.PriestsLeft] >= 0));
         }
 
         /// <summary>
