@@ -134,12 +134,13 @@ namespace garvoVo.Logic.TXM.Tests
         /// spade power action is offered only when a field can still take its spades once the power is paid (seed 2).
         /// </summary>
         [Theory]
-        [InlineData(7, new[] { FactionType.Riverwalkers, FactionType.Witches, FactionType.Mermaids })]
-        [InlineData(2, new[] { FactionType.Fakirs, FactionType.Witches, FactionType.Darklings, FactionType.Engineers })]
-        public void UctAiPlaysEverySeatOfAFireAndIceGameToItsEnd(int seed, FactionType[] factions)
+        [InlineData(7, FieldColor.Fields, new[] { FactionType.Riverwalkers, FactionType.Witches, FactionType.Mermaids })]
+        [InlineData(2, FieldColor.None, new[] { FactionType.Fakirs, FactionType.Witches, FactionType.Darklings, FactionType.Engineers })]
+        public void UctAiPlaysEverySeatOfAFireAndIceGameToItsEnd(int seed, FieldColor colorToColorless, FactionType[] factions)
         {
             var d = new SignalDriver(TestGame.Create(new GameLogicController(), "LoonLakes", factions.Length, seed: seed, fireAndIce: true, selectionMode: FactionSelectionMode.Linear));
             d.ChooseFactions(factions);
+            Assert.Equal(colorToColorless, d.Game.ColorToColorless);
             var ai = new TXMUctAI(false, d.Game, 3, false, 0, FactionType.None);
             d.Mm.AI = ai;
             d.Game.Players.Values.ToList().ForEach(p => p.IsAI = true);
