@@ -145,5 +145,23 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal(5, MapController.GetLargestCombinedFields(game.Map, player));
             Assert.Equal(2, MapController.GetSettlements(game.Map, player));
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ACopiedMapFindsItsOwnFieldsById(bool valueCopy)
+        {
+            var gl = new GameLogicController();
+            var map = TestGame.Create(gl).Map;
+            map.FieldsAsList[5].Owner = Guid.NewGuid();
+            var copy = valueCopy ? TestGame.Create(gl).Map : new TXMMap(map);
+            if (valueCopy)
+            {
+                map.ValueCopy(copy);
+            }
+
+            Assert.All(copy.FieldsAsList, f => Assert.Same(f, copy.Fields[f.Id]));
+            Assert.Equal(map.FieldsAsList[5].Owner, copy.Fields[5].Owner);
+        }
     }
 }

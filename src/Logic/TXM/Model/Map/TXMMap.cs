@@ -22,9 +22,11 @@ namespace garvoVo.Logic.TXM.Model.Map
         public TXMMap(TXMMap map)
         {
             FieldsAsList = new List<MapField>();
+            Fields = new Dictionary<int, MapField>();
             foreach (var item in map.FieldsAsList)
             {
                 FieldsAsList.Add(new MapField(item));
+                Fields[item.Id] = FieldsAsList[FieldsAsList.Count - 1];
             }
 
             FieldIdsByColor = new Dictionary<FieldColor, List<int>>();
@@ -45,10 +47,12 @@ namespace garvoVo.Logic.TXM.Model.Map
         public void ValueCopy(TXMMap map)
         {
             map.FieldsAsList = new List<MapField>();
+            map.Fields = new Dictionary<int, MapField>();
             for (int i = 0; i < this.FieldsAsList.Count; i++)
             {
                 map.FieldsAsList.Add(new MapField());
                 this.FieldsAsList[i].ValueCopy(map.FieldsAsList[i]);
+                map.Fields[map.FieldsAsList[i].Id] = map.FieldsAsList[i];
             }
 
             foreach (var item in this.FieldIdsByColor)
