@@ -23,6 +23,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
             {
                 TargetField = source.TargetField,
                 AlreadyAccepted = source.AlreadyAccepted,
+                UID = source.UID,
             };
         }
     }

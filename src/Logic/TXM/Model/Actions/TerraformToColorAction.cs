@@ -30,10 +30,14 @@ namespace garvoVo.Logic.TXM.Model.Actions
             if (ta.AdditionalUnownedCost != null)
             {
                 ns.AdditionalUnownedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
-                ns.AdditionalOwnedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
 
                 foreach (var kvp in ta.AdditionalUnownedCost)
                     ns.AdditionalUnownedCost[kvp.Key] = kvp.Value;
+            }
+
+            if (ta.AdditionalOwnedCost != null)
+            {
+                ns.AdditionalOwnedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
 
                 foreach (var kvp in ta.AdditionalOwnedCost)
                     ns.AdditionalOwnedCost[kvp.Key] = kvp.Value;

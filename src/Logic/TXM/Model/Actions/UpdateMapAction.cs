@@ -14,8 +14,10 @@ namespace garvoVo.Logic.TXM.Model.Actions
 
         public static TXMActionBase Copy (TXMActionBase action)
         {
+            UpdateMapAction source = (UpdateMapAction)action;
             return new UpdateMapAction
             {
+                CheckChangedPlayer = source.CheckChangedPlayer,
             };
         }
     }

@@ -18,7 +18,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ea = (EarnScoreAction)action;
 
-            var ns = new EarnScoreAction() { Amount = ea.Amount };
+            var ns = new EarnScoreAction() { Amount = ea.Amount, IncomeSource = ea.IncomeSource };
 
             return ns;
         }
