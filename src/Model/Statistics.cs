@@ -71,7 +71,7 @@ namespace garvoVo.Logic.TXM.Model
 
             return new Statistics
             {
-                CurrentELOScore = secondStats.HighestELOScore,
+                CurrentELOScore = secondStats.CurrentELOScore,
                 HighestELOScore = firstStats.HighestELOScore > secondStats.HighestELOScore
                     ? firstStats.HighestELOScore
                     : secondStats.HighestELOScore,

@@ -29,6 +29,7 @@ namespace garvoVo.Logic.TXM.Model
 
             BoatBonus = scroll.BoatBonus;
             CurrentOwner = new Guid(scroll.CurrentOwner.ToString());
+            PreviousOwner = scroll.PreviousOwner;
             BonusCoins = scroll.BonusCoins;
             Id = scroll.Id;
             Type = scroll.Type;
@@ -93,6 +94,7 @@ namespace garvoVo.Logic.TXM.Model
 
             scroll.BoatBonus = BoatBonus;
             scroll.CurrentOwner = new Guid(CurrentOwner.ToString());
+            scroll.PreviousOwner = PreviousOwner;
             scroll.BonusCoins = BonusCoins;
             scroll.Id = Id;
             scroll.Type = Type;

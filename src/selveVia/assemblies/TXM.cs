@@ -362,6 +362,10 @@ namespace garvoVo.Logic.TXM.Model
 
             player.RejectPowerFromShapeshifters = RejectPowerFromShapeshifters;
             player.RejectPowerFromCultist = RejectPowerFromCultist;
+            player.RejectFire10 = RejectFire10;
+            player.RejectAir10 = RejectAir10;
+            player.RejectEarth10 = RejectEarth10;
+            player.RejectWater10 = RejectWater10;
 
             player.ScoreSacrificeForPower = ScoreSacrificeForPower;
         }
@@ -475,6 +479,10 @@ namespace garvoVo.Logic.TXM.Model
 
             RejectPowerFromShapeshifters = value.RejectPowerFromShapeshifters;
             RejectPowerFromCultist = value.RejectPowerFromCultist;
+            RejectFire10 = value.RejectFire10;
+            RejectAir10 = value.RejectAir10;
+            RejectEarth10 = value.RejectEarth10;
+            RejectWater10 = value.RejectWater10;
 
             ScoreSacrificeForPower = value.ScoreSacrificeForPower;
         }

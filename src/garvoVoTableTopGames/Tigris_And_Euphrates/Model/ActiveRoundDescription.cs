@@ -54,6 +54,7 @@ namespace garvoVo.Logic.TXM.Model
         public ActiveRoundDescription(ActiveRoundDescription gameRoundDescription)
         {
             AlreadyGettingMana = gameRoundDescription.AlreadyGettingMana;
+            SomeoneCouldGetMana = gameRoundDescription.SomeoneCouldGetMana;
             SelectedInteger = gameRoundDescription.SelectedInteger;
             CurrentPlayerID = gameRoundDescription.CurrentPlayerID;
             if (gameRoundDescription.ActionToComplete != null) ActionToComplete = TXMActionBase.CopyAction(gameRoundDescription.ActionToComplete);
@@ -75,6 +76,8 @@ namespace garvoVo.Logic.TXM.Model
             }
 
             CanAffordShovel = gameRoundDescription.CanAffordShovel;
+            ShovelUsed = gameRoundDescription.ShovelUsed;
+            DontEnd = gameRoundDescription.DontEnd;
             IsTeleporting = gameRoundDescription.IsTeleporting;
             WaitingForEndTurn = gameRoundDescription.WaitingForEndTurn;
             MermaidCityAction = gameRoundDescription.MermaidCityAction;
@@ -108,6 +111,7 @@ namespace garvoVo.Logic.TXM.Model
             roundDescription.CurrentPlayerID = CurrentPlayerID;
             if (ActionToComplete != null)
                 roundDescription.ActionToComplete = TXMActionBase.CopyAction(ActionToComplete);
+            else roundDescription.ActionToComplete = null;
             if (roundDescription.EnqueuedActions == null)
             {
                 roundDescription.EnqueuedActions = new List<TXMActionBase>();
@@ -136,6 +140,7 @@ namespace garvoVo.Logic.TXM.Model
                 roundDescription.AdditionalActionCostAsArray[i] = AdditionalActionCostAsArray[i];
             }
             roundDescription.CanAffordShovel = CanAffordShovel;
+            roundDescription.ShovelUsed = ShovelUsed;
             roundDescription.DontEnd = DontEnd;
             roundDescription.IsTeleporting = IsTeleporting;
             roundDescription.WaitingForEndTurn = WaitingForEndTurn;

@@ -425,6 +425,7 @@ namespace garvoVo.Logic.TXM.Model
             ColorToVolcano = game.ColorToVolcano;
             ColorToColorless = game.ColorToColorless;
             FirstColorToColorless = game.FirstColorToColorless;
+            SetCurrentPlayer(game.GetCurrentPlayer());
             if (game.AwaitingInputFromPlayers != null)
             {
                 AwaitingInputFromPlayers = new List<Guid>(game.AwaitingInputFromPlayers);
@@ -433,7 +434,6 @@ namespace garvoVo.Logic.TXM.Model
             {
                 AwaitingInputFromPlayers = new List<Guid>();
             }
-            SetCurrentPlayer(game.GetCurrentPlayer());
             CurrentPlayerIndex = game.CurrentPlayerIndex;
             DoubleActionCounter = game.DoubleActionCounter;
 
@@ -473,7 +473,7 @@ namespace garvoVo.Logic.TXM.Model
             Id = Guid.NewGuid(); //init new
             KeepPassOrder = game.KeepPassOrder;
             Map = new TXMMap(game.Map);
-            NetworkGameInfos = game.NetworkGameInfos;
+            if (NetworkGameInfos == null) NetworkGameInfos = game.NetworkGameInfos;
             NextObjectIndex = game.NextObjectIndex;
             PassOrder = new List<Guid>(game.PassOrder);
             PlacePriestAction = game.PlacePriestAction;
