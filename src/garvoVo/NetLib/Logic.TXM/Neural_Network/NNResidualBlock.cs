@@ -314,16 +314,16 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 Parallel.For(0, numHexes, (int outHex) =>
                 {
                     for (int outChan = 0; outChan < numChannels; ++outChan) {
-                        sumOfOutputChanErrors[outChan] += outputError[outHex][outChan];
+                        lock (sumOfOutputChanErrors) sumOfOutputChanErrors[outChan] += outputError[outHex][outChan];
 
                         for (int filter = 0; filter < FILTER_SIZE; filter++) {
                             int midHex = outToInMapping[outHex][filter];
                             if (midHex > -1)
                                 for (int midChan = 0; midChan < numChannels; ++midChan) {
                                     if (middleGridByChannel[midHex][midChan] > NNWeight.EPSILON) {
-                                        middleError[midHex][midChan] += outputError[outHex][outChan] * weightsToOutput[filter][midChan][outChan].value;
+                                        lock (middleError[midHex]) middleError[midHex][midChan] += outputError[outHex][outChan] * weightsToOutput[filter][midChan][outChan].value;
                                     }
-                                    weightsToOutput[filter][midChan][outChan].updateError(lRate, outputError[outHex][outChan], middleGridByChannel[midHex][midChan], "");
+                                    lock (weightsToOutput[filter][midChan][outChan]) weightsToOutput[filter][midChan][outChan].updateError(lRate, outputError[outHex][outChan], middleGridByChannel[midHex][midChan], "");
                                 }
                         }
                     }
@@ -353,15 +353,15 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 Parallel.For(0, numHexes, (int midHex) =>
                 {
                     for (int midChan = 0; midChan < numChannels; ++midChan) {
-                        sumOfMiddleChanErrors[midChan] += middleError[midHex][midChan];
+                        lock (sumOfMiddleChanErrors) sumOfMiddleChanErrors[midChan] += middleError[midHex][midChan];
                         for (int filter = 0; filter < FILTER_SIZE; filter++) {
                             int inHex = outToInMapping[midHex][filter];
                             if (inHex > -1)
                                 for (int inChan = 0; inChan < numChannels; ++inChan) {
                                     if (inputGridByChannel[inHex][inChan] > NNWeight.EPSILON) {
-                                        inputError[inHex][inChan] += middleError[midHex][midChan] * weightsToMiddle[filter][inChan][midChan].value;
+                                        lock (inputError[inHex]) inputError[inHex][inChan] += middleError[midHex][midChan] * weightsToMiddle[filter][inChan][midChan].value;
                                     }
-                                    weightsToMiddle[filter][inChan][midChan].updateError(lRate, middleError[midHex][midChan], inputGridByChannel[inHex][inChan], "");
+                                    lock (weightsToMiddle[filter][inChan][midChan]) weightsToMiddle[filter][inChan][midChan].updateError(lRate, middleError[midHex][midChan], inputGridByChannel[inHex][inChan], "");
                                 }
                         }
                     }
