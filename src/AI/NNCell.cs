@@ -86,9 +86,9 @@ namespace garvoVo.Logic.TXM.AI
         case SQUASHING.FLAT_TANH:
           {
             if (dev > 0)
-              dev = 1 / ((1 + dev) * (1 + dev));
+              dev = (1 - dev) * (1 - dev);
             else
-              dev = 1 / ((1 - dev) * (1 - dev));
+              dev = (1 + dev) * (1 + dev);
             if (dev < 0.05) return 0.05f;
             return dev;
           }

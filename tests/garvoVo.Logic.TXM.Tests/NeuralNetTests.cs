@@ -54,6 +54,22 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void FlatTanhNeuronPassesBackTheSlopeAtItsOutput()
+        {
+            var squashing = new[] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.FLAT_TANH, NNNeuron.SQUASHING.LINEAR };
+            var net = new NeuralNet(true, 1, new[] { 2, 2, 1 }, new[] { 0.01f, 0.01f }, squashing, "", new CoreClrRandom(5), false);
+            net.weights[0][0][1].value = 0f;
+            net.weights[0][1][1].value = 1f;
+            net.weights[1][1][0].value = 0.5f;
+
+            float[] outputError = net.train(new[] { 1f }, new[] { 1f });
+
+            // a sum of 1 gives 1 / (1 + 1) = 0.5, where the slope 1 / (1 + 1)^2 is (1 - 0.5)^2
+            Assert.Equal(0.5f, net.hidden[0][1].output);
+            Assert.Equal(outputError[0] * 0.5f * 0.25f, net.hidden[0][1].error, 6);
+        }
+
+        [Fact]
         public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
         {
             var net = new AlphaNet(true, 1, 2, 1, new[] { 4 }, 0.01f, "", new CoreClrRandom(3), false, true);
