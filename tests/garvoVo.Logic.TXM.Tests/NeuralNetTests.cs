@@ -70,6 +70,20 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void ParallelNetWithOneOutputRunsAsTheSerialOne()
+        {
+            var squashing = new[] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.LIN_RECT, NNNeuron.SQUASHING.LINEAR };
+            var nets = new[] { false, true }.Select(parallel =>
+                new NeuralNet(true, 1, new[] { 3, 4, 1 }, new[] { 0.01f, 0.01f }, squashing, "", new CoreClrRandom(5), parallel)).ToArray();
+            foreach (var net in nets)
+            {
+                net.setInputs(new[] { 0.5f, 1f });
+                net.refreshAll();
+            }
+            Assert.Equal(nets[0].outputs[0].output, nets[1].outputs[0].output);
+        }
+
+        [Fact]
         public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
         {
             var net = new AlphaNet(true, 1, 2, 1, new[] { 4 }, 0.01f, "", new CoreClrRandom(3), false, true);

@@ -105,7 +105,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
             refreshLayer(outputs);
         }
         void refreshLayer(NNCell[] layer) {
-            if (makeParallel && layer[1].inputWeights.Length > 100) {
+            if (makeParallel && layer[0].inputWeights.Length > 100) {
                 
                 MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
                 Parallel.For(0, layer.Length, (int n) =>
@@ -299,9 +299,13 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         public float[] softmaxOutputs(bool[] legal, float temp) {
             float totalSum = 0;
             float[] policy = new float[outputs.Length];
+            float maxOutput = float.MinValue;
+            for (int i = 0; i < outputs.Length; i++) {
+                if (legal[i]) maxOutput = Math.Max(maxOutput, outputs[i].output);
+            }
             for (int i = 0; i < outputs.Length; i++) {
                 if (legal[i]) {
-                    policy[i] = (float)Math.Exp(outputs[i].output / temp);
+                    policy[i] = (float)Math.Exp((outputs[i].output - maxOutput) / temp);
                 }
                 totalSum += policy[i];
             }
