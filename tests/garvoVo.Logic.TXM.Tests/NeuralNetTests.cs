@@ -83,6 +83,23 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal(nets[0].outputs[0].output, nets[1].outputs[0].output);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HexConvLayerAddsTheWeightsOfItsOtherInputs(bool parallel)
+        {
+            var layer = new NNHexConvLayer(true, new[] { 13, 9, 1 }, 1, 2, false, 0.01f, new CoreClrRandom(4), parallel);
+            layer.otherWeights[0][0].value = 0.5f;
+            layer.otherWeights[0][1].value = 0.25f;
+            var inputs = new float[117 + 2];
+            inputs[117] = 1f;
+
+            layer.setInputs(inputs);
+            layer.refreshLayer();
+
+            Assert.All(layer.outputGridByChannel, hex => Assert.Equal(layer.biasWeights[0].value + 0.5f, hex[0]));
+        }
+
         [Fact]
         public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
         {

@@ -195,6 +195,11 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                             {
                                 // temp holds the weighted sum for this hex and output channel
                                 float temp = biasWeights[outChan].value;
+                                for (int o = 0; o < otherInputs.Length; o++)
+                                {
+                                    if (otherInputs[o])
+                                        temp += otherWeights[outChan][o].value;
+                                }
 
                                 for (int hexToIn = 0; hexToIn < FILTER_SIZE; hexToIn++)
                                 {
@@ -251,6 +256,11 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         {
                             // temp holds the weighted sum for this hex and output channel
                             float temp = biasWeights[outChan].value;
+                            for (int o = 0; o < otherInputs.Length; o++)
+                            {
+                                if (otherInputs[o])
+                                    temp += otherWeights[outChan][o].value;
+                            }
 
                             for (int hexToIn = 0; hexToIn < FILTER_SIZE; hexToIn++)
                             {
