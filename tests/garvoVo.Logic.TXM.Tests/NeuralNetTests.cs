@@ -3,6 +3,7 @@ using garvoVo.Logic.TXM.AI;
 using garvoVo.Logic.TXM.AI.Neural_Network;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -100,8 +101,10 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.All(layer.outputGridByChannel, hex => Assert.Equal(layer.biasWeights[0].value + 0.5f, hex[0]));
         }
 
-        [Fact]
-        public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void AlphaNetLearnsAndLoadsTheWeightsItSaved(string culture)
         {
             var net = new AlphaNet(true, 1, 2, 1, new[] { 4 }, 0.01f, "", new CoreClrRandom(3), false, true);
             var input = new float[TXMAlphaAI.NUM_4P_INPUTS];
@@ -124,8 +127,10 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.True(last[0] > first[0], "training does not raise the chosen move's probability");
 
             string path = TempFile();
+            CultureInfo current = CultureInfo.CurrentCulture;
             try
             {
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
                 net.saveWeights(path);
                 var loaded = new AlphaNet(false, 1, 2, 1, new[] { 4 }, 0.01f, path, new CoreClrRandom(99), false, true);
                 net.runNet(input);
@@ -135,6 +140,7 @@ namespace garvoVo.Logic.TXM.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = current;
                 File.Delete(path);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Linq;
 using garvoVo.BaseLogic.Concurrent;
@@ -565,14 +566,14 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         }
                         for (int c5 = 0; c5 < nNConvLayer.filterChannels; c5++)
                         {
-                            sb.Append($"{nNConvLayer.weights[c3][c4][c5].value},");
+                            sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.weights[c3][c4][c5].value},");
                         }
                         sb.Remove(sb.Length - 1, 1);
                         sb.AppendLine();
                     }
                 for (int c5 = 0; c5 < nNConvLayer.filterChannels; c5++)
                 {
-                    sb.Append($"{nNConvLayer.biasWeights[c5].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.biasWeights[c5].value},");
                 }
                 sb.Remove(sb.Length - 1, 1);
                 sb.AppendLine();
@@ -585,7 +586,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         if (c3 < 213 * 5 && ((c3 % 213) == (2 * 87) || (c3 % 213) == (3 * 67))) continue;
                         if (c3 >= 852 && c3 < 1069) continue;
 
-                        sb.Append($"{nNConvLayer.otherWeights[c4][c3].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.otherWeights[c4][c3].value},");
                     }
                     sb.Remove(sb.Length - 1, 1);
                     sb.AppendLine();
@@ -599,7 +600,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     {
                         for(int c5 = 0; c5 < block.numChannels;c5++)
                         {
-                            sb.Append($"{block.weightsToMiddle[c3][c4][c5].value},{block.weightsToOutput[c3][c4][c5].value},");
+                            sb.Append(CultureInfo.InvariantCulture, $"{block.weightsToMiddle[c3][c4][c5].value},{block.weightsToOutput[c3][c4][c5].value},");
                         }
                         sb.Remove(sb.Length - 1, 1);
                         sb.AppendLine();
@@ -607,7 +608,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 for (int c5 = 0; c5 < block.numChannels; c5++)
                 {
-                    sb.Append($"{block.biasWeightsToMiddle[c5].value},{block.biasWeightsToOutput[c5].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{block.biasWeightsToMiddle[c5].value},{block.biasWeightsToOutput[c5].value},");
                 }
                 sb.Remove(sb.Length - 1, 1);
                 sb.AppendLine();
@@ -626,7 +627,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     {
                         if (c == scoreNet.hidden.Length && c4 == 3)
                             continue;
-                        sb.Append($"{scoreNet.weights[c][c3][c4].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{scoreNet.weights[c][c3][c4].value},");
                     }
                     sb.Remove(sb.Length - 1, 1);
                     sb.AppendLine();
@@ -640,7 +641,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 {
                     for (int outChan = 0; outChan < filterLayers.Last().filterChannels; outChan++)
                     {
-                        sb.Append($"{gridToMoveWeights[movei][hexLoc][outChan].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{gridToMoveWeights[movei][hexLoc][outChan].value},");
                     }
                     sb.Remove(sb.Length - 1, 1);
                     sb.AppendLine();
@@ -648,7 +649,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 for (int c3 = 0; c3 < scoreNet.hidden.Last().Count(); c3++)
                 {
-                    sb.Append($"{hiddenToMoveWeights[movei][c3].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{hiddenToMoveWeights[movei][c3].value},");
                 }
                 sb.Remove(sb.Length - 1, 1);
                 sb.AppendLine();
@@ -681,7 +682,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     {
                         for (int c5 = 0; c5 < nNConvLayer.filterChannels; c5++)
                         {
-                            sb.Append($"{nNConvLayer.weights[c3][c4][c5].value},");
+                            sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.weights[c3][c4][c5].value},");
                         }
                         sb.Remove(sb.Length - 1, 1);
                         sb.AppendLine();
@@ -689,7 +690,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 for (int c5 = 0; c5 < nNConvLayer.filterChannels; c5++)
                 {
-                    sb.Append($"{nNConvLayer.biasWeights[c5].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.biasWeights[c5].value},");
                 }
                 sb.Remove(sb.Length-1, 1);
                 sb.AppendLine();
@@ -698,7 +699,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 {
                     for(int c3 = 0; c3 < numOtherInputs;c3++)
                     {
-                        sb.Append($"{nNConvLayer.otherWeights[c4][c3].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{nNConvLayer.otherWeights[c4][c3].value},");
                     }
                     sb.Remove(sb.Length-1, 1);
                     sb.AppendLine();
@@ -712,7 +713,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     {
                         for (int c5 = 0; c5 < block.numChannels; c5++)
                         {
-                            sb.Append($"{block.weightsToMiddle[c3][c4][c5].value},{block.weightsToOutput[c3][c4][c5].value},");
+                            sb.Append(CultureInfo.InvariantCulture, $"{block.weightsToMiddle[c3][c4][c5].value},{block.weightsToOutput[c3][c4][c5].value},");
                         }
                         sb.Remove(sb.Length - 1, 1);
                         sb.AppendLine();
@@ -720,7 +721,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 for (int c5 = 0; c5 < block.numChannels; c5++)
                 {
-                    sb.Append($"{block.biasWeightsToMiddle[c5].value},{block.biasWeightsToOutput[c5].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{block.biasWeightsToMiddle[c5].value},{block.biasWeightsToOutput[c5].value},");
                 }
                 sb.Remove(sb.Length - 1, 1);
                 sb.AppendLine();
@@ -733,7 +734,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 {
                     for (int c4 = 0; c4 < scoreNet.weights[c][c3].Length; c4++)
                     {
-                        sb.Append($"{scoreNet.weights[c][c3][c4].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{scoreNet.weights[c][c3][c4].value},");
                     }
                     sb.Remove(sb.Length - 1, 1);
                     sb.AppendLine();
@@ -747,7 +748,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 {
                     for(int outChan = 0; outChan < filterLayers.Last().filterChannels; outChan++)
                     {
-                        sb.Append($"{gridToMoveWeights[movei][hexLoc][outChan].value},");
+                        sb.Append(CultureInfo.InvariantCulture, $"{gridToMoveWeights[movei][hexLoc][outChan].value},");
                     }
                     sb.Remove(sb.Length - 1, 1);
                     sb.AppendLine();
@@ -755,7 +756,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 for (int c3 = 0; c3 < scoreNet.hidden.Last().Count(); c3++)
                 {
-                    sb.Append($"{hiddenToMoveWeights[movei][c3].value},");
+                    sb.Append(CultureInfo.InvariantCulture, $"{hiddenToMoveWeights[movei][c3].value},");
                 }
                 sb.Remove(sb.Length-1, 1);
                 sb.AppendLine();
@@ -776,7 +777,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 foreach (string s in subWeights)
                 {
-                    allWeights.Add(float.Parse(s));
+                    allWeights.Add(float.Parse(s, CultureInfo.InvariantCulture));
                 }
             }
 
@@ -901,7 +902,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
                 foreach (string s in subWeights)
                 {
-                    allWeights.Add(float.Parse(s));
+                    allWeights.Add(float.Parse(s, CultureInfo.InvariantCulture));
                 }
             }
 
