@@ -3,6 +3,7 @@ using garvoVo.Logic.TXM.AI;
 using garvoVo.Logic.TXM.AI.Neural_Network;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -54,7 +55,56 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
-        public void AlphaNetLearnsAndLoadsTheWeightsItSaved()
+        public void FlatTanhNeuronPassesBackTheSlopeAtItsOutput()
+        {
+            var squashing = new[] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.FLAT_TANH, NNNeuron.SQUASHING.LINEAR };
+            var net = new NeuralNet(true, 1, new[] { 2, 2, 1 }, new[] { 0.01f, 0.01f }, squashing, "", new CoreClrRandom(5), false);
+            net.weights[0][0][1].value = 0f;
+            net.weights[0][1][1].value = 1f;
+            net.weights[1][1][0].value = 0.5f;
+
+            float[] outputError = net.train(new[] { 1f }, new[] { 1f });
+
+            // a sum of 1 gives 1 / (1 + 1) = 0.5, where the slope 1 / (1 + 1)^2 is (1 - 0.5)^2
+            Assert.Equal(0.5f, net.hidden[0][1].output);
+            Assert.Equal(outputError[0] * 0.5f * 0.25f, net.hidden[0][1].error, 6);
+        }
+
+        [Fact]
+        public void ParallelNetWithOneOutputRunsAsTheSerialOne()
+        {
+            var squashing = new[] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.LIN_RECT, NNNeuron.SQUASHING.LINEAR };
+            var nets = new[] { false, true }.Select(parallel =>
+                new NeuralNet(true, 1, new[] { 3, 4, 1 }, new[] { 0.01f, 0.01f }, squashing, "", new CoreClrRandom(5), parallel)).ToArray();
+            foreach (var net in nets)
+            {
+                net.setInputs(new[] { 0.5f, 1f });
+                net.refreshAll();
+            }
+            Assert.Equal(nets[0].outputs[0].output, nets[1].outputs[0].output);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void HexConvLayerAddsTheWeightsOfItsOtherInputs(bool parallel)
+        {
+            var layer = new NNHexConvLayer(true, new[] { 13, 9, 1 }, 1, 2, false, 0.01f, new CoreClrRandom(4), parallel);
+            layer.otherWeights[0][0].value = 0.5f;
+            layer.otherWeights[0][1].value = 0.25f;
+            var inputs = new float[117 + 2];
+            inputs[117] = 1f;
+
+            layer.setInputs(inputs);
+            layer.refreshLayer();
+
+            Assert.All(layer.outputGridByChannel, hex => Assert.Equal(layer.biasWeights[0].value + 0.5f, hex[0]));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void AlphaNetLearnsAndLoadsTheWeightsItSaved(string culture)
         {
             var net = new AlphaNet(true, 1, 2, 1, new[] { 4 }, 0.01f, "", new CoreClrRandom(3), false, true);
             var input = new float[TXMAlphaAI.NUM_4P_INPUTS];
@@ -77,8 +127,10 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.True(last[0] > first[0], "training does not raise the chosen move's probability");
 
             string path = TempFile();
+            CultureInfo current = CultureInfo.CurrentCulture;
             try
             {
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
                 net.saveWeights(path);
                 var loaded = new AlphaNet(false, 1, 2, 1, new[] { 4 }, 0.01f, path, new CoreClrRandom(99), false, true);
                 net.runNet(input);
@@ -88,6 +140,7 @@ namespace garvoVo.Logic.TXM.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = current;
                 File.Delete(path);
             }
         }
