@@ -153,7 +153,7 @@ namespace garvoVo.Logic.TXM.Tests
 
         /// <summary>
         /// On the server manager TXMRandomAI would take two turns after an exchange (the manager hands the turn back to
-        /// the AI, and the AI calls itself again), so it runs on its own AIMessageManager.
+        /// the AI, and the AI calls itself again), so it runs on its own AIMessageManager. At the end it is told so.
         /// </summary>
         [Fact]
         public void RandomAiPlaysAGameToItsEndOnItsOwnManager()
@@ -170,6 +170,7 @@ namespace garvoVo.Logic.TXM.Tests
             }
 
             AiGames.AssertScored(game);
+            ai.GameEnded();
         }
 
         /// <summary>Seeds 23 and 10 bring a seat spades it pays with workers, and the Darklings spades they pay with priests.</summary>

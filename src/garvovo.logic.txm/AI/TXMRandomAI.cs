@@ -487,9 +487,7 @@ namespace garvoVo.Logic.TXM.AI
 
         public void GameEnded()
         {
-            //only uneeded messages left in queue
-            if (evaluatingMoves)
-                this.PlayerTurn(null, null, null);
+            //only uneeded messages left in queue, there is no turn left to answer
         }
 
         public void ChooseFaction(Game game, Player player, ITXMMessageManager messageManager)
