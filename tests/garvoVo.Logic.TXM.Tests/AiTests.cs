@@ -218,6 +218,24 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void AlphaAiChoosesWhereTheDwarvesTunnelTo()
+        {
+            ForgetLastGame();
+            var d = new SignalDriver(TestGame.Create(new GameLogicController(), "FireIce1", 4, selectionMode: FactionSelectionMode.Linear));
+            d.ChooseFactions(FactionType.Dwarves, FactionType.Witches, FactionType.Mermaids, FactionType.Halflings);
+            d.FinishSetup();
+            Player dwarves = d.CurrentPlayer;
+            Assert.Equal(FactionType.Dwarves, dwarves.Faction);
+            dwarves.IsAI = true;
+            d.Mm.AI = new TXMAlphaAI(false, d.Game, 2, false, 0, FactionType.None, new TXMAlphaAI.NetworkConfig { hiddenLayerSize = 20 });
+            int fields = dwarves.OwnedFields.Count;
+
+            ActionController.CheckAndExecuteAction(new TeleportAction(), d.Game, dwarves, d.Mm);
+
+            Assert.Equal(fields + 1, dwarves.OwnedFields.Count);
+        }
+
+        [Fact]
         public void AlphaAiWithAConvolutionalNetLoadsItsWeightsAndPlaysAFourPlayerGame()
         {
             ForgetLastGame();

@@ -552,6 +552,9 @@ namespace garvoVo.Logic.TXM.AI {
 							goto case GameState.Teleport;
 						}
 						case GameState.Teleport: {
+							if (state == GameState.Teleport) {
+								ints = BaseAiLogic.AllTeleportActions(game, player);
+							}
 							if (ints.Count == 0) {
 								throw new Exception("I don't see any legal moves for me to play!");
 							}
@@ -732,6 +735,9 @@ namespace garvoVo.Logic.TXM.AI {
 							goto case GameState.Teleport;
 						}
 						case GameState.Teleport: {
+							if (state == GameState.Teleport) {
+								ints = BaseAiLogic.AllTeleportActions(game, player);
+							}
 							if (ints.Count == 0) {
 								throw new Exception("I don't see any legal moves for me to play!");
 							}
