@@ -235,6 +235,31 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal(fields + 1, dwarves.OwnedFields.Count);
         }
 
+        /// <summary>A training run notes the legal house fields of a flipped board as the flipped fields' moves.</summary>
+        [Fact]
+        public void AlphaAiInTrainingNotesFlippedFieldsAsFieldMoves()
+        {
+            ForgetLastGame();
+            TXMAlphaAI.historicLegalList.Clear();
+            TXMAlphaAI.trainNet = true;
+            try
+            {
+                var d = new SignalDriver(TestGame.Create(new GameLogicController(), seats: 4, selectionMode: FactionSelectionMode.Linear));
+                d.ChooseFactions(FactionType.Dwarves, FactionType.Witches, FactionType.Mermaids, FactionType.Halflings);
+                d.CurrentPlayer.IsAI = true;
+                var ai = new TXMAlphaAI(false, d.Game, 2, false, 0, FactionType.None, new TXMAlphaAI.NetworkConfig { hiddenLayerSize = 20 });
+
+                ai.PlaceHouseFreely(d.Game, d.CurrentPlayer, d.Mm);
+
+                Assert.All(TXMAlphaAI.historicLegalList.Single(), move => Assert.InRange(move, 7, 6 + TXMAlphaAI.NUM_HEXES));
+            }
+            finally
+            {
+                TXMAlphaAI.trainNet = false;
+                TXMAlphaAI.historicLegalList.Clear();
+            }
+        }
+
         [Fact]
         public void AlphaAiWithAConvolutionalNetLoadsItsWeightsAndPlaysAFourPlayerGame()
         {

@@ -263,12 +263,15 @@ namespace garvoVo.Logic.TXM.AI {
 							temp.Add(m);
 						}
 					}
-					if (pick >= 7 && pick < (7 + NUM_HEXES) && (flipX || flipY)) {
+					if (flipX || flipY) {
 						for (int i = 0; i < temp.Count; i++) {
+							if (temp[i] < 7 || temp[i] >= (7 + NUM_HEXES)) {
+								continue;
+							}
 							int k = temp[i] - 7;
 							int newX = flipX ? 12 - (k % 13) : (k % 13);
 							int newY = flipY ? 8 - (k / 13) : (k / 13);
-							temp[i] = newX + (13 * newY);
+							temp[i] = 7 + newX + (13 * newY);
 						}
 					}
 					historicLegalList.Add(temp);
@@ -992,7 +995,7 @@ namespace garvoVo.Logic.TXM.AI {
 					int k = m - 7;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = newX + (13 * newY);
+					k2 = 7 + newX + (13 * newY);
 				}
 				if (useConv) {
 					if (alphaConvNet.moveOutputs[k2] > maxProb) {
@@ -1011,7 +1014,7 @@ namespace garvoVo.Logic.TXM.AI {
 					int k = k2 - 7;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = newX + (13 * newY);
+					k2 = 7 + newX + (13 * newY);
 				}
 				if (useConv) {
 					probabilities[p] = (float)Math.Exp(alphaConvNet.moveOutputs[k2] - maxProb);
