@@ -422,7 +422,7 @@ namespace garvoVo.Logic.TXM.AI
             lrrtn[i++] = player.Ressources[(int)RessourceType.PassRank1] - 1;
             lrrtn[i++] = 0.28571f * (player.Ressources[(int)RessourceType.Stronghold] - 3.5f);
             lrrtn[i++] = 0.66667f * (player.CurrentBoat - 1.5f);
-            if (player.ShovelWorkerCost > 0) lrrtn[i++] = 2 - player.ShovelWorkerCost;
+            lrrtn[i++] = player.ShovelWorkerCost > 0 ? 2 - player.ShovelWorkerCost : 0;
             int totalCult = player.Ressources[7] + player.Ressources[8] + player.Ressources[9];
             lrrtn[i++] = 0.25f * (Math.Min(8, totalCult) - 4);
 

@@ -474,6 +474,7 @@ namespace garvoVo.Logic.TXM.AI
                 messageManager.RequestCompleteChooseRessource(RessourceType.CultWater, player.Id);
                 return;
             }
+            messageManager.RequestCompleteChooseRessource(RessourceType.CultAir, player.Id);
         }
 
         public void ChooseNewPlacementSpecialAbility(Game game, Player player, ITXMMessageManager messageManager)

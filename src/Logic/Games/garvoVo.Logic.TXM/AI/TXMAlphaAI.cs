@@ -67,7 +67,7 @@ namespace garvoVo.Logic.TXM.AI {
 		public static AlphaNet alphaConvNet;
 
 		private bool useTime;
-		private static float secondsThinkingTime;
+		private float secondsThinkingTime;
 		private TimeSpan thinkingTime;
 		private DateTime endTime;
 		private DateTime startTime;
@@ -174,7 +174,7 @@ namespace garvoVo.Logic.TXM.AI {
 
 		public void ResetAfterException() {
 			startNewSearch = true;
-			tree.saveOneBranch(-1);
+			tree?.saveOneBranch(-1);
 			tree = null;
 			alreadyScored = false;
 			currNode = null;
@@ -1417,7 +1417,9 @@ namespace garvoVo.Logic.TXM.AI {
 
 			// game dependent stuff
 			int rStart = NUM_HEXES * INPUTS_PER_FIELD + MAX_PLAYERS * INPUTS_PER_PLAYER;
-			inputs[rStart + PlayerCount2 + numPlayers - 2] = 1;
+			if (MAX_PLAYERS != 4) {
+				inputs[rStart + PlayerCount2 + numPlayers - 2] = 1;
+			}
 			inputs[rStart + RoundIndex0 + Math.Max(0, game.RoundIndex)] = 1;
 			for (int i = 0; i < 6; i++) {
 				int rI = Math.Max(0, game.RoundIndex) + i;
