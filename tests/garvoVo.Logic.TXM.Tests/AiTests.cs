@@ -153,7 +153,7 @@ namespace garvoVo.Logic.TXM.Tests
 
         /// <summary>
         /// On the server manager TXMRandomAI would take two turns after an exchange (the manager hands the turn back to
-        /// the AI, and the AI calls itself again), so it runs on its own AIMessageManager.
+        /// the AI, and the AI calls itself again), so it runs on its own AIMessageManager. At the end it is told so.
         /// </summary>
         [Fact]
         public void RandomAiPlaysAGameToItsEndOnItsOwnManager()
@@ -170,6 +170,7 @@ namespace garvoVo.Logic.TXM.Tests
             }
 
             AiGames.AssertScored(game);
+            ai.GameEnded();
         }
 
         /// <summary>Seeds 23 and 10 bring a seat spades it pays with workers, and the Darklings spades they pay with priests.</summary>
@@ -214,6 +215,49 @@ namespace garvoVo.Logic.TXM.Tests
             AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
 
             AiGames.AssertScored(game);
+        }
+
+        [Fact]
+        public void AlphaAiChoosesWhereTheDwarvesTunnelTo()
+        {
+            ForgetLastGame();
+            var d = new SignalDriver(TestGame.Create(new GameLogicController(), "FireIce1", 4, selectionMode: FactionSelectionMode.Linear));
+            d.ChooseFactions(FactionType.Dwarves, FactionType.Witches, FactionType.Mermaids, FactionType.Halflings);
+            d.FinishSetup();
+            Player dwarves = d.CurrentPlayer;
+            Assert.Equal(FactionType.Dwarves, dwarves.Faction);
+            dwarves.IsAI = true;
+            d.Mm.AI = new TXMAlphaAI(false, d.Game, 2, false, 0, FactionType.None, new TXMAlphaAI.NetworkConfig { hiddenLayerSize = 20 });
+            int fields = dwarves.OwnedFields.Count;
+
+            ActionController.CheckAndExecuteAction(new TeleportAction(), d.Game, dwarves, d.Mm);
+
+            Assert.Equal(fields + 1, dwarves.OwnedFields.Count);
+        }
+
+        /// <summary>A training run notes the legal house fields of a flipped board as the flipped fields' moves.</summary>
+        [Fact]
+        public void AlphaAiInTrainingNotesFlippedFieldsAsFieldMoves()
+        {
+            ForgetLastGame();
+            TXMAlphaAI.historicLegalList.Clear();
+            TXMAlphaAI.trainNet = true;
+            try
+            {
+                var d = new SignalDriver(TestGame.Create(new GameLogicController(), seats: 4, selectionMode: FactionSelectionMode.Linear));
+                d.ChooseFactions(FactionType.Dwarves, FactionType.Witches, FactionType.Mermaids, FactionType.Halflings);
+                d.CurrentPlayer.IsAI = true;
+                var ai = new TXMAlphaAI(false, d.Game, 2, false, 0, FactionType.None, new TXMAlphaAI.NetworkConfig { hiddenLayerSize = 20 });
+
+                ai.PlaceHouseFreely(d.Game, d.CurrentPlayer, d.Mm);
+
+                Assert.All(TXMAlphaAI.historicLegalList.Single(), move => Assert.InRange(move, 7, 6 + TXMAlphaAI.NUM_HEXES));
+            }
+            finally
+            {
+                TXMAlphaAI.trainNet = false;
+                TXMAlphaAI.historicLegalList.Clear();
+            }
         }
 
         [Fact]

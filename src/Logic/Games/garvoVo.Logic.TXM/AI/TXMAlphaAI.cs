@@ -67,7 +67,7 @@ namespace garvoVo.Logic.TXM.AI {
 		public static AlphaNet alphaConvNet;
 
 		private bool useTime;
-		private static float secondsThinkingTime;
+		private float secondsThinkingTime;
 		private TimeSpan thinkingTime;
 		private DateTime endTime;
 		private DateTime startTime;
@@ -174,7 +174,7 @@ namespace garvoVo.Logic.TXM.AI {
 
 		public void ResetAfterException() {
 			startNewSearch = true;
-			tree.saveOneBranch(-1);
+			tree?.saveOneBranch(-1);
 			tree = null;
 			alreadyScored = false;
 			currNode = null;
@@ -263,12 +263,15 @@ namespace garvoVo.Logic.TXM.AI {
 							temp.Add(m);
 						}
 					}
-					if (pick >= 7 && pick < (7 + NUM_HEXES) && (flipX || flipY)) {
+					if (flipX || flipY) {
 						for (int i = 0; i < temp.Count; i++) {
+							if (temp[i] < 7 || temp[i] >= (7 + NUM_HEXES)) {
+								continue;
+							}
 							int k = temp[i] - 7;
 							int newX = flipX ? 12 - (k % 13) : (k % 13);
 							int newY = flipY ? 8 - (k / 13) : (k / 13);
-							temp[i] = newX + (13 * newY);
+							temp[i] = 7 + newX + (13 * newY);
 						}
 					}
 					historicLegalList.Add(temp);
@@ -552,6 +555,9 @@ namespace garvoVo.Logic.TXM.AI {
 							goto case GameState.Teleport;
 						}
 						case GameState.Teleport: {
+							if (state == GameState.Teleport) {
+								ints = BaseAiLogic.AllTeleportActions(game, player);
+							}
 							if (ints.Count == 0) {
 								throw new Exception("I don't see any legal moves for me to play!");
 							}
@@ -732,6 +738,9 @@ namespace garvoVo.Logic.TXM.AI {
 							goto case GameState.Teleport;
 						}
 						case GameState.Teleport: {
+							if (state == GameState.Teleport) {
+								ints = BaseAiLogic.AllTeleportActions(game, player);
+							}
 							if (ints.Count == 0) {
 								throw new Exception("I don't see any legal moves for me to play!");
 							}
@@ -986,7 +995,7 @@ namespace garvoVo.Logic.TXM.AI {
 					int k = m - 7;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = newX + (13 * newY);
+					k2 = 7 + newX + (13 * newY);
 				}
 				if (useConv) {
 					if (alphaConvNet.moveOutputs[k2] > maxProb) {
@@ -1005,7 +1014,7 @@ namespace garvoVo.Logic.TXM.AI {
 					int k = k2 - 7;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = newX + (13 * newY);
+					k2 = 7 + newX + (13 * newY);
 				}
 				if (useConv) {
 					probabilities[p] = (float)Math.Exp(alphaConvNet.moveOutputs[k2] - maxProb);
@@ -1408,7 +1417,9 @@ namespace garvoVo.Logic.TXM.AI {
 
 			// game dependent stuff
 			int rStart = NUM_HEXES * INPUTS_PER_FIELD + MAX_PLAYERS * INPUTS_PER_PLAYER;
-			inputs[rStart + PlayerCount2 + numPlayers - 2] = 1;
+			if (MAX_PLAYERS != 4) {
+				inputs[rStart + PlayerCount2 + numPlayers - 2] = 1;
+			}
 			inputs[rStart + RoundIndex0 + Math.Max(0, game.RoundIndex)] = 1;
 			for (int i = 0; i < 6; i++) {
 				int rI = Math.Max(0, game.RoundIndex) + i;
