@@ -116,6 +116,7 @@ namespace garvoVo.Logic.TXM.AI
 
         public void PlayerTurn(Game game, Player player, ITXMMessageManager messageManager)
         {
+            if (game == null) return; //game ended, no turn left to answer
             ITXMMessageManager mgr = messageManager;
 
             List<TXMActionBase> list = BaseAiLogic.AllPlayerTurnActions(game, player, false, false, false, new int[2]);
@@ -487,7 +488,9 @@ namespace garvoVo.Logic.TXM.AI
 
         public void GameEnded()
         {
-            //only uneeded messages left in queue, there is no turn left to answer
+            //only uneeded messages left in queue
+            if (evaluatingMoves)
+                this.PlayerTurn(null, null, null);
         }
 
         public void ChooseFaction(Game game, Player player, ITXMMessageManager messageManager)
