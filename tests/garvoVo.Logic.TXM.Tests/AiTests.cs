@@ -7,6 +7,7 @@ using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Map;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -186,6 +187,62 @@ namespace garvoVo.Logic.TXM.Tests
             AiGames.PlayOnServer(game, gl, ai, mm => AiGames.RunLikeServer(game, mm, ai));
 
             AiGames.AssertScored(game);
+        }
+    }
+
+    public class UctTreeTests
+    {
+        /// <summary>
+        /// The AI kept its tree from its last decision, but the root's sons are another decision's moves (a faction's),
+        /// and the seat is left one miracle, one turn action (it has no resources), the power action for coins it takes
+        /// unsearched (no coins after the first round), or one trading house to upgrade: it drops the tree and answers.
+        /// </summary>
+        [Theory]
+        [InlineData("miracle")]
+        [InlineData("action")]
+        [InlineData("coins")]
+        [InlineData("upgrade")]
+        public void UctAiDropsAKeptTreeWithoutTheMoveItMakesUnsearched(string choice)
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Mermaids);
+            if (choice == "coins")
+            {
+                d.PassRound();
+            }
+            var ai = new TXMUctAI(false, d.Game, 1, false, 0, FactionType.None);
+            var tree = new UctTree(ai.exploreC, ai.raveK, ai.useRave, d.Game);
+            tree.root.createFactionTypeList(new List<FactionType> { FactionType.Witches }, new List<int> { MasterAction.MasterChooseFaction(FactionType.Witches) });
+            tree.root.legalReturnType = UctNode.MoveReturnType.FACTION;
+            tree.root.sons.Add(new UctNode(tree.root));
+            FieldInfo kept = typeof(TXMUctAI).GetField("tree", BindingFlags.NonPublic | BindingFlags.Instance);
+            kept.SetValue(ai, tree);
+            Player player = d.CurrentPlayer;
+            d.ForgetSent();
+
+            switch (choice)
+            {
+                case "miracle":
+                    d.Game.AllMiracles.Where(m => m.Key != 11).ToList().ForEach(m => m.Value.UsageAmount = 0);
+                    ai.ChoseMiracle(d.Game, player, d.Mm);
+                    break;
+                case "action":
+                    new[] { RessourceType.Coin, RessourceType.Worker, RessourceType.Priest, RessourceType.ManaPool1, RessourceType.ManaPool2, RessourceType.ManaPool3 }
+                        .ToList().ForEach(r => player.Ressources[(int)r] = 0);
+                    ai.PlayerTurn(d.Game, player, d.Mm);
+                    break;
+                case "coins":
+                    player.Ressources[(int)RessourceType.Coin] = 0;
+                    player.Ressources[(int)RessourceType.ManaPool3] = 7;
+                    ai.PlayerTurn(d.Game, player, d.Mm);
+                    break;
+                case "upgrade":
+                    d.Game.Map.FieldsAsList.First(f => f.Owner == player.Id).Building = BuildingType.Tradehouse;
+                    ai.ChoseBuildingToUpgrade(BuildingType.Tradehouse, BuildingType.Temple, d.Game, player, d.Mm);
+                    break;
+            }
+
+            Assert.Null(kept.GetValue(ai));
+            Assert.NotEmpty(d.Sent);
         }
     }
 

@@ -44,7 +44,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)//Save this one branch of the tree
                     {
                         int saveAction = MasterAction.MasterChooseFaction(faction);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
+                        if (tree.root.whichSonHadMasterMove(saveAction) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
                                     tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(saveAction);
@@ -72,7 +72,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)//Save this one branch of the tree
                     {
                         int saveAction = MasterAction.MasterChooseFaction(faction);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
+                        if (tree.root.whichSonHadMasterMove(saveAction) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
                                     tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(saveAction);
@@ -300,7 +300,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)//Save this one branch of the tree
                     {
                         int saveAction = MasterAction.MasterTeleport(game, allTeleportActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
+                        if (tree.root.whichSonHadMasterMove(saveAction) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
                                     tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(saveAction);
@@ -528,7 +528,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)//Save this one branch of the tree
                     {
                         int saveAction = MasterAction.MasterMermaidCityConnection(game, allMermaidCityConnectionActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
+                        if (tree.root.whichSonHadMasterMove(saveAction) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
                                     tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(saveAction);
@@ -757,7 +757,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)//Save this one branch of the tree
                     {
                         int saveAction = MasterAction.MasterPayChosenCult(allPayChosenCultActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
+                        if (tree.root.whichSonHadMasterMove(saveAction) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(saveAction)].toPlay ==
                                     tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(saveAction);

@@ -148,7 +148,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         Int32 masterMove = MasterAction.MasterChooseVulcanColor(allChooseVulcanColorActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
+                        if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
                         {
                             tree.saveOneBranch(masterMove);
                             currNode = tree.root;
@@ -390,7 +390,7 @@ namespace garvoVo.Logic.TXM.AI
                     {
 
                         Int32 masterMove = MasterAction.MasterPlaceHouseFreely(gameCopy,allPlaceHouseFreelyActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
+                        if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
                         {
                             tree.saveOneBranch(masterMove);
                             currNode = tree.root;
@@ -634,7 +634,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         Int32 masterMove = MasterAction.MasterExchangeScroll(game, allExchangeScrollActions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
+                        if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])//so long as the player is not a simulation player
                         {
                             tree.saveOneBranch(masterMove);
                             currNode = tree.root;

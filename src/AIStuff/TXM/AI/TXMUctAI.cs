@@ -40,7 +40,7 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						int masterMove = MasterAction.MasterEarnChosenCult(list[0]);
 
-						if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+						if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
 						{
 							tree.saveOneBranch(masterMove);
 							currNode = tree.root;
@@ -277,7 +277,7 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						int masterMove = MasterAction.MasterChooseNewPlacementSpecialAbility(list[0]);
 
-						if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+						if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
 						{
 							tree.saveOneBranch(masterMove);
 							currNode = tree.root;
@@ -509,7 +509,7 @@ namespace garvoVo.Logic.TXM.AI
 						colorPick = tree.pickFrequentChildColorMove();
 						int masterMove = MasterAction.MasterChooseNewHomeColor(list[0]);
 
-						if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+						if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
 						{
 							tree.saveOneBranch(MasterAction.MasterChooseNewHomeColor(colorPick));
 							currNode = tree.root;
@@ -743,7 +743,7 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						int masterMove = MasterAction.MasterChoseCityBonus(list[0]);
 
-						if (tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+						if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
 						{
 							tree.saveOneBranch(masterMove);
 							currNode = tree.root;

@@ -41,7 +41,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                         {
                             int onlyMove = MasterAction.MasterPlaceBridge(actions[0].Key, actions[0].Value, bridgeIndexDict);
-                            if (tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                            if (tree.root.whichSonHadMasterMove(onlyMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                             {
                                 tree.saveOneBranch(MasterAction.MasterPlaceBridge(actions[0].Key, actions[0].Value, bridgeIndexDict));
                                 currNode = tree.root;
@@ -247,7 +247,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         int onlyMove = MasterAction.MasterChooseTerraformField(game, actions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(onlyMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(onlyMove);
                             currNode = tree.root;
@@ -449,7 +449,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         int onlyMove = MasterAction.MasterChooseTerraformColor(actions[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(onlyMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(onlyMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(onlyMove);
                             currNode = tree.root;

@@ -44,7 +44,7 @@ namespace garvoVo.Logic.TXM.AI
                         int masterCostsOfChoosing = MasterAction.MasterChoseMiracle(costsOfChoosing[0]);
                         
                         // just remembers the subtree we decided on
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(masterCostsOfChoosing)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(masterCostsOfChoosing) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterCostsOfChoosing)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(masterCostsOfChoosing);
                             currNode = tree.root;
@@ -352,7 +352,7 @@ namespace garvoVo.Logic.TXM.AI
                         int play = MasterAction.MasterPlayerTurn(gameOriginal, player, (validInitialActions[0]));
 
                         // just remembers the subtree we decided on
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(play) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(play);
                             currNode = tree.root;
@@ -374,7 +374,7 @@ namespace garvoVo.Logic.TXM.AI
                         int play = MasterAction.MasterPlayerTurn(gameOriginal, player, maybeOverride);
                         
                         // just remembers the subtree we decided on
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(play) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(play);
                             currNode = tree.root;
@@ -631,7 +631,7 @@ namespace garvoVo.Logic.TXM.AI
                         int play = MasterAction.MasterChoseBuildingToUpgrade(game, costsOfChoosing[0]);
                         
                         // just remembers the subtree we decided on
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(play) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(play)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(play);
                             currNode = tree.root;

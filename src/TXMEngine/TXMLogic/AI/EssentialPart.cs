@@ -46,7 +46,7 @@ namespace garvoVo.Logic.TXM.AI
                         if (tree != null)
                         {
                             int chosenMaster = MasterAction.MasterOptional(locaString, locaValue, gameOriginal, player, true);
-                            if (tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                            if (tree.root.whichSonHadMasterMove(chosenMaster) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                             {
                                 tree.saveOneBranch(chosenMaster);
                                 currNode = tree.root;
@@ -322,7 +322,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         int chosenMaster = MasterAction.MasterPlacePriestForCult(allPlacePriestForCult[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(chosenMaster) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(chosenMaster);
                             currNode = tree.root;
@@ -582,7 +582,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         int chosenMaster = MasterAction.MasterSpendPriestForCult(allSpendPriestForCult[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(chosenMaster) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(chosenMaster)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(chosenMaster);
                             currNode = tree.root;
