@@ -118,6 +118,7 @@ namespace garvoVo.Logic.TXM.AI
             sons[index].deleteAllSons();
             sons.RemoveAt(index);
             masterActionList.RemoveAt(index);
+            if (usePriorProb) priorProbabilities.RemoveAt(index);
             switch (legalReturnType)
             {
                 case MoveReturnType.ACTION:

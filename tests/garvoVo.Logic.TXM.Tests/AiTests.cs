@@ -244,6 +244,21 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Null(kept.GetValue(ai));
             Assert.NotEmpty(d.Sent);
         }
+
+        /// <summary>With its priors' best move taken out, a node picks the move of the next best prior.</summary>
+        [Fact]
+        public void DeletingASonDeletesItsPriorProbability()
+        {
+            var node = new UctNode(null) { legalReturnType = UctNode.MoveReturnType.INT, timesVisited = 1 };
+            node.createIntList(new List<int> { 0, 1, 2 }, new List<int> { 0, 1, 2 });
+            node.addPriorProbabilities(new[] { .6f, .1f, .3f });
+            bool created = false;
+            Assert.Equal(0, node.highestUctSon(1, ref created, 0, null, false).intFromFather);
+
+            node.deleteSonWithMove(0);
+
+            Assert.Equal(2, node.highestUctSon(1, ref created, 0, null, false).intFromFather);
+        }
     }
 
     /// <summary>
