@@ -70,19 +70,21 @@ namespace garvoVo.Logic.TXM.AI
             {
                 return pickFrequentChildMasterMove();
             }
-            int total = 0;
+            int maxVisits = root.sons.Max(child => child.timesVisited);
+            double total = 0;
             foreach (UctNode child in root.sons)
             {
-                total += child.timesVisited;
+                total += Math.Pow((double)child.timesVisited / maxVisits, 1 / temperature);
             }
-            int randomNum = rand.Next(total);
+            double randomNum = rand.NextDouble() * total;
             foreach (UctNode child in root.sons)
             {
-                if (randomNum < child.timesVisited)
+                double weight = Math.Pow((double)child.timesVisited / maxVisits, 1 / temperature);
+                if (randomNum < weight)
                 {
                     return child.masterActionFromFather;
                 }
-                randomNum -= child.timesVisited;
+                randomNum -= weight;
             }
             throw new Exception("Can't find best move");
         }
