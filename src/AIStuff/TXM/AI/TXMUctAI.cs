@@ -506,7 +506,7 @@ namespace garvoVo.Logic.TXM.AI
 				{
 					if (tree != null)
 					{
-						colorPick = tree.pickFrequentChildColorMove();
+						colorPick = list[0];
 						int masterMove = MasterAction.MasterChooseNewHomeColor(list[0]);
 
 						if (tree.root.whichSonHadMasterMove(masterMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(masterMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
