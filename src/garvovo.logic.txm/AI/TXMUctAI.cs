@@ -27,7 +27,7 @@ namespace garvoVo.Logic.TXM.AI
         bool useNN;
         public bool trainNet;
         bool useTime;
-        static double secondsThinkingTime;
+        double secondsThinkingTime;
         TimeSpan thinkingTime;
         DateTime endTime;
         DateTime startTime;
