@@ -47,7 +47,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (tree != null)
                     {
                         int theMove = MasterAction.MasterRiverwalkerPlaceHouse(game, legalMoves[0]);
-                        if (tree.root.sons[tree.root.whichSonHadMasterMove(theMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
+                        if (tree.root.whichSonHadMasterMove(theMove) != -1 && tree.root.sons[tree.root.whichSonHadMasterMove(theMove)].toPlay == tree.originalPlayerIndex[evaluationPlayer])
                         {
                             tree.saveOneBranch(theMove);
                             currNode = tree.root;
