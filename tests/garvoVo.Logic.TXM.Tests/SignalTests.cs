@@ -546,6 +546,20 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void IceMaidensWithTheirStrongholdScoreThreePerTempleAtTheEndOfARound()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.IceMaidens, FactionType.Witches);
+            var iceMaidens = d.Seat(0);
+            Give(iceMaidens, (RessourceType.Castles, 1), (RessourceType.Temples, 2), (RessourceType.Tradehouses, 1));
+            d.Pass();
+            var score = iceMaidens.Score;
+
+            d.Pass();
+
+            Assert.Equal(score + 6, iceMaidens.Score);
+        }
+
+        [Fact]
         public void FinalScoringCountsCultsAreaResourcesAndTheFireAndIceScoring()
         {
             var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);

@@ -1494,7 +1494,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                 if (player.Faction == FactionType.IceMaidens && player.Ressources[(int)RessourceType.Castles] > 0)
                 {
-                    game.RoundDescription.EnqueuedActions.Add(new ScoreForRessourceAction() { RessourceType = RessourceType.Tradehouses, GainedScore = 3, RequiredAmout = 1 });
+                    game.RoundDescription.EnqueuedActions.Add(new ScoreForRessourceAction() { RessourceType = RessourceType.Temples, GainedScore = 3, RequiredAmout = 1 });
                 }
 
                 game.RoundDescription.EnqueuedActions.Add(game.Rounds[game.RoundIndex].EndRoundCleanUp);
