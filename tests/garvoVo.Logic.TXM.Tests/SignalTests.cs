@@ -559,6 +559,50 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal(score + 6, iceMaidens.Score);
         }
 
+        private static bool IsPlacement(TXMActionBase action) => action is OptionalAction optional && optional.Action is AddPlacementSpecialAbilityAction;
+
+        [Fact]
+        public void RiverwalkersMayTurnEachPriestOfTheirIncomeIntoAColour()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.Temples, 3));
+
+            d.PassRound();
+
+            Assert.True(IsPlacement(d.Game.RoundDescription.ActionToComplete));
+            Assert.Single(d.Game.RoundDescription.EnqueuedActions, IsPlacement);
+        }
+
+        [Fact]
+        public void RiverwalkersWithEveryColourEndTheirOwnTurnAfterAnIncomePriest()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.Temples, 1));
+            riverwalkers.SpecialAbilities.AddRange(Enumerable.Range(0, 6).Cast<SpecialAbility>());
+
+            d.PassRound();
+
+            Assert.Equal((riverwalkers.Id, true), (d.Current, d.Game.RoundDescription.WaitingForEndTurn));
+        }
+
+        [Fact]
+        public void RiverwalkersGetTheEndOfRoundPriestsBeyondTheColoursLeft()
+        {
+            // seed 8: the first round ends with a priest for every four steps on the Water cult
+            var d = SignalDriver.InActionPhase(8, FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.CultWater, 8));
+            riverwalkers.SpecialAbilities.AddRange(Enumerable.Range(0, 5).Cast<SpecialAbility>());
+            d.Pass();
+
+            d.Pass();
+
+            Assert.True(IsPlacement(d.Game.RoundDescription.ActionToComplete));
+            Assert.Equal((1, 0), (Has(riverwalkers, RessourceType.Priest), Has(riverwalkers, RessourceType.PriestsLeft)));
+        }
+
         [Fact]
         public void FinalScoringCountsCultsAreaResourcesAndTheFireAndIceScoring()
         {

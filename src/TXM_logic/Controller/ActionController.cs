@@ -204,8 +204,11 @@ namespace garvoVo.Logic.TXM.Controller
                         });
                         dictEarned[RessourceType.Priest]--;
                     }
+                    dictEarned[RessourceType.Priest] = Math.Min(dictEarned[RessourceType.Priest], activeplayer.Ressources[18]);
+                    activeplayer.Ressources[18] -= dictEarned[RessourceType.Priest];
+                    activeplayer.Ressources[(int)RessourceType.Priest] += dictEarned[RessourceType.Priest];
                     int lastOptionalIdx = placeIndex;
-                    if (game.RoundDescription.EnqueuedActions.Count != lastOptionalIdx)
+                    if (game.RoundDescription.EnqueuedActions.Count != lastOptionalIdx && game.RoundDescription.EnqueuedActions[lastOptionalIdx].Type == ActionType.Optional)
                     {
                         for (int i = lastOptionalIdx; i < game.RoundDescription.EnqueuedActions.Count; i++)
                         {

@@ -39,7 +39,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         indexLastIncomeAction++;
 
-                        for (int i = 0; i < gainedRessources[RessourceType.Priest]; i++)
+                        for (int i = 0, earnedPriests = gainedRessources[RessourceType.Priest]; i < earnedPriests; i++)
                         {
                             if (i < priestSpecialAbilityLeft)
                             {
@@ -67,7 +67,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         int indexEarnFinished = indexLastIncomeAction;
                         // get to the end of the optional actions directly after the last income so the income order is correct
-                        if (game.RoundDescription.EnqueuedActions.Count != indexEarnFinished)
+                        if (game.RoundDescription.EnqueuedActions.Count != indexEarnFinished && game.RoundDescription.EnqueuedActions[indexEarnFinished].Type == ActionType.Optional)
                         {
                             for (int i = indexEarnFinished; i < game.RoundDescription.EnqueuedActions.Count; i++)
                             {
