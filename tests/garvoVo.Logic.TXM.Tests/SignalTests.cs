@@ -559,6 +559,23 @@ namespace garvoVo.Logic.TXM.Tests
             Assert.Equal(score + 6, iceMaidens.Score);
         }
 
+        [Fact]
+        public void CultIncomeFromSeveralSourcesIsAddedTogetherSoThatARejectedTenComesLast()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Halflings, FactionType.Witches);
+            var witches = d.Seat(1);
+            Give(witches, (RessourceType.CultFire, 9), (RessourceType.CultWater, 9), (RessourceType.Key, 1));
+            witches.RejectFire10 = true;
+            foreach (var cult in new[] { RessourceType.CultFire, RessourceType.CultWater })
+            {
+                witches.AdditionalIncomeActions.Add(new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int> { { cult, 1 } } });
+            }
+
+            d.PassRound();
+
+            Assert.Equal((9, 10, 0), (Has(witches, RessourceType.CultFire), Has(witches, RessourceType.CultWater), Has(witches, RessourceType.Key)));
+        }
+
         private static bool IsPlacement(TXMActionBase action) => action is OptionalAction optional && optional.Action is AddPlacementSpecialAbilityAction;
 
         [Fact]

@@ -194,71 +194,71 @@ namespace garvoVo.Logic.TXM.Controller
                         gainedRessources.Remove(RessourceType.CultWater);
                     }
                 }
-                else if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 40)
+            }
+            else if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 40)
+            {
+                #region add MergedResourceDict
+                foreach (var item in earnRessourceAction.MergedResourceDict)
                 {
-                    #region add MergedResourceDict
-                    foreach (var item in earnRessourceAction.MergedResourceDict)
+                    if (!gainedRessources.ContainsKey(item.Key))
                     {
-                        if (!gainedRessources.ContainsKey(item.Key))
-                        {
-                            gainedRessources[item.Key] = 0;
-                        }
-                        gainedRessources[item.Key] += item.Value;
+                        gainedRessources[item.Key] = 0;
                     }
-                    earnRessourceAction.MergedResourceDict.Clear();
+                    gainedRessources[item.Key] += item.Value;
+                }
+                earnRessourceAction.MergedResourceDict.Clear();
+                #endregion
+                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+                {
+                    #region removing income from the last action and adding it here
+                    for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
+                    {
+                        if (game.RoundDescription.EnqueuedActions[i].Type == ActionType.EarnRessource)
+                        {
+                            lastActionClone = (EarnRessourceAction)game.RoundDescription.EnqueuedActions[i];
+                            break;
+                        }
+                    }
+                    if (lastActionClone != null)
+                    {
+                        if (gainedRessources.ContainsKey(RessourceType.CultFire))
+                        {
+                            if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultFire))
+                            {
+                                lastActionClone.MergedResourceDict[RessourceType.CultFire] = 0;
+                            }
+                            lastActionClone.MergedResourceDict[RessourceType.CultFire] += gainedRessources[RessourceType.CultFire];
+                            gainedRessources.Remove(RessourceType.CultFire);
+                        }
+                        if (gainedRessources.ContainsKey(RessourceType.CultAir))
+                        {
+                            if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultAir))
+                            {
+                                lastActionClone.MergedResourceDict[RessourceType.CultAir] = 0;
+                            }
+                            lastActionClone.MergedResourceDict[RessourceType.CultAir] += gainedRessources[RessourceType.CultAir];
+                            gainedRessources.Remove(RessourceType.CultAir);
+                        }
+                        if (gainedRessources.ContainsKey(RessourceType.CultEarth))
+                        {
+                            if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultEarth))
+                            {
+                                lastActionClone.MergedResourceDict[RessourceType.CultEarth] = 0;
+                            }
+                            lastActionClone.MergedResourceDict[RessourceType.CultEarth] += gainedRessources[RessourceType.CultEarth];
+                            gainedRessources.Remove(RessourceType.CultEarth);
+                        }
+                        if (gainedRessources.ContainsKey(RessourceType.CultWater))
+                        {
+                            if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultWater))
+                            {
+                                lastActionClone.MergedResourceDict[RessourceType.CultWater] = 0;
+                            }
+                            lastActionClone.MergedResourceDict[RessourceType.CultWater] += gainedRessources[RessourceType.CultWater];
+                            gainedRessources.Remove(RessourceType.CultWater);
+                        }
+                    }
                     #endregion
-                    if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
-                    {
-                        #region removing income from the last action and adding it here
-                        for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
-                        {
-                            if (game.RoundDescription.EnqueuedActions[i].Type == ActionType.EarnRessource)
-                            {
-                                lastActionClone = (EarnRessourceAction)game.RoundDescription.EnqueuedActions[i];
-                                break;
-                            }
-                        }
-                        if (lastActionClone != null)
-                        {
-                            if (gainedRessources.ContainsKey(RessourceType.CultFire))
-                            {
-                                if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultFire))
-                                {
-                                    lastActionClone.MergedResourceDict[RessourceType.CultFire] = 0;
-                                }
-                                lastActionClone.MergedResourceDict[RessourceType.CultFire] += gainedRessources[RessourceType.CultFire];
-                                gainedRessources.Remove(RessourceType.CultFire);
-                            }
-                            if (gainedRessources.ContainsKey(RessourceType.CultAir))
-                            {
-                                if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultAir))
-                                {
-                                    lastActionClone.MergedResourceDict[RessourceType.CultAir] = 0;
-                                }
-                                lastActionClone.MergedResourceDict[RessourceType.CultAir] += gainedRessources[RessourceType.CultAir];
-                                gainedRessources.Remove(RessourceType.CultAir);
-                            }
-                            if (gainedRessources.ContainsKey(RessourceType.CultEarth))
-                            {
-                                if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultEarth))
-                                {
-                                    lastActionClone.MergedResourceDict[RessourceType.CultEarth] = 0;
-                                }
-                                lastActionClone.MergedResourceDict[RessourceType.CultEarth] += gainedRessources[RessourceType.CultEarth];
-                                gainedRessources.Remove(RessourceType.CultEarth);
-                            }
-                            if (gainedRessources.ContainsKey(RessourceType.CultWater))
-                            {
-                                if (!lastActionClone.MergedResourceDict.ContainsKey(RessourceType.CultWater))
-                                {
-                                    lastActionClone.MergedResourceDict[RessourceType.CultWater] = 0;
-                                }
-                                lastActionClone.MergedResourceDict[RessourceType.CultWater] += gainedRessources[RessourceType.CultWater];
-                                gainedRessources.Remove(RessourceType.CultWater);
-                            }
-                        }
-                        #endregion
-                    }
                 }
             }
 
