@@ -95,6 +95,15 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void OwnBuildingsAreNoForeignNeighboursOfAnOpenField()
+        {
+            var (game, player) = GameWithHouses(0);
+
+            Assert.False(MapController.AnyOpenFieldsWithNeighborsInRange(game, player));
+            Assert.True(MapController.AnyOpenFieldsWithoutNeighborsInRange(game, player));
+        }
+
+        [Fact]
         public void TerraformStepsGoRoundTheWheel()
         {
             var game = TestGame.Create(new GameLogicController());

@@ -132,12 +132,12 @@ namespace garvoVo.Logic.TXM.Model.Controllers
 
         public static bool AnyOpenFieldsWithNeighborsInRange(Game game, Player player)
         {
-            return GetOpenFields(game, player, false, ReachableFields(game.Map, player)).Any(id => GetForeignNeighbors(game, id, true).Count > 0);
+            return GetOpenFields(game, player, false, ReachableFields(game.Map, player)).Any(id => GetForeignNeighbors(game, id, true).Any(owner => owner != player.Id));
         }
 
         public static bool AnyOpenFieldsWithoutNeighborsInRange(Game game, Player player)
         {
-            return GetOpenFields(game, player, false, ReachableFields(game.Map, player)).Any(id => GetForeignNeighbors(game, id, true).Count == 0);
+            return GetOpenFields(game, player, false, ReachableFields(game.Map, player)).Any(id => GetForeignNeighbors(game, id, true).All(owner => owner == player.Id));
         }
 
         /// <summary>
