@@ -315,7 +315,7 @@ namespace garvoVo.Logic.TXM.Controller
             if (ToPayRessources.ContainsKey(RessourceType.Priest) && ToPayRessources[RessourceType.Priest] > activeplayer.Ressources[(int)RessourceType.Priest])
             {
                 int OldPriestAmount = activeplayer.Ressources[(int)RessourceType.Priest];
-                ToPayRessources[RessourceType.Coin] -= activeplayer.Ressources[(int)RessourceType.Priest];
+                ToPayRessources[RessourceType.Priest] -= activeplayer.Ressources[(int)RessourceType.Priest];
                 activeplayer.Ressources[(int)RessourceType.Priest] = 0;
                 activeplayer.Ressources[(int)RessourceType.OccupiedPriest] += OldPriestAmount;
                 int powerToPay = ToPayRessources[RessourceType.Priest] * 5;

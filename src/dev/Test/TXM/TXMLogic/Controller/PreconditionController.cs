@@ -612,7 +612,7 @@ namespace garvoVo.Logic.TXM.Controller
         {
             foreach (KeyValuePair<int, Miracle> claimable in game.AllMiracles)
             {
-                if (!activePlayer.ClaimedMiracles.Contains(claimable.Key) == (claimable.Value.UsageAmount > 0))
+                if (!activePlayer.ClaimedMiracles.Contains(claimable.Key) && claimable.Value.UsageAmount > 0)
                 {
                     return true;
                 }
