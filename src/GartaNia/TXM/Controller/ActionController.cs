@@ -228,6 +228,8 @@ namespace garvoVo.Logic.TXM.Controller
         private static void CompletePlaceHouseFreelyAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
         {
             var selectedField = game.Map.FieldsAsList[game.RoundDescription.SelectedInteger];
+            if (selectedField.Building != BuildingType.None)
+                throw new Exception($"Field is already occupied with: {selectedField.Building}");
 
             if(activeplayer.Homefield == FieldColor.Volcano)
             {
@@ -245,8 +247,6 @@ namespace garvoVo.Logic.TXM.Controller
             }
             PlayerController.CheckPlayerFieldColor(activeplayer, selectedField, game);
 
-            if (selectedField.Building != BuildingType.None)
-                throw new Exception($"Field is already occupied with: {selectedField.Building}");
             selectedField.Building = BuildingType.House;
             selectedField.Owner = activeplayer.Id;
             activeplayer.OwnedFields.Add(selectedField.Id);
@@ -336,9 +336,9 @@ namespace garvoVo.Logic.TXM.Controller
             else
             {
                 var fieldColor = game.RoundDescription.SelectedColor;
-                FactionFactory.AddFactionToPlayer(game, activeplayer, game.RoundDescription.SelectedFaction);
                 if (game.ReservedColors.Contains(fieldColor))
                     throw new Exception($"Can't give {fieldColor} to {game.RoundDescription.SelectedFaction} because someone else has it");
+                FactionFactory.AddFactionToPlayer(game, activeplayer, game.RoundDescription.SelectedFaction);
                 SetFactionColor(game, game.RoundDescription.SelectedFaction, fieldColor);
 
                 var index = game.PlayerGuidsSorted.IndexOf(activeplayer.Id);

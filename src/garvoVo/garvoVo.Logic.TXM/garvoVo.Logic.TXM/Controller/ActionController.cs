@@ -46,17 +46,17 @@ namespace garvoVo.Logic.TXM.Controller
                 if (activeplayer.Ressources[(int)RessourceType.Worker] < shovelWorkersNeeded)
                 {
                     shovelWorkersNeeded -= activeplayer.Ressources[(int)RessourceType.Worker];
-                    activeplayer.Ressources[(int)RessourceType.Worker] = 0;
                     int powerNeeded = shovelWorkersNeeded * 3;
                     if (activeplayer.Ressources[(int)RessourceType.Power3] + activeplayer.Ressources[(int)RessourceType.Power2] / 2 >= powerNeeded)
                     {
+                        activeplayer.Ressources[(int)RessourceType.Worker] = 0;
                         if (activeplayer.Ressources[(int)RessourceType.Power3] >= powerNeeded)
                         {
                             int payedWithAdvancedPower = powerNeeded;
                             activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                             activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
                             int[] payedArr = new int[20];
-                            payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
+                            payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                             payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                             messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                         }
@@ -69,7 +69,7 @@ namespace garvoVo.Logic.TXM.Controller
                             activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                             activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
                             int[] payedArr = new int[20];
-                            payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
+                            payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                             payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                             payedArr[(int)RessourceType.Power2] = burnedPower;
                             messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
@@ -77,6 +77,7 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                     else if (((activeplayer.Ressources[(int)RessourceType.Power3] + activeplayer.Ressources[(int)RessourceType.Power2] / 2) / 3 + activeplayer.Ressources[(int)RessourceType.Priest]) >= shovelWorkersNeeded)
                     {
+                        activeplayer.Ressources[(int)RessourceType.Worker] = 0;
                         int payedWithAdvancedPower = (activeplayer.Ressources[(int)RessourceType.Power3] + activeplayer.Ressources[(int)RessourceType.Power2] / 2) / 3;
                         int payedWithPriests = shovelWorkersNeeded - payedWithAdvancedPower;
                         int power3PayWorkerAmount = 0;
@@ -98,7 +99,7 @@ namespace garvoVo.Logic.TXM.Controller
                         activeplayer.Ressources[(int)RessourceType.Power2] -= power2PayWorkerAmount;
                         activeplayer.Ressources[(int)RessourceType.Power1] += power3PayWorkerAmount + powerNeeded;
                         int[] payedArr = new int[20];
-                        payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
+                        payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                         payedArr[(int)RessourceType.Power3] = power3PayWorkerAmount;
                         payedArr[(int)RessourceType.Power2] = power2PayWorkerAmount;
                         payedArr[(int)RessourceType.Priest] = payedWithPriests;
@@ -363,7 +364,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
                                     int[] payedArr = new int[20];
-                                    payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
+                                    payedArr[(int)RessourceType.Worker] = payedShovelsCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                                 }
@@ -377,7 +378,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
                                     int[] payedArr = new int[20];
-                                    payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
+                                    payedArr[(int)RessourceType.Worker] = payedShovelsCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     payedArr[(int)RessourceType.Power2] = burnedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
@@ -417,7 +418,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
                                     int[] payedArr = new int[20];
-                                    payedArr[(int)RessourceType.Priest] = payedShovelsCount;
+                                    payedArr[(int)RessourceType.Priest] = unpaidShovels - payedShovelsCount;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                                 }
@@ -432,7 +433,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
                                     int[] payedArr = new int[20];
-                                    payedArr[(int)RessourceType.Priest] = payedShovelsCount;
+                                    payedArr[(int)RessourceType.Priest] = unpaidShovels - payedShovelsCount;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     payedArr[(int)RessourceType.Power2] = burnedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
