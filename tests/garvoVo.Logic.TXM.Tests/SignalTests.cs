@@ -546,6 +546,81 @@ namespace garvoVo.Logic.TXM.Tests
         }
 
         [Fact]
+        public void IceMaidensWithTheirStrongholdScoreThreePerTempleAtTheEndOfARound()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.IceMaidens, FactionType.Witches);
+            var iceMaidens = d.Seat(0);
+            Give(iceMaidens, (RessourceType.Castles, 1), (RessourceType.Temples, 2), (RessourceType.Tradehouses, 1));
+            d.Pass();
+            var score = iceMaidens.Score;
+
+            d.Pass();
+
+            Assert.Equal(score + 6, iceMaidens.Score);
+        }
+
+        [Fact]
+        public void CultIncomeFromSeveralSourcesIsAddedTogetherSoThatARejectedTenComesLast()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Halflings, FactionType.Witches);
+            var witches = d.Seat(1);
+            Give(witches, (RessourceType.CultFire, 9), (RessourceType.CultWater, 9), (RessourceType.Key, 1));
+            witches.RejectFire10 = true;
+            foreach (var cult in new[] { RessourceType.CultFire, RessourceType.CultWater })
+            {
+                witches.AdditionalIncomeActions.Add(new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int> { { cult, 1 } } });
+            }
+
+            d.PassRound();
+
+            Assert.Equal((9, 10, 0), (Has(witches, RessourceType.CultFire), Has(witches, RessourceType.CultWater), Has(witches, RessourceType.Key)));
+        }
+
+        private static bool IsPlacement(TXMActionBase action) => action is OptionalAction optional && optional.Action is AddPlacementSpecialAbilityAction;
+
+        [Fact]
+        public void RiverwalkersMayTurnEachPriestOfTheirIncomeIntoAColour()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.Temples, 3));
+
+            d.PassRound();
+
+            Assert.True(IsPlacement(d.Game.RoundDescription.ActionToComplete));
+            Assert.Single(d.Game.RoundDescription.EnqueuedActions, IsPlacement);
+        }
+
+        [Fact]
+        public void RiverwalkersWithEveryColourEndTheirOwnTurnAfterAnIncomePriest()
+        {
+            var d = SignalDriver.InActionPhase(FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.Temples, 1));
+            riverwalkers.SpecialAbilities.AddRange(Enumerable.Range(0, 6).Cast<SpecialAbility>());
+
+            d.PassRound();
+
+            Assert.Equal((riverwalkers.Id, true), (d.Current, d.Game.RoundDescription.WaitingForEndTurn));
+        }
+
+        [Fact]
+        public void RiverwalkersGetTheEndOfRoundPriestsBeyondTheColoursLeft()
+        {
+            // seed 8: the first round ends with a priest for every four steps on the Water cult
+            var d = SignalDriver.InActionPhase(8, FactionType.Riverwalkers, FactionType.Witches);
+            var riverwalkers = d.Seat(0);
+            Give(riverwalkers, (RessourceType.CultWater, 8));
+            riverwalkers.SpecialAbilities.AddRange(Enumerable.Range(0, 5).Cast<SpecialAbility>());
+            d.Pass();
+
+            d.Pass();
+
+            Assert.True(IsPlacement(d.Game.RoundDescription.ActionToComplete));
+            Assert.Equal((1, 0), (Has(riverwalkers, RessourceType.Priest), Has(riverwalkers, RessourceType.PriestsLeft)));
+        }
+
+        [Fact]
         public void FinalScoringCountsCultsAreaResourcesAndTheFireAndIceScoring()
         {
             var d = SignalDriver.InActionPhase(FactionType.Witches, FactionType.Halflings);
