@@ -114,7 +114,7 @@ namespace garvoVo.Logic.TXM.Controller.FactionCreators
                     player.Stats.TimesPlayedRiverwalkers++;
                     if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
                     {
-                        player.Ressources[18] = 1;
+                        player.Ressources[(int)RessourceType.PriestsLeft] = 1;
                     }
                     break;
                 case FactionType.Shapeshifters:

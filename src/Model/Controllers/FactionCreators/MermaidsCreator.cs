@@ -18,11 +18,11 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[1] = 3;
-                player.Ressources[0] = 15;
-                player.Ressources[4] = 2;
-                player.Ressources[7] = 3;
-                player.Ressources[8] = 9;
+                player.Ressources[(int)RessourceType.Worker] = 3;
+                player.Ressources[(int)RessourceType.Coin] = 15;
+                player.Ressources[(int)RessourceType.Water] = 2;
+                player.Ressources[(int)RessourceType.ManaPool1] = 3;
+                player.Ressources[(int)RessourceType.ManaPool2] = 9;
 
                 player.MinBoat = 1;
                 player.MaxBoat = 5;

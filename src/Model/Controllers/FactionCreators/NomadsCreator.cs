@@ -15,14 +15,14 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
             if (!refit)
             {
-                player.Ressources[1] = 2;
-                player.Ressources[0] = 15;
+                player.Ressources[(int)RessourceType.Worker] = 2;
+                player.Ressources[(int)RessourceType.Coin] = 15;
 
-                player.Ressources[3] = 1;
-                player.Ressources[5] = 1;
+                player.Ressources[(int)RessourceType.Fire] = 1;
+                player.Ressources[(int)RessourceType.Earth] = 1;
 
-                player.Ressources[7] = 5;
-                player.Ressources[8] = 7;
+                player.Ressources[(int)RessourceType.ManaPool1] = 5;
+                player.Ressources[(int)RessourceType.ManaPool2] = 7;
 
                 player.MinBoat = 0;
                 player.MaxBoat = 3;

@@ -15,14 +15,14 @@ namespace garvoVo.Logic.TXM.Model.Controllers.FactionCreators
 
 			if (!refit)
 			{
-				player.Ressources[1] = 8;
-				player.Ressources[0] = 20;
-				player.Ressources[4] = 1;
-				player.Ressources[6] = 1;
-				player.Ressources[3] = 1;
-				player.Ressources[5] = 1;
-				player.Ressources[7] = 3;
-				player.Ressources[8] = 9;
+				player.Ressources[(int)RessourceType.Worker] = 8;
+				player.Ressources[(int)RessourceType.Coin] = 20;
+				player.Ressources[(int)RessourceType.Water] = 1;
+				player.Ressources[(int)RessourceType.Air] = 1;
+				player.Ressources[(int)RessourceType.Fire] = 1;
+				player.Ressources[(int)RessourceType.Earth] = 1;
+				player.Ressources[(int)RessourceType.ManaPool1] = 3;
+				player.Ressources[(int)RessourceType.ManaPool2] = 9;
 
 				player.MinBoat = 0;
 				player.MaxBoat = 3;
