@@ -279,7 +279,7 @@ namespace garvoVo.Logic.TXM.Model.Controllers
         internal static bool CanBuildOn(Game game, Player player, FieldColor color)
         {
             return color == (player.Homefield == FieldColor.Colorless ? game.ColorToColorless : player.Homefield)
-                || (LandColors.Contains(color) && player.SpecialAbilities.Contains((SpecialAbility)(int)color));
+                || (LandColors.Contains(color) && player.SpecialAbilities.Contains((SpecialAbility)color));
         }
 
         #endregion
@@ -386,7 +386,7 @@ namespace garvoVo.Logic.TXM.Model.Controllers
         /// <summary>
         /// The power the player's buildings next to a field are worth (what the player may take when a building rises there).
         /// </summary>
-        public static int GetGetManaGainNew(TXMMap map, int fieldId, Player player, bool justchecking)
+        public static int GetManaGainNew(TXMMap map, int fieldId, Player player, bool justchecking)
         {
             return map.FieldsAsList[fieldId].NeighborIds.Select(id => map.FieldsAsList[id])
                 .Where(f => f.Owner == player.Id).Sum(f => PowerValue(f.Building));
@@ -395,9 +395,9 @@ namespace garvoVo.Logic.TXM.Model.Controllers
         /// <summary>
         /// The power gain for games before version 11; it is computed as in the newer games.
         /// </summary>
-        public static int GetGetManaGain(TXMMap map, int fieldId, Player player, bool justchecking)
+        public static int GetManaGain(TXMMap map, int fieldId, Player player, bool justchecking)
         {
-            return GetGetManaGainNew(map, fieldId, player, justchecking);
+            return GetManaGainNew(map, fieldId, player, justchecking);
         }
 
         /// <summary>

@@ -20,11 +20,11 @@ namespace garvoVo.Logic.TXM.Controller
             int nei = 0;
             if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version < 11)
             {
-                nei = MapController.GetGetManaGain(game.Map, act.TargetField, activeplayer, false);
+                nei = MapController.GetManaGain(game.Map, act.TargetField, activeplayer, false);
             }
             else
             {
-                nei = MapController.GetGetManaGainNew(game.Map, act.TargetField, activeplayer, false);
+                nei = MapController.GetManaGainNew(game.Map, act.TargetField, activeplayer, false);
             }
             if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 31)
             {
