@@ -2,7 +2,6 @@ using System;
 
 using garvoVo.BaseLogic;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.BaseLogic.Concurrent;
 
 namespace garvoVo.Logic.TXM.EmbeddedMaps
 {

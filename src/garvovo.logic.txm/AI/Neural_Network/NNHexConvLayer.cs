@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using garvoVo.BaseLogic.Concurrent;
+using System.Collections.Concurrent;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.BaseLogic.ParallelLib.Threading.Tasks;    
 
 namespace garvoVo.Logic.TXM.AI.Neural_Network
 {
@@ -186,8 +185,8 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
             {
                 if (makeParallel)
                 {
-                    MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
-                    garvoVo.BaseLogic.ParallelLib.Threading.Tasks.Parallel.For(0, numHexes, (int outHex) =>
+                    ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
+                    Parallel.For(0, numHexes, (int outHex) =>
                     {
                         try
                         {
@@ -241,7 +240,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         Exception eP = null;
                         while(!exceptions.IsEmpty)
                         {
-                            if(exceptions.TryDequeue(ref eP))
+                            if(exceptions.TryDequeue(out eP))
                             exceptionString += eP + "\n\n\n";
                         }
                         throw new Exception("Exception in NNHexConvLayer::refreshLayer:\n" + 

@@ -1,8 +1,8 @@
 using System;
 using garvoVo.BaseLogic;
-using garvoVo.BaseLogic.Concurrent;
+using System.Collections.Concurrent;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.BaseLogic.ParallelLib.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace garvoVo.Logic.TXM.AI.Neural_Network
 {
@@ -105,7 +105,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
         public void refreshBlock() {
             if (makeParallel) {
-                MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
+                ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
                 Parallel.For(0, numHexes, (int midHex) =>
                 {
                     try {
@@ -129,7 +129,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     String excStr = "";
                     while (!exceptions.IsEmpty) {
                         Exception e = null;
-                        if (exceptions.TryDequeue(ref e)) {
+                        if (exceptions.TryDequeue(out e)) {
                             excStr += e + "\n\n\n";
                         }
                     }
@@ -160,7 +160,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     String excStr = "";
                     while (!exceptions.IsEmpty) {
                         Exception e = null;
-                        if (exceptions.TryDequeue(ref e)) {
+                        if (exceptions.TryDequeue(out e)) {
                             excStr += e + "\n\n\n";
                         }
                     }

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
-using garvoVo.BaseLogic.Concurrent;
+using System.Collections.Concurrent;
 using garvoVo.BaseLogic.Tools;
-using garvoVo.BaseLogic.ParallelLib.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace garvoVo.Logic.TXM.AI.Neural_Network
 {
@@ -107,7 +107,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         void refreshLayer(NNCell[] layer) {
             if (makeParallel && layer[0].inputWeights.Length > 100) {
                 
-                MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
+                ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
                 Parallel.For(0, layer.Length, (int n) =>
                 {
                     try {
@@ -121,7 +121,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     String excStr = "";
                     while (!exceptions.IsEmpty) {
                         Exception e = null;
-                        if (exceptions.TryDequeue(ref e)) {
+                        if (exceptions.TryDequeue(out e)) {
                             excStr += e + "\n\n\n";
                         }
                     }
@@ -137,7 +137,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         public void errorLayer(NNCell[] layer)  {
             
             if (makeParallel) {
-                MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
+                ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
                 Parallel.For(0, layer.Length, (int n) =>
                 {
                     try {
@@ -151,7 +151,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     String excStr = "";
                     while (!exceptions.IsEmpty) {
                         Exception e = null;
-                        if (exceptions.TryDequeue(ref e)) {
+                        if (exceptions.TryDequeue(out e)) {
                             excStr += e + "\n\n\n";
                         }
                     }
@@ -176,7 +176,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         public void updateWeights() {
             if (makeParallel) {
                 for (int fromLayer = 0; fromLayer < hidden.Length + 1; ++fromLayer) {
-                    MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
+                    ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
                     Parallel.For(0, layerSize(fromLayer), (int fromNode) =>
                     {
                         try {
@@ -192,7 +192,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                         String excStr = "";
                         while (!exceptions.IsEmpty) {
                             Exception e = null;
-                            if (exceptions.TryDequeue(ref e)) {
+                            if (exceptions.TryDequeue(out e)) {
                                 excStr += e + "\n\n\n";
                             }
                         }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Linq;
-using garvoVo.BaseLogic.Concurrent;
-using garvoVo.BaseLogic.ParallelLib.Threading.Tasks;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
 using garvoVo.BaseLogic.Tools;
 using System.IO;
 using static garvoVo.Logic.TXM.AI.TXMAlphaAI;
@@ -404,7 +404,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 {
                     if (makeParallel && numMoves > 5)
                     {
-                        MonoConcurrentQueue<Exception> exceptions = new MonoConcurrentQueue<Exception>();
+                        ConcurrentQueue<Exception> exceptions = new ConcurrentQueue<Exception>();
                         Parallel.ForEach(allMasterMoves, (int move) =>
                         {
                             try
@@ -447,7 +447,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                             Exception ex = null;
                             while (!exceptions.IsEmpty)
                             {
-                                if (exceptions.TryDequeue(ref ex))
+                                if (exceptions.TryDequeue(out ex))
                                 {
                                     message += ex + "\n\n\n";
                                 }
