@@ -673,10 +673,10 @@ namespace garvoVo.Logic.TXM.Messages.Manager
         public Game game;
         public int currentMasterAction;
 
-        public MasterActionMessageManager(Dictionary<int,int> bid)
+        public MasterActionMessageManager(Dictionary<int,int> bridgeIndexDict)
         {
             currentMasterAction = -1;
-            bridgeIndexDict = bid;
+            this.bridgeIndexDict = bridgeIndexDict;
             ts = new garvoVo.BaseLogic.Tools.TypeSwitch()
                 .Case<RequestFactionActionMessage>(step => RequestFactionAction(step.PlayerId, step.ActionIndex))
                 .Case<RequestExchangeActionMessage>(

@@ -11,7 +11,6 @@ using garvoVo.Logic.TXM.Messages.Messages;
 using garvoVo.Logic.TXM.Model;
 using garvoVo.Logic.TXM.Model.Actions;
 using garvoVo.Logic.TXM.Model.Map;
-using garvoVo.Logic.TXM.Model;
 using Game = garvoVo.Logic.TXM.Model.Game;
 
 namespace garvoVo.Logic.TXM.Messages.Manager

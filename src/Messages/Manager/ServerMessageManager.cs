@@ -457,7 +457,7 @@ namespace garvoVo.Logic.TXM.Messages.Manager
             }
         }
 
-        public void InteractionPlayerTurn(Guid playerId, bool b, bool prio, bool novisual = false)
+        public void InteractionPlayerTurn(Guid playerId, bool noanimation, bool delay, bool nosaving = false)
         {
             LogString("InteractionPlayerTurn");
         }
@@ -743,9 +743,7 @@ namespace garvoVo.Logic.TXM.Messages.Manager
 
         protected override void InitializeAI()
         {
-            Game game = (Game) Game;
-            TXMUctAI ai = new TXMUctAI(false, game, 1000, true, 2, FactionType.None);
-            AI = ai;
+            AI = new TXMUctAI(false, (Game) Game, 1000, true, 2, FactionType.None);
         }
 
         public void DisplaySetPowerPreferences(Guid playerId, int maxpower, bool acolytes, bool cultists, bool manualpower, bool blockair, bool blockfire, bool blockearth, bool blockwater, bool priority = false)
