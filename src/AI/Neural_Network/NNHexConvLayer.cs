@@ -361,7 +361,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
             inToOutMapping = new int[numHexes][];
             for (int r = 0; r < inputDimensions[1]; r++)
             {
-                bool even = (r & 1) == 1;
+                bool oddRow = (r & 1) == 1;
                 bool topRow = r == 0;
                 bool bottomRow = r == inputDimensions[1] - 1;
                 for (int c = 0; c < inputDimensions[0]; c++)
@@ -383,7 +383,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     else
                         inToOutMapping[hexIndex][1] = hexIndex + 1;
 
-                    if (even)
+                    if (oddRow)
                     {
                         if (topRow)
                         {
@@ -597,7 +597,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         }
         
         //LOCAL
-        private void dl(int otherIn)
+        private void addOtherInputWeights(int otherIn)
         {
             if (otherInputs[otherIn])
             {

@@ -240,46 +240,46 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 for (int hexInner = 0; hexInner < inputDimensions[0]; ++hexInner) {
                     bool isUp = hexInner == 0;
                     bool isDown = hexInner == inputDimensions[0] - 1;
-                    int ab = hexOuter * inputDimensions[0] + hexInner;
+                    int hexIndex = hexOuter * inputDimensions[0] + hexInner;
 
-                    inToOutMapping[ab] = new int[FILTER_SIZE];
-                    inToOutMapping[ab][6] = ab;
+                    inToOutMapping[hexIndex] = new int[FILTER_SIZE];
+                    inToOutMapping[hexIndex][6] = hexIndex;
 
-                    if (isUp) inToOutMapping[ab][4] = -1;
-                    else inToOutMapping[ab][4] = (ab - 1);
+                    if (isUp) inToOutMapping[hexIndex][4] = -1;
+                    else inToOutMapping[hexIndex][4] = (hexIndex - 1);
 
-                    if (isDown) inToOutMapping[ab][1] = -1;
-                    else inToOutMapping[ab][1] = (ab + 1); 
+                    if (isDown) inToOutMapping[hexIndex][1] = -1;
+                    else inToOutMapping[hexIndex][1] = (hexIndex + 1); 
 
                     if (isOdd) {
-                        if (isLeft) inToOutMapping[ab][0] = inToOutMapping[ab][5] = -1;
+                        if (isLeft) inToOutMapping[hexIndex][0] = inToOutMapping[hexIndex][5] = -1;
                         else {
-                            inToOutMapping[ab][5] = (ab - inputDimensions[0]);
-                            if (isDown) inToOutMapping[ab][0] = -1;
-                            else inToOutMapping[ab][0] = inToOutMapping[ab][5] + 1;
+                            inToOutMapping[hexIndex][5] = (hexIndex - inputDimensions[0]);
+                            if (isDown) inToOutMapping[hexIndex][0] = -1;
+                            else inToOutMapping[hexIndex][0] = inToOutMapping[hexIndex][5] + 1;
                         }
 
-                        if (isRight) inToOutMapping[ab][2] = inToOutMapping[ab][3] = -1;
+                        if (isRight) inToOutMapping[hexIndex][2] = inToOutMapping[hexIndex][3] = -1;
                         else {
-                            inToOutMapping[ab][3] = (ab + inputDimensions[0]);
-                            if (isDown) inToOutMapping[ab][2] = -1;
-                            else inToOutMapping[ab][2] = (inToOutMapping[ab][3] + 1);
+                            inToOutMapping[hexIndex][3] = (hexIndex + inputDimensions[0]);
+                            if (isDown) inToOutMapping[hexIndex][2] = -1;
+                            else inToOutMapping[hexIndex][2] = (inToOutMapping[hexIndex][3] + 1);
                         }
 
                     }
                     else {
-                        if (isLeft) inToOutMapping[ab][0] = inToOutMapping[ab][5] = -1;
+                        if (isLeft) inToOutMapping[hexIndex][0] = inToOutMapping[hexIndex][5] = -1;
                         else {
-                            inToOutMapping[ab][0] = (ab - inputDimensions[0]);
-                            if (isUp) inToOutMapping[ab][5] = -1;
-                            else inToOutMapping[ab][5] = (inToOutMapping[ab][0] - 1);
+                            inToOutMapping[hexIndex][0] = (hexIndex - inputDimensions[0]);
+                            if (isUp) inToOutMapping[hexIndex][5] = -1;
+                            else inToOutMapping[hexIndex][5] = (inToOutMapping[hexIndex][0] - 1);
                         }
 
-                        if (isRight) inToOutMapping[ab][2] = inToOutMapping[ab][3] = -1;
+                        if (isRight) inToOutMapping[hexIndex][2] = inToOutMapping[hexIndex][3] = -1;
                         else {
-                            inToOutMapping[ab][2] = (ab + inputDimensions[0]);
-                            if (isUp) inToOutMapping[ab][3] = -1;
-                            else inToOutMapping[ab][3] = (inToOutMapping[ab][2] - 1);
+                            inToOutMapping[hexIndex][2] = (hexIndex + inputDimensions[0]);
+                            if (isUp) inToOutMapping[hexIndex][3] = -1;
+                            else inToOutMapping[hexIndex][3] = (inToOutMapping[hexIndex][2] - 1);
                         }
                     }
                 }
