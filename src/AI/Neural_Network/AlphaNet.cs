@@ -300,7 +300,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 int i2 = c - 1;
                 float ts = (allScores[c] - allScores[0]) / NeuralNet.SCORE_SCALAR;
                 scoreNet.outputs[i2].error = 2f * (ts - scoreNet.outputs[i2].output);
-                rVal[1] += scoreNet.outputs[i2].error * scoreNet.outputs[i2].error / (float)4.0;
+                rVal[1] += scoreNet.outputs[i2].error * scoreNet.outputs[i2].error / 4f;
             }
 
             if (averageError)
@@ -530,11 +530,11 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         {
             StringBuilder sb = new StringBuilder();
 
-            int c2 = filterLayers[0].outputGridByChannel[0].Length;
+            int gridChannels = filterLayers[0].outputGridByChannel[0].Length;
 
             sb.Append($"{numFilterLayers},");
             sb.Append($"{numResidualBlocks},");
-            sb.Append($"{c2},");
+            sb.Append($"{gridChannels},");
             sb.Append($"{scoreNet.hidden.Length},");
             foreach (NNCell[] c in scoreNet.hidden)
             {
@@ -620,7 +620,7 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                 for (int c3 = 0; c3 < scoreNet.layerSize(c); c3++)
                 {
                     //Reduced network
-                    int badNode = Math.Max(0, c3 - numHexes * c2 - 1);
+                    int badNode = Math.Max(0, c3 - numHexes * gridChannels - 1);
                     if (badNode < 213 * 5 && ((badNode % 213) == (2 * 87) || (badNode % 213) == (3 * 67))) continue;
                     if (badNode >= 852 && badNode < 1069) continue;
                     for (int c4 = 0; c4 < scoreNet.weights[c][c3].Length; c4++)
@@ -662,11 +662,11 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
         {
             StringBuilder sb = new StringBuilder();
 
-            int c2 = filterLayers[0].outputGridByChannel[0].Length;
+            int gridChannels = filterLayers[0].outputGridByChannel[0].Length;
 
             sb.Append($"{numFilterLayers},");
             sb.Append($"{numResidualBlocks},");
-            sb.Append($"{c2},");
+            sb.Append($"{gridChannels},");
             sb.Append($"{scoreNet.hidden.Length},");
             foreach (NNCell[] c in scoreNet.hidden)
             {
@@ -783,8 +783,8 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
 
             int c = 0;
 
-            var lastGridLayer = filterLayers[0];
-            var gridChannels = lastGridLayer.outputGridByChannel[0].Length;
+            var firstGridLayer = filterLayers[0];
+            var gridChannels = firstGridLayer.outputGridByChannel[0].Length;
 
             numFilterLayers = (int)allWeights[c++];
             numResidualBlocks = (int)allWeights[c++];
