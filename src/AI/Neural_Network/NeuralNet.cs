@@ -74,12 +74,12 @@ namespace garvoVo.Logic.TXM.AI.Neural_Network
                     weights[pass][bef] = new NNWeight[afterLim];
                     for (int aft = 0; aft < nodesPerL[after]; aft++) {
                         NNCell dest = after == finIndex ? outputs[aft] : hidden[after - 1][aft];
-                        float variance = ((curCell.GetType() == typeof(NNBias)) ? 0.0f : (float)Math.Sqrt(2.0 / nodesPerL[pass]));
+                        float stdDev = ((curCell.GetType() == typeof(NNBias)) ? 0.0f : (float)Math.Sqrt(2.0 / nodesPerL[pass]));
 
                         if (types[after] == NNNeuron.SQUASHING.LIN_RECT) {
-                            variance *= 1.0f;
+                            stdDev *= 1.0f;
                         }
-                        weights[pass][bef][aft] = new NNWeight(curCell, dest, variance, rand);
+                        weights[pass][bef][aft] = new NNWeight(curCell, dest, stdDev, rand);
                     }
                     curCell.outputWeights = weights[pass][bef];
                 }
