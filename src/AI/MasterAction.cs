@@ -146,8 +146,8 @@ namespace garvoVo.Logic.TXM.AI
 
     public static int MasterExchangeScroll(Game game, int scroll)
     {
-      int neutralAI = (int)game.RoundScrolls[scroll].Type;
-      return (int)MasterActionNum.ChooseScroll + neutralAI;
+      int scrollType = (int)game.RoundScrolls[scroll].Type;
+      return (int)MasterActionNum.ChooseScroll + scrollType;
 
     }
     public static int MasterChoseMiracle(int mir)
@@ -358,14 +358,14 @@ namespace garvoVo.Logic.TXM.AI
 
     public static int MasterPlacePriestForCult(RessourceType cult)
     {
-      int neutralAI = (int)cult - (int)RessourceType.Fire2C;
-      return (int)MasterActionNum.PlaceSpendPriestCult + neutralAI;
+      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      return (int)MasterActionNum.PlaceSpendPriestCult + cultIndex;
     }
 
     public static int MasterSpendPriestForCult(RessourceType cult)
     {
-      int neutralAI = (int)cult - (int)RessourceType.Fire2C;
-      return (int)MasterActionNum.PlaceSpendPriestCult + neutralAI;
+      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      return (int)MasterActionNum.PlaceSpendPriestCult + cultIndex;
     }
 
     public static int MasterPlaceBridge(int loc1, int loc2, Dictionary<int, int> bridgeIndexDict)
@@ -397,8 +397,8 @@ namespace garvoVo.Logic.TXM.AI
     }
     public static int MasterEarnChosenCult(RessourceType cult)
     {
-      int neutralAI = (int)cult - (int)RessourceType.Fire2C;
-      return (int)MasterActionNum.AdvanceCult + neutralAI;
+      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      return (int)MasterActionNum.AdvanceCult + cultIndex;
     }
 
     public static int MasterChooseNewPlacementSpecialAbility(FieldColor color)
@@ -433,8 +433,8 @@ namespace garvoVo.Logic.TXM.AI
 
     public static int MasterPayChosenCult(RessourceType cult)
     {
-      int neutralAI = (int)cult - (int)RessourceType.Fire2C;
-      return (int)MasterActionNum.AcolytePayCult + neutralAI;
+      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      return (int)MasterActionNum.AcolytePayCult + cultIndex;
     }
 
 

@@ -117,7 +117,6 @@ namespace garvoVo.Logic.TXM.AI
         public void PlayerTurn(Game game, Player player, ITXMMessageManager messageManager)
         {
             if (game == null) return; //game ended, no turn left to answer
-            ITXMMessageManager mgr = messageManager;
 
             List<TXMActionBase> list = BaseAiLogic.AllPlayerTurnActions(game, player, false, false, false, new int[2]);
             evaluatingMoves = true;
@@ -143,13 +142,13 @@ namespace garvoVo.Logic.TXM.AI
 
             if (ActionType.UpgradeBoat == action.Type)
             {
-                mgr.RequestUpgradeShip(player.Id);
+                messageManager.RequestUpgradeShip(player.Id);
                 return;
             }
 
             if (ActionType.UpgradeShovel == action.Type)
             {
-                mgr.RequestUpgradeShovel(player.Id);
+                messageManager.RequestUpgradeShovel(player.Id);
                 return;
             }
 
@@ -165,7 +164,7 @@ namespace garvoVo.Logic.TXM.AI
 
             if (index >= 0)
             {
-                mgr.RequestSpecialAction(player.Id, index, false);
+                messageManager.RequestSpecialAction(player.Id, index, false);
                 return;
             }
 
@@ -180,37 +179,37 @@ namespace garvoVo.Logic.TXM.AI
 
             if (index >= 0)
             {
-                mgr.RequestPowerAction(player.Id, index);
+                messageManager.RequestPowerAction(player.Id, index);
                 return;
             }
 
             if (player.BuildCastleAction.SameData(action))
             {
-                mgr.RequestUpgradeBuilding(player.Id, BuildingType.Castle);
+                messageManager.RequestUpgradeBuilding(player.Id, BuildingType.Castle);
                 return;
             }
 
             if (player.BuildSanctuaryAction.SameData(action))
             {
-                mgr.RequestUpgradeBuilding(player.Id, BuildingType.Sanctuary);
+                messageManager.RequestUpgradeBuilding(player.Id, BuildingType.Sanctuary);
                 return;
             }
 
             if (player.BuildTradeHouseAction.SameData(action))
             {
-                mgr.RequestUpgradeBuilding(player.Id, BuildingType.Tradehouse);
+                messageManager.RequestUpgradeBuilding(player.Id, BuildingType.Tradehouse);
                 return;
             }
 
             if (player.BuildTempleAction.SameData(action))
             {
-                mgr.RequestUpgradeBuilding(player.Id, BuildingType.Temple);
+                messageManager.RequestUpgradeBuilding(player.Id, BuildingType.Temple);
                 return;
             }
 
             if (player.BuildHouseAction.SameData(action) || player.TerraformAction.SameData(action))
             {
-                mgr.RequestTerraform(player.Id);
+                messageManager.RequestTerraform(player.Id);
                 return;
             }
 
@@ -225,7 +224,7 @@ namespace garvoVo.Logic.TXM.AI
 
             if (index >= 0)
             {
-                mgr.RequestFactionAction(player.Id, index);
+                messageManager.RequestFactionAction(player.Id, index);
                 return;
             }
 
@@ -240,27 +239,27 @@ namespace garvoVo.Logic.TXM.AI
 
             if (index >= 0)
             {
-                mgr.RequestExchangeAction(player.Id, index, true);
+                messageManager.RequestExchangeAction(player.Id, index, true);
                 //because gaia needs to choose terraform
-                PlayerTurn(game, player, mgr);
+                PlayerTurn(game, player, messageManager);
                 return;
             }
 
             if (ActionType.Pass == action.Type)
             {
-                mgr.RequestPass(player.Id);
+                messageManager.RequestPass(player.Id);
                 return;
             }
 
             if (ActionType.SpendPriestForCult == action.Type)
             {
-                mgr.RequestSpendPriest(player.Id);
+                messageManager.RequestSpendPriest(player.Id);
                 return;
             }
 
             if (ActionType.PlacePriestForCult == action.Type)
             {
-                mgr.RequestPlacePriest(player.Id);
+                messageManager.RequestPlacePriest(player.Id);
                 return;
             }
 

@@ -89,17 +89,17 @@ namespace garvoVo.Logic.TXM.AI
             //Upgrading Shovels if possible
             if (player.UpgradeShovelAction != null)
             {
-                bool DoUpgradeShip = true;
+                bool DoUpgradeShovel = true;
                 foreach (PreconditionBase EachPreCondition in player.UpgradeShovelAction.Preconditions)
                 {
                     if (!PreconditionController.EvaluatePrecondition(EachPreCondition, game, player, true))
                     {
-                        DoUpgradeShip = false;
+                        DoUpgradeShovel = false;
                         break;
                     }
                 }
 
-                if (DoUpgradeShip)
+                if (DoUpgradeShovel)
                 {
                     messageManager.RequestUpgradeShovel(player.Id);
                     return;
