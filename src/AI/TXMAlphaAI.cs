@@ -137,13 +137,13 @@ namespace garvoVo.Logic.TXM.AI {
 					filename_useResid = "residWeights_" + nc.blocks + "_" + nc.filterChannels + ".csv";
 				}
 				if (alphaConvNet == null) {
-					int[] mapRoll = { nc.hiddenLayerSize };
+					int[] layerSizes = { nc.hiddenLayerSize };
 					alphaConvNet = new AlphaNet(
 						false,
 						nc.blocks,				// residual layers
 						nc.filterChannels,		// channels
 						1,						// number of regular output layers
-						mapRoll,				// channels in each output layer
+						layerSizes,				// channels in each output layer
 						.0001f,				// default l2Strength
 						nc.residual ? filepath_baseDir + filename_useResid : filepath_baseDir + filename_convOnly,
 						rand,					// randomness source
@@ -156,13 +156,13 @@ namespace garvoVo.Logic.TXM.AI {
 			else {
 				filename_notUseConv = "FC" + nc.hiddenLayerSize + ".csv";
 				if (alphaStandardNet == null) {
-					int[] mapRoll = { NUM_4P_INPUTS + 1, nc.hiddenLayerSize, NUM_OUTPUTS };
+					int[] layerSizes = { NUM_4P_INPUTS + 1, nc.hiddenLayerSize, NUM_OUTPUTS };
 					float[] l2Strength = new float[2] { .0001f, .0001f };
 					NNNeuron.SQUASHING[] squashRoll = new NNNeuron.SQUASHING[3] { NNNeuron.SQUASHING.LINEAR, NNNeuron.SQUASHING.EXT_TANH, NNNeuron.SQUASHING.LINEAR };
 					alphaStandardNet = new NeuralNet(
 						true,					// mostly matters for the tanh non-linearity
-						(mapRoll.Length - 2), // # hidden layers
-						mapRoll,				// layer width sequence
+						(layerSizes.Length - 2), // # hidden layers
+						layerSizes,				// layer width sequence
 						l2Strength,				// L2 Strength
 						squashRoll,				// sequence of squashing functions
 						filepath_baseDir + filename_notUseConv,		// where to save my weights
@@ -265,13 +265,13 @@ namespace garvoVo.Logic.TXM.AI {
 					}
 					if (flipX || flipY) {
 						for (int i = 0; i < temp.Count; i++) {
-							if (temp[i] < 7 || temp[i] >= (7 + NUM_HEXES)) {
+							if (temp[i] < (int)MasterAction.MasterActionNum.ChooseLocation || temp[i] >= ((int)MasterAction.MasterActionNum.ChooseLocation + NUM_HEXES)) {
 								continue;
 							}
-							int k = temp[i] - 7;
+							int k = temp[i] - (int)MasterAction.MasterActionNum.ChooseLocation;
 							int newX = flipX ? 12 - (k % 13) : (k % 13);
 							int newY = flipY ? 8 - (k / 13) : (k / 13);
-							temp[i] = 7 + newX + (13 * newY);
+							temp[i] = (int)MasterAction.MasterActionNum.ChooseLocation + newX + (13 * newY);
 						}
 					}
 					historicLegalList.Add(temp);
@@ -453,8 +453,7 @@ namespace garvoVo.Logic.TXM.AI {
 			var getReturnType = returnTypeByState[(int)state];
 			switch (getReturnType) {
 				case UctNode.MoveReturnType.ACTION: {
-					List<TXMActionBase> actions = new List<garvoVo.Logic.TXM.Model.Actions.TXMActionBase>();
-					actions = BaseAiLogic.AllPlayerTurnActions(game, player, false, false, variantSetup, new int[2]);
+					List<TXMActionBase> actions = BaseAiLogic.AllPlayerTurnActions(game, player, false, false, variantSetup, new int[2]);
 					if (actions.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -465,8 +464,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.BOOL: {
-					List<bool> optionals = new List<bool>();
-					optionals = BaseAiLogic.AllOptionalActions(locaString, locaValue, game, player, true);
+					List<bool> optionals = BaseAiLogic.AllOptionalActions(locaString, locaValue, game, player, true);
 					if (optionals.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -508,8 +506,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.FACTION: {
-					List<FactionType> factions = new List<FactionType>();
-					factions = BaseAiLogic.AllChooseFactionActions(game, player);
+					List<FactionType> factions = BaseAiLogic.AllChooseFactionActions(game, player);
 					if (factions.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -573,8 +570,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.INT2: {
-					List<KeyValuePair<int, int>> int2s = new List<KeyValuePair<int, int>>();
-					int2s = BaseAiLogic.AllPlaceBridgeActions(game, player);
+					List<KeyValuePair<int, int>> int2s = BaseAiLogic.AllPlaceBridgeActions(game, player);
 					if (int2s.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -628,8 +624,7 @@ namespace garvoVo.Logic.TXM.AI {
 			var getReturnType = returnTypeByState[(int)state];
 			switch (getReturnType) {
 				case UctNode.MoveReturnType.ACTION: {
-					List<TXMActionBase> actions = new List<garvoVo.Logic.TXM.Model.Actions.TXMActionBase>();
-					actions = BaseAiLogic.AllPlayerTurnActions(game, player, true, false, variantSetup, new int[2]);
+					List<TXMActionBase> actions = BaseAiLogic.AllPlayerTurnActions(game, player, true, false, variantSetup, new int[2]);
 					if (actions.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -642,8 +637,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.BOOL: {
-					List<bool> optionals = new List<bool>();
-					optionals = BaseAiLogic.AllOptionalActions("", -1, game, player, true);
+					List<bool> optionals = BaseAiLogic.AllOptionalActions("", -1, game, player, true);
 					if (optionals.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -689,8 +683,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.FACTION: {
-					List<FactionType> factions = new List<FactionType>();
-					factions = BaseAiLogic.AllChooseFactionActions(game, player);
+					List<FactionType> factions = BaseAiLogic.AllChooseFactionActions(game, player);
 					if (factions.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -758,8 +751,7 @@ namespace garvoVo.Logic.TXM.AI {
 					break;
 				}
 				case UctNode.MoveReturnType.INT2: {
-					List<KeyValuePair<int, int>> int2s = new List<KeyValuePair<int, int>>();
-					int2s = BaseAiLogic.AllPlaceBridgeActions(game, player);
+					List<KeyValuePair<int, int>> int2s = BaseAiLogic.AllPlaceBridgeActions(game, player);
 					if (int2s.Count == 0) {
 						throw new Exception("I don't see any legal moves for me to play!");
 					}
@@ -991,11 +983,11 @@ namespace garvoVo.Logic.TXM.AI {
 			float maxProb = -9999999f;
 			foreach (int m in legalMasterActions) {
 				int k2 = m;
-				if (m >= 7 && m < (7 + NUM_HEXES) && (flipX || flipY)) {
-					int k = m - 7;
+				if (m >= (int)MasterAction.MasterActionNum.ChooseLocation && m < ((int)MasterAction.MasterActionNum.ChooseLocation + NUM_HEXES) && (flipX || flipY)) {
+					int k = m - (int)MasterAction.MasterActionNum.ChooseLocation;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = 7 + newX + (13 * newY);
+					k2 = (int)MasterAction.MasterActionNum.ChooseLocation + newX + (13 * newY);
 				}
 				if (useConv) {
 					if (alphaConvNet.moveOutputs[k2] > maxProb) {
@@ -1010,11 +1002,11 @@ namespace garvoVo.Logic.TXM.AI {
 			int maxTerm = -1;
 			for (int p = 0; p < legalMasterActions.Count; p++) {
 				int k2 = legalMasterActions[p];
-				if (k2 >= 7 && k2 < (7 + NUM_HEXES) && (flipX || flipY)) {
-					int k = k2 - 7;
+				if (k2 >= (int)MasterAction.MasterActionNum.ChooseLocation && k2 < ((int)MasterAction.MasterActionNum.ChooseLocation + NUM_HEXES) && (flipX || flipY)) {
+					int k = k2 - (int)MasterAction.MasterActionNum.ChooseLocation;
 					int newX = flipX ? 12 - (k % 13) : (k % 13);
 					int newY = flipY ? 8 - (k / 13) : (k / 13);
-					k2 = 7 + newX + (13 * newY);
+					k2 = (int)MasterAction.MasterActionNum.ChooseLocation + newX + (13 * newY);
 				}
 				if (useConv) {
 					probabilities[p] = (float)Math.Exp(alphaConvNet.moveOutputs[k2] - maxProb);
@@ -1136,7 +1128,7 @@ namespace garvoVo.Logic.TXM.AI {
 						}
 						else {
 							if (field.Color == FieldColor.Volcano || field.Color == FieldColor.Ice) {
-								if ((int)game.Players[nextActiveOrder[p]].Homefield == (int)field.Color) {
+								if (game.Players[nextActiveOrder[p]].Homefield == field.Color) {
 									inputs[tIndex + offset + Player0StepsAway0] = 1;
 									continue;
 								}
@@ -1292,7 +1284,7 @@ namespace garvoVo.Logic.TXM.AI {
 				int offset = NUM_HEXES * INPUTS_PER_FIELD + playerToIndex[g] * INPUTS_PER_PLAYER;
 				Player tPlayer = game.Players[g];
 
-				int numRes = tPlayer.Ressources[0];
+				int numRes = tPlayer.Ressources[(int)RessourceType.Coin];
 				if (numRes < 15) {
 					inputs[offset + Gold0 + numRes] = 1;
 				}
@@ -1306,7 +1298,7 @@ namespace garvoVo.Logic.TXM.AI {
 					inputs[offset + Gold25plus] = 1;
 				}
 
-				numRes = tPlayer.Ressources[1];
+				numRes = tPlayer.Ressources[(int)RessourceType.Worker];
 				if (numRes < 10) {
 					inputs[offset + Workers0 + numRes] = 1;
 				}
@@ -1320,24 +1312,24 @@ namespace garvoVo.Logic.TXM.AI {
 					inputs[offset + Workers16plus] = 1;
 				}
 
-				inputs[offset + Priests0 + tPlayer.Ressources[2]] = 1;
-				inputs[offset + PriestLeft0 + tPlayer.Ressources[18]] = 1;
-				inputs[offset + Bridges0 + tPlayer.Ressources[10]] = 1;
+				inputs[offset + Priests0 + tPlayer.Ressources[(int)RessourceType.Priest]] = 1;
+				inputs[offset + PriestLeft0 + tPlayer.Ressources[(int)RessourceType.PriestsLeft]] = 1;
+				inputs[offset + Bridges0 + tPlayer.Ressources[(int)RessourceType.Bridge]] = 1;
 
-				inputs[offset + Bowl1Power0 + Math.Min(12, tPlayer.Ressources[7])] = 1;
-				inputs[offset + Bowl2Power0 + Math.Min(12, tPlayer.Ressources[8])] = 1;
-				inputs[offset + Bowl3Power0 + Math.Min(12, tPlayer.Ressources[9])] = 1;
+				inputs[offset + Bowl1Power0 + Math.Min(12, tPlayer.Ressources[(int)RessourceType.ManaPool1])] = 1;
+				inputs[offset + Bowl2Power0 + Math.Min(12, tPlayer.Ressources[(int)RessourceType.ManaPool2])] = 1;
+				inputs[offset + Bowl3Power0 + Math.Min(12, tPlayer.Ressources[(int)RessourceType.ManaPool3])] = 1;
 				for (int i = 0; i < 4; i++) {
-					inputs[offset + CultFire0 + 11 * i + tPlayer.Ressources[3 + i]] = 1;
+					inputs[offset + CultFire0 + 11 * i + tPlayer.Ressources[(int)RessourceType.CultFire + i]] = 1;
 				}
 
-				inputs[offset + Dwellings0 + tPlayer.Ressources[11]] = 1;
-				inputs[offset + Tradehouses0 + tPlayer.Ressources[12]] = 1;
-				inputs[offset + Temples0 + tPlayer.Ressources[14]] = 1;
-				if (tPlayer.Ressources[13] == 1) {
+				inputs[offset + Dwellings0 + tPlayer.Ressources[(int)RessourceType.Houses]] = 1;
+				inputs[offset + Tradehouses0 + tPlayer.Ressources[(int)RessourceType.Tradehouses]] = 1;
+				inputs[offset + Temples0 + tPlayer.Ressources[(int)RessourceType.Temples]] = 1;
+				if (tPlayer.Ressources[(int)RessourceType.Castles] == 1) {
 					inputs[offset + Castle1] = 1;
 				}
-				if (tPlayer.Ressources[15] == 1) {
+				if (tPlayer.Ressources[(int)RessourceType.Sanctuaries] == 1) {
 					inputs[offset + Sanctuary1] = 1;
 				}
 
