@@ -58,7 +58,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 startNewSearch = false;
 
-                int computationLength = useTime ? 100 : (int) (iterationLimit(gameOriginal) * 0.6) + 1;
+                int nextCheck = useTime ? 100 : (int) (iterationLimit(gameOriginal) * 0.6) + 1;
 
                 bool ready = false;
                 while (!ready || tree == null)
@@ -82,9 +82,9 @@ namespace garvoVo.Logic.TXM.AI
                     tree.root.timesVisited++;
                     GameEnded();
                     if (useRave) rave.clearUpdated();
-                    if (tree.root.timesVisited >= computationLength)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        ready = tree.endEarly(iterationLimit(gameOriginal), ref computationLength, useTime, timeZeroIterations, startTime, endTime);
+                        ready = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
                 startNewSearch = true;
@@ -194,7 +194,7 @@ namespace garvoVo.Logic.TXM.AI
                 bool end = false;
                 currNode = currNode.highestUctSon(tree.exploreC, ref end, raveK, rave, tree.useRave);
                 
-                var action2 = (KeyValuePair<int,int>)currNode.int2FromFather;
+                var action2 = currNode.int2FromFather;
                 if (end)
                 {
                     simulationPhase = true;
@@ -266,7 +266,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
 
-                int computationLength = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+                int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 
                 bool ready = false;
                 while (!ready || tree == null)
@@ -290,9 +290,9 @@ namespace garvoVo.Logic.TXM.AI
                     tree.root.timesVisited++;
                     GameEnded();
                     if (useRave) rave.clearUpdated();
-                    if (tree.root.timesVisited >= computationLength)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        ready = tree.endEarly(iterationLimit(gameOriginal), ref computationLength, useTime, timeZeroIterations, startTime, endTime);
+                        ready = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
                 startNewSearch = true;
@@ -468,7 +468,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
 
-                int computationLength = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+                int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 
                 bool ready = false;
                 while (!ready || tree == null)
@@ -492,9 +492,9 @@ namespace garvoVo.Logic.TXM.AI
                     tree.root.timesVisited++;
                     GameEnded();
                     if (useRave) rave.clearUpdated();
-                    if (tree.root.timesVisited >= computationLength)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        ready = tree.endEarly(iterationLimit(gameOriginal), ref computationLength, useTime, timeZeroIterations, startTime, endTime);
+                        ready = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
                 startNewSearch = true;

@@ -60,7 +60,7 @@ namespace garvoVo.Logic.TXM.AI
 					return;
 				}
 				startNewSearch = false;
-				int thinkingLevel = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+				int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 				bool endEarly = false;
 
 				while (tree == null || !endEarly)
@@ -87,9 +87,9 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						rave.clearUpdated();
 					}
-					if (tree.root.timesVisited >= thinkingLevel)
+					if (tree.root.timesVisited >= nextCheck)
 					{
-						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref thinkingLevel, useTime, timeZeroIterations, startTime, endTime);
+						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
 					}
 				}
 				startNewSearch = true;
@@ -169,14 +169,14 @@ namespace garvoVo.Logic.TXM.AI
 
 				if (useRave && rand.NextDouble() < greedyPercent)
 				{
-					float average = -9999;
+					float maxRave = -9999;
 					for (int i = 0; i < all.Count; i++)
 					{
 						int actionId = MasterAction.MasterEarnChosenCult(all[i]);
 						float value = rave.raveActionValues[tree.originalPlayerIndex[player.Id], actionId];
-						if (value > average)
+						if (value > maxRave)
 						{
-							average = value;
+							maxRave = value;
 							randomSelection = i;
 						}
 					}
@@ -297,7 +297,7 @@ namespace garvoVo.Logic.TXM.AI
 				}
 				startNewSearch = false;
 
-				int thinkingLevel = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+				int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 				bool endEarly = false;
 
 				while (tree == null || !endEarly)
@@ -324,9 +324,9 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						rave.clearUpdated();
 					}
-					if (tree.root.timesVisited >= thinkingLevel)
+					if (tree.root.timesVisited >= nextCheck)
 					{
-						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref thinkingLevel, useTime, timeZeroIterations, startTime, endTime);
+						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
 					}
 				}
 				startNewSearch = true;
@@ -403,14 +403,14 @@ namespace garvoVo.Logic.TXM.AI
 
 				if (useRave && rand.NextDouble() < greedyPercent)
 				{
-					float average = -9999;
+					float maxRave = -9999;
 					for (int i = 0; i < all.Count; i++)
 					{
 						int actionId = MasterAction.MasterChooseNewPlacementSpecialAbility(all[i]);
 						float value = rave.raveActionValues[tree.originalPlayerIndex[player.Id], actionId];
-						if (value > average)
+						if (value > maxRave)
 						{
-							average = value;
+							maxRave = value;
 							randomSelection = i;
 						}
 					}
@@ -529,7 +529,7 @@ namespace garvoVo.Logic.TXM.AI
 				}
 				startNewSearch = false;
 
-				int thinkingLevel = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+				int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 				bool endEarly = false;
 
 				while (tree == null || !endEarly)
@@ -556,9 +556,9 @@ namespace garvoVo.Logic.TXM.AI
 					{
 						rave.clearUpdated();
 					}
-					if (tree.root.timesVisited >= thinkingLevel)
+					if (tree.root.timesVisited >= nextCheck)
 					{
-						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref thinkingLevel, useTime, timeZeroIterations, startTime, endTime);
+						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
 					}
 				}
 				startNewSearch = true;
@@ -637,14 +637,14 @@ namespace garvoVo.Logic.TXM.AI
 
 				if (useRave && rand.NextDouble() < greedyPercent)
 				{
-					float average = -9999;
+					float maxRave = -9999;
 					for (int i = 0; i < all.Count; i++)
 					{
 						int actionId = MasterAction.MasterChooseNewHomeColor(all[i]);
 						float value = rave.raveActionValues[tree.originalPlayerIndex[player.Id], actionId];
-						if (value > average)
+						if (value > maxRave)
 						{
-							average = value;
+							maxRave = value;
 							randomSelection = i;
 						}
 					}
@@ -763,7 +763,7 @@ namespace garvoVo.Logic.TXM.AI
 				}
 				startNewSearch = false;
 
-				int thinkingLevel = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
+				int nextCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 				bool endEarly = false;
 
 				while (tree == null || !endEarly)
@@ -791,9 +791,9 @@ namespace garvoVo.Logic.TXM.AI
 						rave.clearUpdated();
 					}
 
-					if (tree.root.timesVisited >= thinkingLevel)
+					if (tree.root.timesVisited >= nextCheck)
 					{
-						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref thinkingLevel, useTime, timeZeroIterations, startTime, endTime);
+						endEarly = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
 					}
 				}
 				startNewSearch = true;
@@ -872,14 +872,14 @@ namespace garvoVo.Logic.TXM.AI
 
 				if (useRave && rand.NextDouble() < greedyPercent)
 				{
-					float average = -9999;
+					float maxRave = -9999;
 					for (int i = 0; i < all.Count; i++)
 					{
 						int actionId = MasterAction.MasterChoseCityBonus(all[i]);
 						float value = rave.raveActionValues[tree.originalPlayerIndex[player.Id], actionId];
-						if (value > average)
+						if (value > maxRave)
 						{
-							average = value;
+							maxRave = value;
 							randomSelection = i;
 						}
 					}

@@ -67,8 +67,8 @@ namespace garvoVo.Logic.TXM.AI
                 }
 
                 int timeCheck = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6)+1;
-                bool needsMoreIterations = false;
-                while (tree == null || !needsMoreIterations)
+                bool goodEnough = false;
+                while (tree == null || !goodEnough)
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -88,7 +88,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (useRave) rave.clearUpdated();
                     if (tree.root.timesVisited >= timeCheck)
                     {
-                        needsMoreIterations = tree.endEarly(iterationLimit(gameOriginal), ref timeCheck, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref timeCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
 
                 }
@@ -151,7 +151,7 @@ namespace garvoVo.Logic.TXM.AI
                     for (int i = 0; i < allMoves.Count; i++)
                     {
                         int mm = MasterAction.MasterRiverwalkerPlaceHouse(game, allMoves[i]);
-                        float thisValue = (float)rave.raveActionValues[tree.originalPlayerIndex[player.Id], mm];
+                        float thisValue = rave.raveActionValues[tree.originalPlayerIndex[player.Id], mm];
                         if (thisValue > bestValue)
                         {
                             bestValue = thisValue;
@@ -173,7 +173,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (useRave && !rave.raveActionUpdated[whoMoved.Last(), masterMoveChain.Last()])
                     {
-                        rave.updateRave(whoMoved.Last(), masterMoveChain.Last(), (float)relativeScores[whoMoved.Last()]);
+                        rave.updateRave(whoMoved.Last(), masterMoveChain.Last(), relativeScores[whoMoved.Last()]);
                     }
                     whoMoved.RemoveAt(whoMoved.Count - 1);
                     masterMoveChain.RemoveAt(masterMoveChain.Count - 1);
@@ -205,7 +205,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 if (!rave.raveActionUpdated[nodecopy.whoPickedMove(), nodecopy.masterActionFromFather])
                 {
-                    rave.updateRave(nodecopy.whoPickedMove(), nodecopy.masterActionFromFather, (float)relativeScores[nodecopy.whoPickedMove()]);
+                    rave.updateRave(nodecopy.whoPickedMove(), nodecopy.masterActionFromFather, relativeScores[nodecopy.whoPickedMove()]);
                 }
                 if (currNode != tree.root) currNode = currNode.father;
             }
@@ -228,7 +228,7 @@ namespace garvoVo.Logic.TXM.AI
             float relSum = 0f;
             foreach (KeyValuePair<Guid, int> sort in tree.originalPlayerIndex)
             {
-                relativeScores[sort.Value] = (float)gameCopy.Players[sort.Key].ScoreDetail.TotalScore;
+                relativeScores[sort.Value] = gameCopy.Players[sort.Key].ScoreDetail.TotalScore;
                 relSum += relativeScores[sort.Value];
             }
             relSum /= tree.originalPlayerIndex.Count;
@@ -253,8 +253,8 @@ namespace garvoVo.Logic.TXM.AI
                 thisScore += 0.5f * (float)Math.Pow(plr.Ressources[(int)RessourceType.Coin], 0.8);
                 thisScore += 1.6f * (float)Math.Pow(plr.Ressources[(int)RessourceType.Worker], 0.8);
                 thisScore += 2.2f * plr.Ressources[(int)RessourceType.Priest];
-                thisScore += 0.38f * plr.Ressources[8];
-                thisScore += 0.76f * plr.Ressources[9];
+                thisScore += 0.38f * plr.Ressources[(int)RessourceType.ManaPool2];
+                thisScore += 0.76f * plr.Ressources[(int)RessourceType.ManaPool3];
                 thisScore += 15 * plr.Ressources[(int)RessourceType.Bridge];
                 thisScore += 20 * plr.Ressources[(int)RessourceType.TradeHouse];
                 thisScore += 30.4f * plr.Ressources[(int)RessourceType.Castle];
@@ -264,12 +264,12 @@ namespace garvoVo.Logic.TXM.AI
                 thisScore += 1.6f * Math.Min(5, plr.Ressources[(int)RessourceType.Priest] + plr.Ressources[(int)RessourceType.Stronghold] );
                 thisScore += 5 * plr.CurrentBoat;
                 if (plr.ShovelWorkerCost > 0) thisScore += 3 * (3 - plr.ShovelWorkerCost);
-                int totalCult = plr.Ressources[7] + plr.Ressources[8] + plr.Ressources[9];
-                if (totalCult < 6)
+                int totalPower = plr.Ressources[(int)RessourceType.ManaPool1] + plr.Ressources[(int)RessourceType.ManaPool2] + plr.Ressources[(int)RessourceType.ManaPool3];
+                if (totalPower < 6)
                 {
-                    thisScore += 0.51f * (totalCult - 6);
+                    thisScore += 0.51f * (totalPower - 6);
                 }
-                for (RessourceType i = RessourceType.CultFire; (int)i <= 6; ++i)
+                for (RessourceType i = RessourceType.CultFire; i <= RessourceType.CultAir; ++i)
                 {
                     thisScore += 0.31f * plr.Ressources[(int)i]; //having advanced cult is good!
                 }
@@ -404,73 +404,73 @@ namespace garvoVo.Logic.TXM.AI
         }
         private float[] createInputs(Player player)
         {
-            float[] lrrtn = new float[137];
-            lrrtn[(int)player.Faction] = 1f; //0-19 faction inputs
+            float[] inputs = new float[137];
+            inputs[(int)player.Faction] = 1f; //0-19 faction inputs
 
             int i = 20;
 
-            lrrtn[i++] = 0.1f * (player.Ressources[(int)RessourceType.Coin] - 10);
-            lrrtn[i++] = 0.16667f * (player.Ressources[(int)RessourceType.Worker] - 6);
-            lrrtn[i++] = 0.5f * (player.Ressources[(int)RessourceType.Priest] - 2);
-            lrrtn[i++] = 0.16667f * (player.Ressources[8] - 6);
-            lrrtn[i++] = 0.16667f * (player.Ressources[9] - 6);
-            lrrtn[i++] = 0.25f * (player.Ressources[(int)RessourceType.Bridge] - 4);
-            lrrtn[i++] = 0.5f * (player.Ressources[(int)RessourceType.TradeHouse] - 2);
-            lrrtn[i++] = 2 * player.Ressources[(int)RessourceType.Castle] - 1;
-            lrrtn[i++] = 0.66667f * (player.Ressources[(int)RessourceType.Temple] - 1.5f);
-            lrrtn[i++] = 2 * player.Ressources[(int)RessourceType.Sanctuary] - 1;
-            lrrtn[i++] = player.Ressources[(int)RessourceType.PassRank1] - 1;
-            lrrtn[i++] = 0.28571f * (player.Ressources[(int)RessourceType.Stronghold] - 3.5f);
-            lrrtn[i++] = 0.66667f * (player.CurrentBoat - 1.5f);
-            lrrtn[i++] = player.ShovelWorkerCost > 0 ? 2 - player.ShovelWorkerCost : 0;
-            int totalCult = player.Ressources[7] + player.Ressources[8] + player.Ressources[9];
-            lrrtn[i++] = 0.25f * (Math.Min(8, totalCult) - 4);
+            inputs[i++] = 0.1f * (player.Ressources[(int)RessourceType.Coin] - 10);
+            inputs[i++] = 0.16667f * (player.Ressources[(int)RessourceType.Worker] - 6);
+            inputs[i++] = 0.5f * (player.Ressources[(int)RessourceType.Priest] - 2);
+            inputs[i++] = 0.16667f * (player.Ressources[(int)RessourceType.ManaPool2] - 6);
+            inputs[i++] = 0.16667f * (player.Ressources[(int)RessourceType.ManaPool3] - 6);
+            inputs[i++] = 0.25f * (player.Ressources[(int)RessourceType.Bridge] - 4);
+            inputs[i++] = 0.5f * (player.Ressources[(int)RessourceType.TradeHouse] - 2);
+            inputs[i++] = 2 * player.Ressources[(int)RessourceType.Castle] - 1;
+            inputs[i++] = 0.66667f * (player.Ressources[(int)RessourceType.Temple] - 1.5f);
+            inputs[i++] = 2 * player.Ressources[(int)RessourceType.Sanctuary] - 1;
+            inputs[i++] = player.Ressources[(int)RessourceType.PassRank1] - 1;
+            inputs[i++] = 0.28571f * (player.Ressources[(int)RessourceType.Stronghold] - 3.5f);
+            inputs[i++] = 0.66667f * (player.CurrentBoat - 1.5f);
+            inputs[i++] = player.ShovelWorkerCost > 0 ? 2 - player.ShovelWorkerCost : 0;
+            int totalPower = player.Ressources[(int)RessourceType.ManaPool1] + player.Ressources[(int)RessourceType.ManaPool2] + player.Ressources[(int)RessourceType.ManaPool3];
+            inputs[i++] = 0.25f * (Math.Min(8, totalPower) - 4);
 
-            for (RessourceType j = RessourceType.CultFire; (int)j <= 6; ++j)
+            for (RessourceType j = RessourceType.CultFire; j <= RessourceType.CultAir; ++j)
             {
                 int rankComp = BaseAiLogic.relativeCultRanking(gameCopy, player, j);
-                lrrtn[i++] = 0.33333f * (rankComp + 1);
+                inputs[i++] = 0.33333f * (rankComp + 1);
             }
-            lrrtn[i++] = 0.2f * (player.Ressources[(int)((EarnRessourcePerRessourceAction)gameCopy.Rounds[gameCopy.RoundIndex].EndRoundAction).RessourceType] - 5);
-            lrrtn[i++] = 0.2f * (player.Ressources[(int)((EarnRessourcePerRessourceAction)gameCopy.Rounds[gameCopy.RoundIndex + 1].EndRoundAction).RessourceType] - 5);
+            inputs[i++] = 0.2f * (player.Ressources[(int)((EarnRessourcePerRessourceAction)gameCopy.Rounds[gameCopy.RoundIndex].EndRoundAction).RessourceType] - 5);
+            inputs[i++] = 0.2f * (player.Ressources[(int)((EarnRessourcePerRessourceAction)gameCopy.Rounds[gameCopy.RoundIndex + 1].EndRoundAction).RessourceType] - 5);
             foreach (TXMActionBase act in player.AdditionalActions)
             {
                 if (!act.Exhausted)
                 {
-                    if (act.Type == ActionType.Terraform) lrrtn[41]++;
-                    else if (act.Type == ActionType.EarnChosenCult) lrrtn[42]++;
-                    else if (act.Marker == MarkerType.FactionAction) lrrtn[43]++;
+                    if (act.Type == ActionType.Terraform) inputs[41]++;
+                    else if (act.Type == ActionType.EarnChosenCult) inputs[42]++;
+                    else if (act.Marker == MarkerType.FactionAction) inputs[43]++;
 
                 }
             }
 
             for (int j = 4; j < 12; ++j)
             {
-                if (gameCopy.AllMiracles[j].Owners.Contains(player.Id)) lrrtn[40 + j] = 1f;
+                if (gameCopy.AllMiracles[j].Owners.Contains(player.Id)) inputs[40 + j] = 1f;
             }
             foreach (RoundScroll rs in gameCopy.RoundScrolls)
             {
-                if (rs.CurrentOwner == player.Id) lrrtn[52 + rs.Type] = 1f;
+                if (rs.CurrentOwner == player.Id) inputs[52 + rs.Type] = 1f;
             }
-            if (player.HasPassed) lrrtn[61] = 1f;
-            lrrtn[62 + (int)gameCopy.AdditionalScoringType] = 1f;
+            if (player.HasPassed) inputs[61] = 1f;
+            inputs[62 + (int)gameCopy.AdditionalScoringType] = 1f;
             switch (gameCopy.AdditionalScoringType)
             {
-                case AdditionalScoringType.BiggestDistance: lrrtn[67] = 0.2f * (MapController.GetBiggestDistance(gameCopy.Map, player) - 5); break;
+                case AdditionalScoringType.BiggestDistance: inputs[67] = 0.2f * (MapController.GetBiggestDistance(gameCopy.Map, player) - 5); break;
                 case AdditionalScoringType.SanctuaryCastleDistance:
                     int distance = MapController.GetSanctuaryCastleDistance(gameCopy.Map, player);
-                    lrrtn[67] = 0.2f * (distance - 5);
+                    inputs[67] = 0.2f * (distance - 5);
                     if (distance == 0)
                     {
-                        if (player.Ressources[(int)RessourceType.Sanctuary] > 0 && player.Ressources[(int)RessourceType.Castle] > 0) lrrtn[68] = 1;
-                        else lrrtn[69] = 1;
+                        if (player.Ressources[(int)RessourceType.Sanctuary] > 0 && player.Ressources[(int)RessourceType.Castle] > 0) inputs[68] = 1;
+                        else inputs[69] = 1;
                     }
                     break;
-                case AdditionalScoringType.Outposts: lrrtn[67] = 0.2f * (MapController.GetOutposts(gameCopy.Map, player) - 5); break;
-                case AdditionalScoringType.Settlements: lrrtn[67] = 0.2f * (MapController.GetSettlements(gameCopy.Map, player) - 5); break;
+                case AdditionalScoringType.Outposts: inputs[67] = 0.2f * (MapController.GetOutposts(gameCopy.Map, player) - 5); break;
+                case AdditionalScoringType.Settlements: inputs[67] = 0.2f * (MapController.GetSettlements(gameCopy.Map, player) - 5); break;
                 default: break;
             }
-            lrrtn[70] = (float)(Math.Log(maxIterations) - 7.6) / 2.3f;
+            inputs[70] = (float)(Math.Log(maxIterations) - 7.6) / 2.3f;
             foreach (KeyValuePair<Guid, Player> plrS in gameCopy.Players)
             {
 
@@ -484,7 +484,7 @@ namespace garvoVo.Logic.TXM.AI
                     if (opHomeIndex == 8) opHomeIndex = (int)gameCopy.ColorToIce;
                     else if (opHomeIndex == 10) opHomeIndex = (int)gameCopy.ColorToColorless;
                     else if (opHomeIndex >= 7) opHomeIndex = 7;
-                    lrrtn[71 + 8 * plrHomeIndex + opHomeIndex]++;
+                    inputs[71 + 8 * plrHomeIndex + opHomeIndex]++;
                 }
             }
             int possibleMoves = 0;
@@ -499,9 +499,9 @@ namespace garvoVo.Logic.TXM.AI
                     else if (steps == 0) possibleMoves += 1;
                 }
             }
-            lrrtn[135] = 0.33333f * incompleteMoves - 1;
-            lrrtn[136] = possibleMoves-1;
-            return lrrtn;
+            inputs[135] = 0.33333f * incompleteMoves - 1;
+            inputs[136] = possibleMoves-1;
+            return inputs;
         }
         #region Move Data 
         private void rewardOrPunishCertainMoves(TXMActionBase selectedAct, Game game, Player player)
@@ -545,7 +545,7 @@ namespace garvoVo.Logic.TXM.AI
                 for (int i = 0; i < allMoves.Count; i++)
                 {
                     int mm = MasterAction.MasterPlayerTurn(game, player, allMoves[i]);
-                    float thisValue = (float)rave.raveActionValues[tree.originalPlayerIndex[player.Id], mm];
+                    float thisValue = rave.raveActionValues[tree.originalPlayerIndex[player.Id], mm];
                     if (thisValue > bestValue)
                     {
                         bestValue = thisValue;
@@ -563,15 +563,15 @@ namespace garvoVo.Logic.TXM.AI
         }
         private TXMActionBase OverrideAction(Game game, Player player)
         {
-            int totalStrongholdCost = Math.Max(0, (player.Ressources[7] + player.Ressources[8] + player.Ressources[9]) - 6);
-            int coins = player.Ressources[0];
-            int workers = player.Ressources[1];
+            int spareTokens = Math.Max(0, (player.Ressources[(int)RessourceType.ManaPool1] + player.Ressources[(int)RessourceType.ManaPool2] + player.Ressources[(int)RessourceType.ManaPool3]) - 6);
+            int coins = player.Ressources[(int)RessourceType.Coin];
+            int workers = player.Ressources[(int)RessourceType.Worker];
             if (game.RoundIndex > 0)
             {
                 if (coins < 10 || coins < workers * 2)
                 {
                     if (!game.PowerActions[3].Exhausted && PreconditionController.CheckAllPreconditions(game.PowerActions[3], game, player)
-                     && !BaseAiLogic.usuallyBad(game, totalStrongholdCost, true))
+                     && !BaseAiLogic.usuallyBad(game, spareTokens, true))
                     {
                         return game.PowerActions[3];
                     }
@@ -634,8 +634,8 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 else if (plr.Ressources[(int)RessourceType.TradeHouse] == 0)
                 {
-                    rave.raveActionValues[i, 274] = 10; //start bonus to trade houses
-                    rave.raveActionCount[i, 274] = 50; //start bonus to trade houses
+                    rave.raveActionValues[i, (int)MasterAction.MasterActionNum.UpgradeBuildingAction] = 10; //start bonus to trade houses
+                    rave.raveActionCount[i, (int)MasterAction.MasterActionNum.UpgradeBuildingAction] = 50; //start bonus to trade houses
                 }
 
             }

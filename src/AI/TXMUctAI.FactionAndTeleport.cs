@@ -95,8 +95,8 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
                 int ItrCounter = useTime ? 100 : (int)(iterationLimit(gameOriginal)*0.6) + 1;
-                bool firstEval = false;
-                while (tree == null || !firstEval)
+                bool goodEnough = false;
+                while (tree == null || !goodEnough)
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -122,7 +122,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= ItrCounter)
                     {
-                        firstEval = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
 
@@ -323,8 +323,8 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
                 int ItrCounter = useTime ? 100 : (int)(iterationLimit(gameOriginal)*0.6) + 1;
-                bool firstEval = false;
-                while (tree == null || !firstEval)
+                bool goodEnough = false;
+                while (tree == null || !goodEnough)
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -349,7 +349,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= ItrCounter)
                     {
-                        firstEval = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
 
@@ -551,8 +551,8 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
                 int ItrCounter = useTime ? 100 : (int)(iterationLimit(gameOriginal)*0.6) + 1;
-                bool firstEval = false;
-                while (tree == null || !firstEval)
+                bool goodEnough = false;
+                while (tree == null || !goodEnough)
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -577,7 +577,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= ItrCounter)
                     {
-                        firstEval = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
 
@@ -780,8 +780,8 @@ namespace garvoVo.Logic.TXM.AI
 
                 startNewSearch = false;
                 int ItrCounter = useTime ? 100 : (int)(iterationLimit(gameOriginal)*0.6) + 1;
-                bool firstEval = false;
-                while (tree == null || !firstEval)
+                bool goodEnough = false;
+                while (tree == null || !goodEnough)
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -806,7 +806,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= ItrCounter)
                     {
-                        firstEval = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref ItrCounter, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
 

@@ -199,8 +199,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 if (simulationPhase)
                 {
-                    List<int> validActions = new List<int>();
-                    validActions = BaseAiLogic.AllChooseMiracleActions(game, player);
+                    List<int> validActions = BaseAiLogic.AllChooseMiracleActions(game, player);
 
                     if (whoMoved.Count == 0)
                     {
@@ -480,8 +479,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 if (simulationPhase)
                 {
-                    List<TXMActionBase> validActions = new List<TXMActionBase>();
-                    validActions = BaseAiLogic.AllPlayerTurnActions(game, player, true, false, variantSetup, minimumCosts);
+                    List<TXMActionBase> validActions = BaseAiLogic.AllPlayerTurnActions(game, player, true, false, variantSetup, minimumCosts);
 
                     if (whoMoved.Count == 0)
                     {
@@ -525,9 +523,9 @@ namespace garvoVo.Logic.TXM.AI
                     moveTaken = validActions[i];
 
                     if (variantSetup && moveTaken.enumerableNumber == EnumerableActions.PriestForWorker)
-                        minimumCosts[0] = player.Ressources[1] + 1;
+                        minimumCosts[0] = player.Ressources[(int)RessourceType.Worker] + 1;
                     else if (variantSetup && moveTaken.enumerableNumber == EnumerableActions.WorkerForCoin)
-                        minimumCosts[1] = player.Ressources[0] + 1;
+                        minimumCosts[1] = player.Ressources[(int)RessourceType.Coin] + 1;
                     else
                     {
                         minimumCosts[1] = minimumCosts[0] = 0;
@@ -565,9 +563,9 @@ namespace garvoVo.Logic.TXM.AI
                     moveTaken = currNode.actionFromFather;
 
                     if (moveTaken.enumerableNumber == EnumerableActions.PriestForWorker)
-                        minimumCosts[0] = player.Ressources[1] + 1;
+                        minimumCosts[0] = player.Ressources[(int)RessourceType.Worker] + 1;
                     else if (moveTaken.enumerableNumber == EnumerableActions.WorkerForCoin)
-                        minimumCosts[1] = player.Ressources[0] + 1;
+                        minimumCosts[1] = player.Ressources[(int)RessourceType.Coin] + 1;
                     else
                     {
                         minimumCosts[1] = minimumCosts[0] = 0;
@@ -733,8 +731,7 @@ namespace garvoVo.Logic.TXM.AI
 
                 if (simulationPhase)
                 {
-                    List<int> validActions = new List<int>();
-                    validActions = BaseAiLogic.AllChooseBuildingToUpgradeActions(fromBuilding, toBuilding, game, player, true);
+                    List<int> validActions = BaseAiLogic.AllChooseBuildingToUpgradeActions(fromBuilding, toBuilding, game, player, true);
 
                     if (whoMoved.Count == 0)
                     {

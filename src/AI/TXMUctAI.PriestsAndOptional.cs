@@ -14,7 +14,7 @@ namespace garvoVo.Logic.TXM.AI
         public void Optional(string locaString, int locaValue, Game game, Player player, ITXMMessageManager messageManager)
         {
             bool choose = false;
-            bool gameFinished;
+            bool goodEnough;
             if (startNewSearch)
             {
                 startTime = DateTime.UtcNow;
@@ -39,9 +39,9 @@ namespace garvoVo.Logic.TXM.AI
                 {
                     FactionType factionType = game.Players[game.Map.FieldsAsList[locaValue].Owner].Faction;
 
-                    bool nonWhiteMagician = !game.RoundDescription.AlreadyGettingMana && (factionType == FactionType.Cultists || factionType == FactionType.Shapeshifters);
-                    int twoTwenteCoins = 1 + (game.RoundDescription.ActionToComplete.Preconditions[0] as MinScorePrecondition).Amount;
-                    if (BaseAiLogic.easyAccept(gameOriginal, player, twoTwenteCoins, nonWhiteMagician))
+                    bool neighbourGains = !game.RoundDescription.AlreadyGettingMana && (factionType == FactionType.Cultists || factionType == FactionType.Shapeshifters);
+                    int power = 1 + (game.RoundDescription.ActionToComplete.Preconditions[0] as MinScorePrecondition).Amount;
+                    if (BaseAiLogic.easyAccept(gameOriginal, player, power, neighbourGains))
                     {
                         if (tree != null)
                         {
@@ -68,8 +68,8 @@ namespace garvoVo.Logic.TXM.AI
                 startNewSearch = false;
                 int minIterates = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 
-                gameFinished = false;
-                while ( tree == null || (!gameFinished))
+                goodEnough = false;
+                while ( tree == null || (!goodEnough))
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -99,7 +99,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= minIterates)
                     {
-                        gameFinished = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
                     }    
                 }
 
@@ -181,9 +181,9 @@ namespace garvoVo.Logic.TXM.AI
                 if (locaString == "Optional_EarnNeighboringMana")
                 {
                     FactionType factionType = game.Players[game.Map.FieldsAsList[locaValue].Owner].Faction;
-                    bool nonWhiteMagician = !game.RoundDescription.AlreadyGettingMana && (factionType == FactionType.Cultists || factionType == FactionType.Shapeshifters);
-                    int twoTwenteCoins = 1 + (game.RoundDescription.ActionToComplete.Preconditions[0] as MinScorePrecondition).Amount;
-                    if (BaseAiLogic.easyAccept(game, player, twoTwenteCoins, nonWhiteMagician))
+                    bool neighbourGains = !game.RoundDescription.AlreadyGettingMana && (factionType == FactionType.Cultists || factionType == FactionType.Shapeshifters);
+                    int power = 1 + (game.RoundDescription.ActionToComplete.Preconditions[0] as MinScorePrecondition).Amount;
+                    if (BaseAiLogic.easyAccept(game, player, power, neighbourGains))
                     {
                         choose = true;
                     }
@@ -290,7 +290,7 @@ namespace garvoVo.Logic.TXM.AI
         public void PlacePriestForCult(Game game, Player player, ITXMMessageManager messageManager)
         {
             RessourceType ressChosen;
-            bool gameFinished;
+            bool goodEnough;
 
             #region before: only one element possible
             if (startNewSearch)
@@ -344,8 +344,8 @@ namespace garvoVo.Logic.TXM.AI
                 startNewSearch = false;
                 int minIterates = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 
-                gameFinished = false;
-                while (tree == null || (!gameFinished))
+                goodEnough = false;
+                while (tree == null || (!goodEnough))
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -375,7 +375,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= minIterates)
                     {
-                        gameFinished = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
                     }             
                 }
 
@@ -550,7 +550,7 @@ namespace garvoVo.Logic.TXM.AI
         public void SpendPriestForCult(Game game, Player player, ITXMMessageManager messageManager)
         {
             RessourceType ressChosen;
-            bool gameFinished;
+            bool goodEnough;
 
             #region before: only one element possible
             if (startNewSearch)
@@ -603,8 +603,8 @@ namespace garvoVo.Logic.TXM.AI
                 startNewSearch = false;
                 int minIterates = useTime ? 100 : (int)(iterationLimit(gameOriginal) * 0.6) + 1;
 
-                gameFinished = false;
-                while (tree == null || (!gameFinished))
+                goodEnough = false;
+                while (tree == null || (!goodEnough))
                 {
                     simulationPhase = false;
                     gameOriginal.ValueCopy(gameCopy);
@@ -634,7 +634,7 @@ namespace garvoVo.Logic.TXM.AI
 
                     if (tree.root.timesVisited >= minIterates)
                     {
-                        gameFinished = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref minIterates, useTime, timeZeroIterations, startTime, endTime);
                     }
 
                 }

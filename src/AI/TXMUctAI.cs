@@ -167,7 +167,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 startNewSearch = false;
 
-                int optimalNumber = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1;
+                int nextCheck = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1;
                 bool goodEnough = false;
                 while (tree == null || !goodEnough)
                 {
@@ -193,9 +193,9 @@ namespace garvoVo.Logic.TXM.AI
                     {
                         rave.clearUpdated();
                     }
-                    if (tree.root.timesVisited >= optimalNumber)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref optimalNumber, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal), ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
                 startNewSearch = true;
@@ -409,7 +409,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 startNewSearch = false;
 
-                int optimalNumber = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1; //don't let it peek at the whole tree if it's going down a good path
+                int nextCheck = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1; //don't let it peek at the whole tree if it's going down a good path
                 bool goodEnough = false;
                 while (tree == null || !goodEnough)
                 {
@@ -437,9 +437,9 @@ namespace garvoVo.Logic.TXM.AI
                     {
                         rave.clearUpdated();
                     }
-                    if (tree.root.timesVisited >= optimalNumber)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        goodEnough = tree.endEarly(iterationLimit(gameOriginal),  ref optimalNumber, useTime, timeZeroIterations, startTime,endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal),  ref nextCheck, useTime, timeZeroIterations, startTime,endTime);
                     }
                 }
                 startNewSearch = true;
@@ -653,7 +653,7 @@ namespace garvoVo.Logic.TXM.AI
                 }
                 startNewSearch = false;
 
-                int optimalNumber = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1; //don't let it peek at the whole tree if it's going down a good path
+                int nextCheck = useTime ? 100 : (Int32)(iterationLimit(gameOriginal) * .6) + 1; //don't let it peek at the whole tree if it's going down a good path
                 bool goodEnough = false;
                 while (tree == null || !goodEnough)
                 {
@@ -681,9 +681,9 @@ namespace garvoVo.Logic.TXM.AI
                     {
                         rave.clearUpdated();
                     }
-                    if (tree.root.timesVisited >= optimalNumber)
+                    if (tree.root.timesVisited >= nextCheck)
                     {
-                        goodEnough = tree.endEarly(iterationLimit(gameOriginal),  ref optimalNumber, useTime, timeZeroIterations, startTime, endTime);
+                        goodEnough = tree.endEarly(iterationLimit(gameOriginal),  ref nextCheck, useTime, timeZeroIterations, startTime, endTime);
                     }
                 }
                 startNewSearch = true;
