@@ -206,7 +206,7 @@ namespace garvoVo.Logic.TXM.AI
             if (!Verbose) return;
             NewMessage(Game.Players[playerId].Name + " payed the following ressources.");
             if(Verbose)
-                for (var index = RessourceType.Coin; index < ((RessourceType) 20); index++)
+                for (var index = RessourceType.Coin; index < RessourceType.NUM_RESOURCE_TYPES; index++)
                 {
                     if (paymentDict[(int) (index)] != 0)
                         Console.WriteLine(index + ": " + paymentDict[(int) (index)]);
