@@ -16,9 +16,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var aa = (AddIncomeActionAction)action;
 
-            var ns = new AddIncomeActionAction() {  IncomeAction = (EarnRessourceAction)CopyAction(aa.IncomeAction) };
-
-            return ns;
+            return new AddIncomeActionAction() {  IncomeAction = (EarnRessourceAction)CopyAction(aa.IncomeAction) };
         }
     }
 }

@@ -16,9 +16,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ca = (ChangeCityCostAction)action;
 
-            var ns = new ChangeCityCostAction() { NewCost = ca.NewCost };
-
-            return ns;
+            return new ChangeCityCostAction() { NewCost = ca.NewCost };
         }
     }
 }

@@ -23,25 +23,25 @@ namespace garvoVo.Logic.TXM.Model.Actions
         public static TXMActionBase Copy(TXMActionBase action)
 	    {
 		    var ea	= (EarnRessourceAction)action;
-		    var ns	= new EarnRessourceAction();
+		    var copy	= new EarnRessourceAction();
 
-		    ns.RessourceDict = new System.Collections.Generic.Dictionary<global::garvoVo.Logic.TXM.Model.RessourceType, int>();
+		    copy.RessourceDict = new System.Collections.Generic.Dictionary<global::garvoVo.Logic.TXM.Model.RessourceType, int>();
 		    foreach (var kvp in ea.RessourceDict)
 		    {
-			    ns.RessourceDict[kvp.Key] = kvp.Value;
+			    copy.RessourceDict[kvp.Key] = kvp.Value;
 		    }
 
-		    ns.MergedResourceDict = new System.Collections.Generic.Dictionary<global::garvoVo.Logic.TXM.Model.RessourceType, int>();
+		    copy.MergedResourceDict = new System.Collections.Generic.Dictionary<global::garvoVo.Logic.TXM.Model.RessourceType, int>();
 		    foreach (var kvp in ea.MergedResourceDict)
 		    {
-			    ns.MergedResourceDict[kvp.Key] = kvp.Value;
+			    copy.MergedResourceDict[kvp.Key] = kvp.Value;
 		    }
 
-		    ns.IncomeSource = ea.IncomeSource;
+		    copy.IncomeSource = ea.IncomeSource;
 
-            ns.ForceRiverwalkerPriest = ea.ForceRiverwalkerPriest;
+            copy.ForceRiverwalkerPriest = ea.ForceRiverwalkerPriest;
 
-		    return ns;
+		    return copy;
 	    }
 
         public override bool SameData(object obj)

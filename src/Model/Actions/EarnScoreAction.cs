@@ -18,9 +18,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ea = (EarnScoreAction)action;
 
-            var ns = new EarnScoreAction() { Amount = ea.Amount, IncomeSource = ea.IncomeSource };
-
-            return ns;
+            return new EarnScoreAction() { Amount = ea.Amount, IncomeSource = ea.IncomeSource };
         }
     }
 }

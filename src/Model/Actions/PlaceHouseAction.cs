@@ -16,9 +16,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ph = (PlaceHouseAction)action;
 
-            var ns = new PlaceHouseAction() { TargetFieldId = ph.TargetFieldId };
-
-            return ns;
+            return new PlaceHouseAction() { TargetFieldId = ph.TargetFieldId };
         }
     }
 }

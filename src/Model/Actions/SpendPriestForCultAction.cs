@@ -12,9 +12,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
 
         public static TXMActionBase Copy(TXMActionBase action)
         {
-            var ns = new SpendPriestForCultAction();
-
-            return ns;
+            return new SpendPriestForCultAction();
         }
     }
 }

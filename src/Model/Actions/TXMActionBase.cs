@@ -37,29 +37,29 @@ namespace garvoVo.Logic.TXM.Model.Actions
 
         public virtual bool SameData(object obj)
         {
-            var saa = (TXMActionBase)(obj);
+            var other = (TXMActionBase)(obj);
 
-            if (saa.enumerableNumber != enumerableNumber)
+            if (other.enumerableNumber != enumerableNumber)
                 return false;
 
             if (enumerableNumber != EnumerableActions.NONE)
                 return true;
 
-            if (saa.Marker != Marker)
+            if (other.Marker != Marker)
                 return false;
 
-            if (saa.Type != Type)
+            if (other.Type != Type)
                 return false;
 
-            if (saa.FollowUpTriggerType != FollowUpTriggerType)
+            if (other.FollowUpTriggerType != FollowUpTriggerType)
                 return false;
 
-            if (saa.Preconditions.Count != Preconditions.Count)
+            if (other.Preconditions.Count != Preconditions.Count)
                 return false;
 
-            for (int i = 0; i < saa.Preconditions.Count; i++)
+            for (int i = 0; i < other.Preconditions.Count; i++)
             {
-                if (saa.Preconditions[i].Type != Preconditions[i].Type)
+                if (other.Preconditions[i].Type != Preconditions[i].Type)
                     return false;
             }
 

@@ -18,9 +18,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ta = (TerraformAction)action;
 
-            var ns = new TerraformAction() { FreeAmount = ta.FreeAmount, EndOfRound = ta.EndOfRound };
-
-            return ns;
+            return new TerraformAction() { FreeAmount = ta.FreeAmount, EndOfRound = ta.EndOfRound };
         }
     }
 }

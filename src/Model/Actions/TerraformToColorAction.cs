@@ -26,24 +26,24 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ta = (TerraformToColorAction)action;
 
-            var ns = new TerraformToColorAction() { TargetColor = ta.TargetColor, ShovelCost = ta.ShovelCost, FreeShovels = ta.FreeShovels, EndOfRound = ta.EndOfRound };
+            var copy = new TerraformToColorAction() { TargetColor = ta.TargetColor, ShovelCost = ta.ShovelCost, FreeShovels = ta.FreeShovels, EndOfRound = ta.EndOfRound };
             if (ta.AdditionalUnownedCost != null)
             {
-                ns.AdditionalUnownedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
+                copy.AdditionalUnownedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
 
                 foreach (var kvp in ta.AdditionalUnownedCost)
-                    ns.AdditionalUnownedCost[kvp.Key] = kvp.Value;
+                    copy.AdditionalUnownedCost[kvp.Key] = kvp.Value;
             }
 
             if (ta.AdditionalOwnedCost != null)
             {
-                ns.AdditionalOwnedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
+                copy.AdditionalOwnedCost = new System.Collections.Generic.Dictionary<RessourceType, int>();
 
                 foreach (var kvp in ta.AdditionalOwnedCost)
-                    ns.AdditionalOwnedCost[kvp.Key] = kvp.Value;
+                    copy.AdditionalOwnedCost[kvp.Key] = kvp.Value;
             }
 
-            return ns;
+            return copy;
         }
     }
 }

@@ -20,9 +20,7 @@ namespace garvoVo.Logic.TXM.Model.Actions
         {
             var ub = (UpgradeBuildingAction)action;
 
-            var ns = new UpgradeBuildingAction() { FromBuilding = ub.FromBuilding, ToBuilding = ub.ToBuilding, NoNeighborCoinCost = ub.NoNeighborCoinCost };
-
-            return ns;
+            return new UpgradeBuildingAction() { FromBuilding = ub.FromBuilding, ToBuilding = ub.ToBuilding, NoNeighborCoinCost = ub.NoNeighborCoinCost };
         }
     }
 }
