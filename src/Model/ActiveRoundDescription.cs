@@ -47,7 +47,7 @@ namespace garvoVo.Logic.TXM.Model
         
         public ActiveRoundDescription()
         {
-            AdditionalActionCostAsArray = new int[20];
+            AdditionalActionCostAsArray = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             EnqueuedActions = new List<TXMActionBase>();
         }
 
@@ -69,8 +69,8 @@ namespace garvoVo.Logic.TXM.Model
             SelectedRessource = gameRoundDescription.SelectedRessource;
             SelectedInteger2 = gameRoundDescription.SelectedInteger2;
             SelectedFaction = gameRoundDescription.SelectedFaction;
-            AdditionalActionCostAsArray = new int[20];
-            for(var i = 0; i < 20; i++)
+            AdditionalActionCostAsArray = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
+            for(var i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES; i++)
             {
                 AdditionalActionCostAsArray[i] = gameRoundDescription.AdditionalActionCostAsArray[i];
             }
@@ -92,7 +92,7 @@ namespace garvoVo.Logic.TXM.Model
             EnqueuedActions.Clear();
             SelectedColor = FieldColor.None;
             ReplyType = ReplyType.None;
-            Array.Clear(AdditionalActionCostAsArray, 0, 20);
+            Array.Clear(AdditionalActionCostAsArray, 0, (int)RessourceType.NUM_RESOURCE_TYPES);
             CanAffordShovel = true;
             AlreadyGettingMana = false;
             SomeoneCouldGetMana = false;
@@ -129,13 +129,13 @@ namespace garvoVo.Logic.TXM.Model
             roundDescription.SelectedFaction = SelectedFaction;
             if (roundDescription.AdditionalActionCostAsArray == null)
             {
-                roundDescription.AdditionalActionCostAsArray = new int[20];
+                roundDescription.AdditionalActionCostAsArray = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             }
             else
             {
-                Array.Clear(roundDescription.AdditionalActionCostAsArray,0, 20);
+                Array.Clear(roundDescription.AdditionalActionCostAsArray,0, (int)RessourceType.NUM_RESOURCE_TYPES);
             }
-            for (var i = 0; i < 20; i++)
+            for (var i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES; i++)
             {
                 roundDescription.AdditionalActionCostAsArray[i] = AdditionalActionCostAsArray[i];
             }

@@ -154,7 +154,7 @@ namespace garvoVo.Logic.TXM.Model
         {
             IsAI = isAI;
             SpecialAbilities = new List<SpecialAbility>();
-            Ressources = new int[20];
+            Ressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             ActionTypeTriggers = new Dictionary<ActionType, List<TXMActionBase>>();
             ClaimedMiracles = new List<int>();
             AdditionalIncomeActions = new List<Actions.EarnRessourceAction>();
@@ -173,23 +173,23 @@ namespace garvoVo.Logic.TXM.Model
             ScoreDetail.CultScores = new Dictionary<RessourceType, int>();
             ScoreDetail.Clear();
 
-            Ressources[0] = 0;
-            Ressources[1] = 0;
-            Ressources[2] = 0;
-            Ressources[3] = 0;
-            Ressources[4] = 0;
-            Ressources[5] = 0;
-            Ressources[6] = 0;
-            Ressources[7] = 0;
-            Ressources[8] = 0;
-            Ressources[9] = 0;
-            Ressources[10] = 3;
-            Ressources[11] = 0;
-            Ressources[12] = 0;
-            Ressources[13] = 0;
-            Ressources[14] = 0;
-            Ressources[15] = 0;
-            Ressources[16] = 0;
+            Ressources[(int)RessourceType.Coin] = 0;
+            Ressources[(int)RessourceType.Worker] = 0;
+            Ressources[(int)RessourceType.Priest] = 0;
+            Ressources[(int)RessourceType.CultFire] = 0;
+            Ressources[(int)RessourceType.CultWater] = 0;
+            Ressources[(int)RessourceType.CultEarth] = 0;
+            Ressources[(int)RessourceType.CultAir] = 0;
+            Ressources[(int)RessourceType.ManaPool1] = 0;
+            Ressources[(int)RessourceType.ManaPool2] = 0;
+            Ressources[(int)RessourceType.ManaPool3] = 0;
+            Ressources[(int)RessourceType.Bridge] = 3;
+            Ressources[(int)RessourceType.Houses] = 0;
+            Ressources[(int)RessourceType.Tradehouses] = 0;
+            Ressources[(int)RessourceType.Castles] = 0;
+            Ressources[(int)RessourceType.Temples] = 0;
+            Ressources[(int)RessourceType.Sanctuaries] = 0;
+            Ressources[(int)RessourceType.AnyCult] = 0;
 
             FactionActions = new List<TXMActionBase>(); 
             AdditionalActions = new List<TXMActionBase>();
@@ -215,10 +215,10 @@ namespace garvoVo.Logic.TXM.Model
             player.Faction = Faction;
             if (player.Ressources == null)
             {
-                player.Ressources = new int[20];
+                player.Ressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             }
 
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES; i++)
             {
                 player.Ressources[i] = Ressources[i];
             }
@@ -381,8 +381,8 @@ namespace garvoVo.Logic.TXM.Model
 
             Homefield = value.Homefield;
             Faction = value.Faction;
-            Ressources = new int[20];
-            for (int i = 0; i < 20; i++)
+            Ressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
+            for (int i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES; i++)
             {
                 Ressources[i] = value.Ressources[i];
             }
