@@ -272,13 +272,13 @@ namespace garvoVo.Logic.TXM.AI
       if (locA >= 0)
       {
         EnumerableActions eNum = action.enumerableNumber;
-        if (eNum >= EnumerableActions.Ex1Coin1Worker && eNum <= EnumerableActions.Ex5Power7ToMana)
+        if (eNum >= EnumerableActions.PowerForPriest && eNum <= EnumerableActions.WorkerForCoin)
         {
-          return (int)MasterActionNum.ExchangeAction + (int)action.enumerableNumber - (int)EnumerableActions.Ex1Coin1Worker;
+          return (int)MasterActionNum.ExchangeAction + (int)action.enumerableNumber - (int)EnumerableActions.PowerForPriest;
         }
-        if (eNum >= EnumerableActions.Up1For2 && eNum <= EnumerableActions.Up1For0)
+        if (eNum >= EnumerableActions.CoinForScore && eNum <= EnumerableActions.ScoreForCoin)
         {
-          return (int)MasterActionNum.AlchemistAction + (int)action.enumerableNumber - (int)EnumerableActions.Up1For2;
+          return (int)MasterActionNum.AlchemistAction + (int)action.enumerableNumber - (int)EnumerableActions.CoinForScore;
         }
         throw new Exception("Unknown exchange action");
       }
