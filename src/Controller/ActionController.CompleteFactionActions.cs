@@ -30,7 +30,7 @@ namespace garvoVo.Logic.TXM.Controller
             ExecutePayment(activeplayer.BuildHouseAction.PaymentDict, game, activeplayer, messageManager);
             MapController.CheckForCity(game.Map, game, activeplayer, selectedField.Id, false);
 
-            activeplayer.Ressources[(int)RessourceType.TownTile]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             List<Guid> foreignNeighbors = MapController.GetForeignNeighbors(game, selectedField.Id, false);
             foreach (Guid ownerId in foreignNeighbors)
@@ -214,7 +214,7 @@ namespace garvoVo.Logic.TXM.Controller
             activeplayer.OwnedFields.Add(selectedField.Id);
 
             MapController.CheckForCity(game.Map, game, activeplayer, selectedField.Id, false);
-            activeplayer.Ressources[(int)RessourceType.TownTile]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             messageManager.DisplayPlaceBuilding(activeplayer.Id, selectedField.Id, BuildingType.House);
 
@@ -248,9 +248,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Worker] = OldWorkerAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -290,9 +290,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Coin] = OldCoinAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -317,7 +317,7 @@ namespace garvoVo.Logic.TXM.Controller
                 int OldPriestAmount = activeplayer.Ressources[(int)RessourceType.Priest];
                 ToPayRessources[RessourceType.Priest] -= activeplayer.Ressources[(int)RessourceType.Priest];
                 activeplayer.Ressources[(int)RessourceType.Priest] = 0;
-                activeplayer.Ressources[(int)RessourceType.OccupiedPriest] += OldPriestAmount;
+                activeplayer.Ressources[(int)RessourceType.PriestsLeft] += OldPriestAmount;
                 int powerToPay = ToPayRessources[RessourceType.Priest] * 5;
                 if (activeplayer.Ressources[(int)RessourceType.Power3] + (activeplayer.Ressources[(int)RessourceType.Power2] / 2) >= powerToPay)
                 {
@@ -333,9 +333,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Priest] = OldPriestAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -351,7 +351,7 @@ namespace garvoVo.Logic.TXM.Controller
                 if (ToPayRessources.ContainsKey(RessourceType.Priest))
                 {
                     activeplayer.Ressources[(int)RessourceType.Priest] -= ToPayRessources[RessourceType.Priest];
-                    activeplayer.Ressources[(int)RessourceType.OccupiedPriest] += ToPayRessources[RessourceType.Priest];
+                    activeplayer.Ressources[(int)RessourceType.PriestsLeft] += ToPayRessources[RessourceType.Priest];
                     AmountUsed[(int)RessourceType.Priest] = ToPayRessources[RessourceType.Priest];
                 }
             }
@@ -540,7 +540,7 @@ namespace garvoVo.Logic.TXM.Controller
             activeplayer.Ressources[(int)RessourceType.Coin] -= Costs;
             int[] AmountUsed = new int[20];
             AmountUsed[(int)RessourceType.Coin] = Costs;
-            activeplayer.Ressources[(int)RessourceType.OccupiedPriest]++;
+            activeplayer.Ressources[(int)RessourceType.PriestsLeft]++;
             MapController.SetOpenFieldsInRange(game, activeplayer, false);
 
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);

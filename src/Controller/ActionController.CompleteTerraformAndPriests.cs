@@ -183,7 +183,7 @@ namespace garvoVo.Logic.TXM.Controller
                         messageManager.DisplayPayedRessources(activeplayer.Id, additionalCost);
                         continue;
                     }
-                    if (i == (int)RessourceType.CultBalance)
+                    if (i == (int)RessourceType.AnyCult)
                     {
                         PayChosenCultAction followUpAction = new PayChosenCultAction()
                         {
@@ -199,7 +199,7 @@ namespace garvoVo.Logic.TXM.Controller
             #region place houses
             PlaceHouseAction placeH = (PlaceHouseAction)TXMActionBase.CopyAction(activeplayer.BuildHouseAction);
             if (!action.EndOfRound && PreconditionController.CheckRessourceAndPowerCosts(game, activeplayer, placeH.PaymentDict,true)
-                && activeplayer.Ressources[(int)RessourceType.TradingHouse] < 8)
+                && activeplayer.Ressources[(int)RessourceType.Houses] < 8)
             {
                 placeH.Preconditions.Clear();
                 placeH.TargetFieldId = field.Id;
@@ -320,7 +320,7 @@ namespace garvoVo.Logic.TXM.Controller
                         throw new Exception("Didn't change the color of the field even though you can't build on it. It's forbidden to take actions and not fulfill them");
                     PlaceHouseAction placeH = (PlaceHouseAction)activeplayer.BuildHouseAction;
                     if (PreconditionController.CheckRessourceAndPowerCosts(game, activeplayer, placeH.PaymentDict, true)
-                        && activeplayer.Ressources[(int)RessourceType.TradingHouse] < 8 && !action.EndOfRound)
+                        && activeplayer.Ressources[(int)RessourceType.Houses] < 8 && !action.EndOfRound)
                     {
                         placeH.TargetFieldId = field.Id;
                         TXMActionBase placeHnopreq = TXMActionBase.CopyAction(placeH);
@@ -509,7 +509,7 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         PlaceHouseAction placeH = (PlaceHouseAction)activeplayer.BuildHouseAction;
                         if (PreconditionController.CheckRessourceAndPowerCosts(game, activeplayer, placeH.PaymentDict, true)
-                            && activeplayer.Ressources[(int)RessourceType.TradingHouse] < 8) //if can't afford sell houses ignore
+                            && activeplayer.Ressources[(int)RessourceType.Houses] < 8) //if can't afford sell houses ignore
                         {
                             placeH = (PlaceHouseAction)TXMActionBase.CopyAction(placeH);
                             placeH.Preconditions.Clear();

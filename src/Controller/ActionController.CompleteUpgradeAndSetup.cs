@@ -32,37 +32,37 @@ namespace garvoVo.Logic.TXM.Controller
                     costRessources[(int)RessourceType.Coin] = action.NoNeighborCoinCost;
                     messageManager.DisplayPayedRessources(activeplayer.Id, costRessources);
                 }
-                else if (activeplayer.Ressources[(int)RessourceType.Coin] + activeplayer.Ressources[(int)RessourceType.Spade] >= action.NoNeighborCoinCost)
+                else if (activeplayer.Ressources[(int)RessourceType.Coin] + activeplayer.Ressources[(int)RessourceType.ManaPool3] >= action.NoNeighborCoinCost)
                 {
                     var remainder = action.NoNeighborCoinCost;
                     var coin = activeplayer.Ressources[(int)RessourceType.Coin];
                     remainder -= coin;
                     activeplayer.Ressources[(int)RessourceType.Coin] -= coin;
 
-                    var spade = remainder;
-                    activeplayer.Ressources[(int)RessourceType.Spade] -= spade;
-                    activeplayer.Ressources[(int)RessourceType.WorkerP2P2] += spade;
+                    var power3 = remainder;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool3] -= power3;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool1] += power3;
                     var costRessources = new int[20];
                     costRessources[(int)RessourceType.Coin] = coin;
-                    costRessources[(int)RessourceType.Spade] = spade;
+                    costRessources[(int)RessourceType.ManaPool3] = power3;
                     messageManager.DisplayPayedRessources(activeplayer.Id, costRessources);
                 }
-                else if (activeplayer.Ressources[(int)RessourceType.Coin] + activeplayer.Ressources[(int)RessourceType.Spade] + (activeplayer.Ressources[(int)RessourceType.WorkerS1] / 2) >= action.NoNeighborCoinCost)
+                else if (activeplayer.Ressources[(int)RessourceType.Coin] + activeplayer.Ressources[(int)RessourceType.ManaPool3] + (activeplayer.Ressources[(int)RessourceType.ManaPool2] / 2) >= action.NoNeighborCoinCost)
                 {
                     var remainder = action.NoNeighborCoinCost;
                     var coin = activeplayer.Ressources[(int)RessourceType.Coin];
                     remainder -= coin;
-                    var spade = activeplayer.Ressources[(int)RessourceType.Spade];
-                    remainder -= spade;
-                    var worker = remainder * 2;
+                    var power3 = activeplayer.Ressources[(int)RessourceType.ManaPool3];
+                    remainder -= power3;
+                    var power2 = remainder * 2;
                     activeplayer.Ressources[(int)RessourceType.Coin] -= coin;
-                    activeplayer.Ressources[(int)RessourceType.Spade] -= spade;
-                    activeplayer.Ressources[(int)RessourceType.WorkerS1] -= worker;
-                    activeplayer.Ressources[(int)RessourceType.WorkerP2P2] += remainder + spade;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool3] -= power3;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool2] -= power2;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool1] += remainder + power3;
                     var costRessources = new int[20];
                     costRessources[(int)RessourceType.Coin] = coin;
-                    costRessources[(int)RessourceType.Spade] = spade;
-                    costRessources[(int)RessourceType.WorkerS1] = worker;
+                    costRessources[(int)RessourceType.ManaPool3] = power3;
+                    costRessources[(int)RessourceType.ManaPool2] = power2;
                     messageManager.DisplayPayedRessources(activeplayer.Id, costRessources);
                 }
                 else
@@ -76,28 +76,28 @@ namespace garvoVo.Logic.TXM.Controller
             switch (action.FromBuilding)
             {
                 case BuildingType.House:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP1]--;
+                    activeplayer.Ressources[(int)RessourceType.Houses]--;
                     break;
                 case BuildingType.Temple:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP5]--;
+                    activeplayer.Ressources[(int)RessourceType.Temples]--;
                     break;
                 case BuildingType.Tradehouse:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP3]--;
+                    activeplayer.Ressources[(int)RessourceType.Tradehouses]--;
                     break;
             }
             switch (action.ToBuilding)
             {
                 case BuildingType.Tradehouse:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP3]++;
+                    activeplayer.Ressources[(int)RessourceType.Tradehouses]++;
                     break;
                 case BuildingType.Temple:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP5]++;
+                    activeplayer.Ressources[(int)RessourceType.Temples]++;
                     break;
                 case BuildingType.Sanctuary:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP6]++;
+                    activeplayer.Ressources[(int)RessourceType.Sanctuaries]++;
                     break;
                 case BuildingType.Castle:
-                    activeplayer.Ressources[(int)RessourceType.WorkerP4]++;
+                    activeplayer.Ressources[(int)RessourceType.Castles]++;
                     break;
             }
 
@@ -251,7 +251,7 @@ namespace garvoVo.Logic.TXM.Controller
             selectedField.Owner = activeplayer.Id;
             activeplayer.OwnedFields.Add(selectedField.Id);
             MapController.CheckForCity(game.Map, game, activeplayer, selectedField.Id, false);
-            activeplayer.Ressources[(int)RessourceType.WorkerP1]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             messageManager.DisplayPlaceBuilding(activeplayer.Id, selectedField.Id, BuildingType.House);
 

@@ -152,7 +152,7 @@ namespace garvoVo.Logic.TXM.Controller
 		static void ExecuteEarnNewManaTokenAction(TXMActionBase action, Game game, Player activeplayer, ITXMMessageManager messageManager)
 		{
 			var cmd = (EarnNewManaTokenAction)action;
-			activeplayer.Ressources[(int)RessourceType.ManaToken] += cmd.Amount;
+			activeplayer.Ressources[(int)RessourceType.ManaPool1] += cmd.Amount;
 			messageManager.DisplayEarnNewManaToken(activeplayer.Id, cmd.Amount);
 			DoFollowupAction(action, game, activeplayer, messageManager, true);
 		}
@@ -173,7 +173,7 @@ namespace garvoVo.Logic.TXM.Controller
 		static void ExecuteMiracleTradehouseSpecialAction(TXMActionBase action, Game game, Player activeplayer, ITXMMessageManager messageManager)
 		{
 			var score = 0;
-			switch (activeplayer.Ressources[(int)RessourceType.Miracle10])
+			switch (activeplayer.Ressources[(int)RessourceType.Tradehouses])
 			{
 				case 1:
 					score = 2;

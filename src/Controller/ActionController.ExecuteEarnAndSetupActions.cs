@@ -368,7 +368,7 @@ namespace garvoVo.Logic.TXM.Controller
                     int cultGain = 0;
                     for (int i = 0; i < pair.Value; i++)
                     {
-                        if (activeplayer.Ressources[(int)cultType] < 9 || (activeplayer.Ressources[(int)cultType] == 9 && activeplayer.Ressources[(int)RessourceType.CultMovement] > 0 && NoOneInSpot10(game, cultType)))
+                        if (activeplayer.Ressources[(int)cultType] < 9 || (activeplayer.Ressources[(int)cultType] == 9 && activeplayer.Ressources[(int)RessourceType.Key] > 0 && NoOneInSpot10(game, cultType)))
                         {
                             activeplayer.Ressources[(int)cultType]++;
                             if (activeplayer.Ressources[(int)cultType] == 3)
@@ -382,9 +382,9 @@ namespace garvoVo.Logic.TXM.Controller
                             else if (activeplayer.Ressources[(int)cultType] == 10)
                             {
                                 cultGain += 3;
-                                activeplayer.Ressources[(int)RessourceType.CultMovement]--;
+                                activeplayer.Ressources[(int)RessourceType.Key]--;
                                 int[] usedRessources = new int[20];
-                                usedRessources[(int)RessourceType.CultMovement] = 1;
+                                usedRessources[(int)RessourceType.Key] = 1;
                                 messageManager.DisplayPayedRessources(activeplayer.Id, usedRessources);
                             }
                         }

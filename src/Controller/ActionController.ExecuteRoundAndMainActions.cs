@@ -21,15 +21,15 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     for (int i = 0; i < max * item.Value; i++)
                     {
-                        if (activeplayer.Ressources[7] > 0)
+                        if (activeplayer.Ressources[(int)RessourceType.ManaPool1] > 0)
                         {
-                            activeplayer.Ressources[7] -= 1;
-                            activeplayer.Ressources[8] += 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool1] -= 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool2] += 1;
                         }
-                        else if (activeplayer.Ressources[8] > 0)
+                        else if (activeplayer.Ressources[(int)RessourceType.ManaPool2] > 0)
                         {
-                            activeplayer.Ressources[8] -= 1;
-                            activeplayer.Ressources[9] += 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool2] -= 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool3] += 1;
                         }
                     }
                 }
@@ -58,7 +58,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         else
                         {
-                            activeplayer.Ressources[7] += a;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool1] += a;
                             messageManager.DisplayRessourceEarned(activeplayer.Id, new Dictionary<RessourceType, int>
                                                                                        {
                                                                                            {
@@ -165,8 +165,8 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     if (item.Key == RessourceType.Priest && activeplayer.Faction != FactionType.Riverwalkers)
                     {
-                        max = Math.Min(max, activeplayer.Ressources[18]);
-                        activeplayer.Ressources[18] -= max;
+                        max = Math.Min(max, activeplayer.Ressources[(int)RessourceType.PriestsLeft]);
+                        activeplayer.Ressources[(int)RessourceType.PriestsLeft] -= max;
                     }
                     if (item.Key != RessourceType.Priest || activeplayer.Faction != FactionType.Riverwalkers)
                     {
@@ -204,8 +204,8 @@ namespace garvoVo.Logic.TXM.Controller
                         });
                         dictEarned[RessourceType.Priest]--;
                     }
-                    dictEarned[RessourceType.Priest] = Math.Min(dictEarned[RessourceType.Priest], activeplayer.Ressources[18]);
-                    activeplayer.Ressources[18] -= dictEarned[RessourceType.Priest];
+                    dictEarned[RessourceType.Priest] = Math.Min(dictEarned[RessourceType.Priest], activeplayer.Ressources[(int)RessourceType.PriestsLeft]);
+                    activeplayer.Ressources[(int)RessourceType.PriestsLeft] -= dictEarned[RessourceType.Priest];
                     activeplayer.Ressources[(int)RessourceType.Priest] += dictEarned[RessourceType.Priest];
                     int lastOptionalIdx = placeIndex;
                     if (game.RoundDescription.EnqueuedActions.Count != lastOptionalIdx && game.RoundDescription.EnqueuedActions[lastOptionalIdx].Type == ActionType.Optional)
@@ -273,9 +273,9 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                     passedFields.Add(fieldid);
                 }
-                if (connectednessscore > 3 - activeplayer.Ressources[10])
+                if (connectednessscore > 3 - activeplayer.Ressources[(int)RessourceType.Bridge])
                 {
-                    connectednessscore = 3 - activeplayer.Ressources[10];
+                    connectednessscore = 3 - activeplayer.Ressources[(int)RessourceType.Bridge];
                 }
                 int amount = connectednessscore * scoreAction.Amount;
                 if (amount > 0)
@@ -310,7 +310,7 @@ namespace garvoVo.Logic.TXM.Controller
             field.Owner = activeplayer.Id;
             activeplayer.OwnedFields.Add(field.Id);
             MapController.CheckForCity(game.Map, game, activeplayer, field.Id, false);
-            activeplayer.Ressources[11]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             List<Guid> neighborIds = MapController.GetForeignNeighbors(game, field.Id, false);
             neighborIds = neighborIds.OrderBy(guid => game.PlayerOrder.IndexOf(guid)).ToList();
@@ -388,7 +388,7 @@ namespace garvoVo.Logic.TXM.Controller
             if (activeplayer.Faction == FactionType.Giants)
             {
                 if (terraformaction.FreeAmount < 2 &&
-                    activeplayer.Ressources[1] + (activeplayer.Ressources[9] + activeplayer.Ressources[8]/2) / 3 < activeplayer.ShovelWorkerCost)
+                    activeplayer.Ressources[(int)RessourceType.Worker] + (activeplayer.Ressources[(int)RessourceType.ManaPool3] + activeplayer.Ressources[(int)RessourceType.ManaPool2]/2) / 3 < activeplayer.ShovelWorkerCost)
                 {
                     DoFollowupAction(action, game, activeplayer, messageManager, true);
                     return;                    
@@ -411,7 +411,7 @@ namespace garvoVo.Logic.TXM.Controller
                     DoFollowupAction(action, game, activeplayer, messageManager, true);
                     return;
                 }
-                activeplayer.Ressources[7] += terraformaction.FreeAmount;
+                activeplayer.Ressources[(int)RessourceType.ManaPool1] += terraformaction.FreeAmount;
                 messageManager.DisplayRessourceEarned(activeplayer.Id, new Dictionary<RessourceType, int>{{RessourceType.ManaPool1, terraformaction.FreeAmount}}, IncomeSource.None);
                 game.RoundDescription.ShovelUsed = terraformaction.FreeAmount;
                 DoFollowupAction(action, game, activeplayer, messageManager, true);
@@ -467,7 +467,7 @@ namespace garvoVo.Logic.TXM.Controller
             game.RoundDescription.CurrentPlayerID = activeplayer.Id;
             game.RoundDescription.ReplyType = ReplyType.RessourceReply;
             game.RoundDescription.ActionToComplete = action;
-            activeplayer.Ressources[18]--;
+            activeplayer.Ressources[(int)RessourceType.PriestsLeft]--;
             game.RoundDescription.ActionHappened = true;
             messageManager.InteractionPlacePriestForCult(activeplayer.Id);
         }

@@ -69,7 +69,7 @@ namespace garvoVo.Logic.TXM.Controller
             }
             else
             {
-                bool hasPowerTokens = activeplayer.Ressources[7] > 0 || activeplayer.Ressources[8] > 0;
+                bool hasPowerTokens = activeplayer.Ressources[(int)RessourceType.ManaPool1] > 0 || activeplayer.Ressources[(int)RessourceType.ManaPool2] > 0;
                 int scoreCost = nei - 1;
                 if (((activeplayer.ManualPower == true || hasPowerTokens == false  || scoreCost > activeplayer.ScoreSacrificeForPower) || (neighboringPlayer.Faction == FactionType.Shapeshifters && activeplayer.RejectPowerFromShapeshifters == true && game.RoundDescription.AlreadyGettingMana == false) || (neighboringPlayer.Faction == FactionType.Cultists && activeplayer.RejectPowerFromCultist == true && game.RoundDescription.AlreadyGettingMana == false)))
                 {

@@ -392,14 +392,14 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     if (i == (int)RessourceType.ManaPool3)
                     {
-                        activeplayer.Ressources[(int)RessourceType.Mana] += cost;
+                        activeplayer.Ressources[(int)RessourceType.ManaPool1] += cost;
                         activeplayer.Ressources[(int)RessourceType.ManaPool3] -= cost;
                         costs[i] = cost;
                     }
                     else if (i == (int)RessourceType.ManaPool2)
                     {
                         activeplayer.Ressources[(int)RessourceType.ManaPool2] -= cost;
-                        activeplayer.Ressources[(int)RessourceType.Mana] += cost/2;
+                        activeplayer.Ressources[(int)RessourceType.ManaPool1] += cost/2;
                         costs[i] = cost;
                     }
                     else
@@ -421,13 +421,13 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     if (activeplayer.Ressources[(int)cost.Key] < amount)
                         amount = activeplayer.Ressources[(int)cost.Key];
-                    activeplayer.Ressources[(int)RessourceType.Mana] += amount;
+                    activeplayer.Ressources[(int)RessourceType.ManaPool1] += amount;
                     activeplayer.Ressources[(int)RessourceType.ManaPool3] -= amount;
                 }
                 else if (cost.Key != RessourceType.Houses && cost.Key != RessourceType.Tradehouses && cost.Key != RessourceType.Temples)
                 {
                     if (cost.Key == RessourceType.Priest) //giving priests as a convenient way for axiron to return priests to inventory
-                        activeplayer.Ressources[(int) RessourceType.BlackPriest] += Math.Min(cost.Value, activeplayer.Ressources[(int) RessourceType.Priest]);
+                        activeplayer.Ressources[(int) RessourceType.PriestsLeft] += Math.Min(cost.Value, activeplayer.Ressources[(int) RessourceType.Priest]);
 
                     if (activeplayer.Ressources[(int)cost.Key] < amount)
                         amount = activeplayer.Ressources[(int)cost.Key];

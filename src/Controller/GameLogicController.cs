@@ -1168,7 +1168,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                     if (kv.Key == RessourceType.Priest)
                     {
-                        requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += kv.Value;
+                        requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += kv.Value;
                     }
 
                     if (requestPlayer.Ressources[(int)kv.Key] < 0)
@@ -1199,7 +1199,7 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         if (kv.Key == RessourceType.Priest)
                         {
-                            requestPlayer.Ressources[(int)RessourceType.PriestOnCult] -= kv.Value;
+                            requestPlayer.Ressources[(int)RessourceType.PriestsLeft] -= kv.Value;
                         }
                     }
                 }
@@ -1258,7 +1258,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                     if (kv.Key == RessourceType.Priest)
                     {
-                        requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += kv.Value;
+                        requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += kv.Value;
                     }
 
                     if (requestPlayer.Ressources[(int)kv.Key] < 0)
@@ -1343,8 +1343,8 @@ namespace garvoVo.Logic.TXM.Controller
             messageManager.DisplayNewBuildSpecialAbility(requestPlayer.Id, color);
 
             requestPlayer.Ressources[(int)RessourceType.Coins] -= payment;
-            paidressources[0] = payment;
-            requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += 1;
+            paidressources[(int)RessourceType.Coin] = payment;
+            requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += 1;
 
             MapController.SetOpenFieldsInRange(game, requestPlayer, false);
             messageManager.DisplayPayedRessources(requestPlayer.Id, paidressources);
