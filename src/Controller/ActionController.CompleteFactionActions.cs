@@ -14,7 +14,6 @@ namespace garvoVo.Logic.TXM.Controller
     { 
         private static void CompleteRiverwalkerPlaceHouseAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
         {
-            RiverwalkerPlaceHouseAction Action = (RiverwalkerPlaceHouseAction)game.RoundDescription.ActionToComplete;
             MapField selectedField;
             selectedField = game.Map.FieldsAsList[game.RoundDescription.SelectedInteger];
 
@@ -223,8 +222,6 @@ namespace garvoVo.Logic.TXM.Controller
             ToPayRessources[RessourceType.Worker] += 1;
             if (!ToPayRessources.ContainsKey(RessourceType.Coin)) { ToPayRessources[RessourceType.Coin] = 0; }
             ToPayRessources[RessourceType.Coin] += 2;
-
-            Dictionary<RessourceType, int> OldToPayRessources = new Dictionary<RessourceType, int>(ToPayRessources);
 
             int[] AmountUsed = new int[20];
             if (activeplayer.Ressources[(int)RessourceType.Worker] < ToPayRessources[RessourceType.Worker])

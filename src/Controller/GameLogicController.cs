@@ -468,12 +468,11 @@ namespace garvoVo.Logic.TXM.Controller
 
         public override Dictionary<Guid, int> GetCurrentGamePosition(Game game)
         {
-            var Game = game;
-            CalculateScore(Game);
+            CalculateScore(game);
 
             List<KeyValuePair<Guid, int>> sortedPoints = new List<KeyValuePair<Guid, int>>();
 
-            foreach (var player in Game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
                 sortedPoints.Add(new KeyValuePair<Guid, int>(player.Id, player.ScoreDetail.TotalScore));
             }
@@ -737,20 +736,20 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static void SpecificCultCalculation(Game game, Dictionary<Guid, int> playervaluedict, RessourceType culttype, List<List<Guid>> rankings)
         {
-            List<KeyValuePair<Guid, int>> sortedfire = playervaluedict.Where(pair => pair.Value > 0).ToList();
+            List<KeyValuePair<Guid, int>> sortedvalues = playervaluedict.Where(pair => pair.Value > 0).ToList();
 
-            sortedfire.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
+            sortedvalues.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
 
             int[] Scores = new int[5] { 8, 4, 2, 0, 0 };
             int maxranks = 3;
-            if (sortedfire.Count < maxranks)
+            if (sortedvalues.Count < maxranks)
             {
-                maxranks = sortedfire.Count;
+                maxranks = sortedvalues.Count;
             }
 
             for (int index = 0; index < maxranks;)
             {
-                var num = sortedfire.FindAll(c => c.Value == sortedfire[index].Value).Count;
+                var num = sortedvalues.FindAll(c => c.Value == sortedvalues[index].Value).Count;
                 var score = 0;
                 for (int i = 0; i < num; i++)
                 {
@@ -760,8 +759,8 @@ namespace garvoVo.Logic.TXM.Controller
 
                 for (int i = 0; i < num; i++)
                 {
-                    game.Players[sortedfire[index + i].Key].ScoreDetail.CultScores[culttype] = score;
-                    rankings[index].Add(sortedfire[index + i].Key);
+                    game.Players[sortedvalues[index + i].Key].ScoreDetail.CultScores[culttype] = score;
+                    rankings[index].Add(sortedvalues[index + i].Key);
                 }
 
                 index += num;
@@ -798,11 +797,11 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
 
-            int tmpcounter = 0;
-            while (game.Players[game.PlayerOrder[game.CurrentPlayerIndex]].HasPassed && tmpcounter < game.Players.Count)
+            int passedCount = 0;
+            while (game.Players[game.PlayerOrder[game.CurrentPlayerIndex]].HasPassed && passedCount < game.Players.Count)
             {
                 game.DoubleActionCounter = 0;
-                tmpcounter++;
+                passedCount++;
                 game.CurrentPlayerIndex += 1;
 
                 if (game.CurrentPlayerIndex >= game.PlayerOrder.Count)
@@ -811,7 +810,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
             }
 
-            if (tmpcounter == game.Players.Count)
+            if (passedCount == game.Players.Count)
             {
                 game.GamePhase = GamePhases.EndofRound;
                 EndofRoundPhase(game, messageManager);
@@ -1572,9 +1571,9 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
             game.RoundDescription.Clear();
-            List<Guid> tmp = game.PlayerOrder.AsEnumerable().Reverse().ToList();
+            List<Guid> reversedOrder = game.PlayerOrder.AsEnumerable().Reverse().ToList();
 
-            foreach (var playerId in tmp)
+            foreach (var playerId in reversedOrder)
             {
                 game.RoundDescription.EnqueuedActions.Add(new ChangeActivePlayerAction() { NewPlayerId = playerId });
 
@@ -1589,7 +1588,7 @@ namespace garvoVo.Logic.TXM.Controller
             var kv = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
 
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[tmp[0]], messageManager);
+            ActionController.CheckAndExecuteAction(kv, game, game.Players[reversedOrder[0]], messageManager);
         }
 
 
@@ -1998,8 +1997,8 @@ namespace garvoVo.Logic.TXM.Controller
                 RankedGameTimeMode = RankedGameTimeMode.Turnbased,
             };
 
-            var my = new GameLogicController();
-            var game = my.CreateNewGame(g);
+            var controller = new GameLogicController();
+            var game = controller.CreateNewGame(g);
             game.DictionaryToListRefactoringBugFixed = true;
             
             return new KeyValuePair<IBaseGameBase, IAdditionalGameData>(game, gameData);
@@ -2095,117 +2094,116 @@ namespace garvoVo.Logic.TXM.Controller
 
         public override TypeSwitch CreateServerEndTurnTypeSwitch<TMessageManager>(Game game, Guid garvoVoAccountId, TMessageManager msgman)
         {
-            Game g = game;
             ITXMMessageManager mm = (ITXMMessageManager)msgman;
             return new TypeSwitch()
 
                 .Case<RequestFactionActionSignal>((step) =>
                 {
-                    RequestFactionAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestFactionAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestFactionAction(garvoVoAccountId, step.ActionIndex);
                 })
                 .Case<RequestExchangeActionSignal>((step) =>
                 {
-                    RequestExchangeAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestExchangeAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestExchangeAction(garvoVoAccountId, step.ActionIndex,false);
 
                 })
 
                 .Case<RequestCompleteChooseFactionSignal>(step =>
                 {
-                    RequestCompleteChooseFaction(g, step.FactionType, garvoVoAccountId, mm);
+                    RequestCompleteChooseFaction(game, step.FactionType, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseFaction(step.FactionType, garvoVoAccountId);
                 })
 
                 .Case<RequestSpendPriestSignal>(step =>
                 {
-                    RequestSpendPriest(g, garvoVoAccountId, mm);
+                    RequestSpendPriest(game, garvoVoAccountId, mm);
                     mm.RequestSpendPriest(garvoVoAccountId);
                 })
                 .Case<RequestPlacePriestSignal>(step =>
                 {
-                    RequestPlacePriest(g, garvoVoAccountId, mm);
+                    RequestPlacePriest(game, garvoVoAccountId, mm);
                     mm.RequestPlacePriest(garvoVoAccountId);
                 })
                 .Case<RequestUpgradeShovelSignal>(step =>
                 {
-                    RequestUpgradeShovel(g, garvoVoAccountId, mm);
+                    RequestUpgradeShovel(game, garvoVoAccountId, mm);
                     mm.RequestUpgradeShovel(garvoVoAccountId);
                 })
                 .Case<RequestUpgradeShipSignal>(step =>
                 {
-                    RequestUpgradeShip(g, garvoVoAccountId, mm);
+                    RequestUpgradeShip(game, garvoVoAccountId, mm);
                     mm.RequestUpgradeShip(garvoVoAccountId);
                 })
 
                 .Case<RequestUpgradeBuildingSignal>(step =>
                 {
-                    RequestUpgradeBuilding(g, garvoVoAccountId, step.BuildingType, mm);
+                    RequestUpgradeBuilding(game, garvoVoAccountId, step.BuildingType, mm);
                     mm.RequestUpgradeBuilding(garvoVoAccountId, step.BuildingType);
                 })
 
                 .Case<RequestTerraformSignal>(step =>
                 {
-                    RequestTerraform(g, garvoVoAccountId, mm);
+                    RequestTerraform(game, garvoVoAccountId, mm);
                     mm.RequestTerraform(garvoVoAccountId);
                 })
 
                 .Case<RequestSpecialActionSignal>((step) =>
                 {
-                    RequestSpecialAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestSpecialAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestSpecialAction(garvoVoAccountId, step.ActionIndex,false);
 
                 })
                 .Case<RequestPowerActionSignal>((step) =>
                 {
-                    RequestPowerAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestPowerAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestPowerAction(garvoVoAccountId, step.ActionIndex);
 
                 })
                 .Case<RequestBlockPowerActionSignal>((step) =>
                 {
-                    RequestBlockPowerAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestBlockPowerAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestBlockPowerAction(garvoVoAccountId, step.ActionIndex);
                 })
                 .Case<RequestPassSignal>((step) =>
                 {
-                    RequestPass(g, garvoVoAccountId, mm);
+                    RequestPass(game, garvoVoAccountId, mm);
                     mm.RequestPass(garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseRessourceSignal>((step) =>
                 {
-                    RequestCompleteChooseRessource(g, step.ChosenRessource, garvoVoAccountId, mm);
+                    RequestCompleteChooseRessource(game, step.ChosenRessource, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseRessource(step.ChosenRessource, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseInteger2Signal>((step) =>
                 {
-                    RequestCompleteChooseInteger2(g, step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId, mm);
+                    RequestCompleteChooseInteger2(game, step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseInteger2(step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseIntegerSignal>((step) =>
                 {
-                    RequestCompleteChooseInteger(g, step.Id, garvoVoAccountId, mm);
+                    RequestCompleteChooseInteger(game, step.Id, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseInteger(step.Id, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseColorSignal>((step) =>
                 {
-                    RequestCompleteChooseColor(g, step.FieldColor, garvoVoAccountId, mm);
+                    RequestCompleteChooseColor(game, step.FieldColor, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseColor(step.FieldColor, garvoVoAccountId);
                 })
                 .Case<RequestRiverwalkerExchangeActionSignal>((step) =>
                 {
-                    RequestRiverwalkerExchangeAction(g, garvoVoAccountId, step.FieldColor, mm);
+                    RequestRiverwalkerExchangeAction(game, garvoVoAccountId, step.FieldColor, mm);
                     mm.RequestRiverwalkerExchangeAction(step.FieldColor, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseBooleanSignal>((step) =>
                 {
-                    RequestCompleteChooseBoolean(g, step.Boolean, garvoVoAccountId, mm);
+                    RequestCompleteChooseBoolean(game, step.Boolean, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseBoolean(step.Boolean, garvoVoAccountId);
                 })
 
                 .Case<RequestSetPowerPreferencesSignal>((step) =>
                 {
-                    RequestSetPowerPreferences(g, garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater, mm);
+                    RequestSetPowerPreferences(game, garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater, mm);
                     mm.RequestSetPowerPreferences(garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater);
                 })
                 ;

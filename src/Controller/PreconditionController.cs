@@ -188,7 +188,6 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static bool EvaluateMermaidCityConnectionPrecondition(PreconditionBase precondition, Game game, Player activePlayer)
         {
-            MermaidCityConnectionPrecondition Pre = precondition as MermaidCityConnectionPrecondition;
             List<int> fields = MapController.GetMermaidRiverConnectionFields(game, activePlayer, true);
             return fields.Count > 0;
         }
@@ -582,13 +581,12 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static bool EvaluateFreeDirectNeighborFieldPrecondition(PreconditionBase precondition, Game game, Player activePlayer)
         {
-            FreeDirectNeighborFieldPrecondition p = precondition as FreeDirectNeighborFieldPrecondition;
             bool found = false;
             foreach (int fieldId in activePlayer.OwnedFields)
             {
-                foreach (int idid in game.Map.FieldsAsList[fieldId].NeighborIds)
+                foreach (int neighborId in game.Map.FieldsAsList[fieldId].NeighborIds)
                 {
-                    MapField checkfield = game.Map.FieldsAsList[idid];
+                    MapField checkfield = game.Map.FieldsAsList[neighborId];
                     if (checkfield.Color != FieldColor.River && checkfield.Owner == Guid.Empty)
                     {
                         found = true;
@@ -647,7 +645,7 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static bool EvaluateNoNeighborToHousePrecondition(PreconditionBase precondition, Game game, Player activePlayer)
         {
-            NoNeighborToHouseCoinPrecondition debpre = precondition as NoNeighborToHouseCoinPrecondition;
+            NoNeighborToHouseCoinPrecondition coinPrecondition = precondition as NoNeighborToHouseCoinPrecondition;
             bool hasFreeColorNeighbors = true;
             foreach (int Id in activePlayer.OwnedFields)
             {
@@ -680,7 +678,7 @@ namespace garvoVo.Logic.TXM.Controller
                 return true;
             }
 
-            Dictionary<RessourceType, int> totalCost = new Dictionary<RessourceType, int>() { { RessourceType.Coin, debpre.TotalCoinCost } };
+            Dictionary<RessourceType, int> totalCost = new Dictionary<RessourceType, int>() { { RessourceType.Coin, coinPrecondition.TotalCoinCost } };
             return PreconditionController.CheckRessourceAndPowerCosts(game,activePlayer, totalCost, false);
         }
 
@@ -868,17 +866,16 @@ namespace garvoVo.Logic.TXM.Controller
 
         public static bool EvaluateCanAffordShovelPrecondition(CanAffordShovelOrHousePrecondition precondition, Game game, Player activePlayer)
         {
-            CanAffordShovelOrHousePrecondition Pre = precondition as CanAffordShovelOrHousePrecondition;
             bool canAffordShovel = false;
             if (activePlayer.Faction != FactionType.Darklings)
             {
-                int totalWorkersOverNeed = Pre.Amount * activePlayer.ShovelWorkerCost;
+                int totalWorkersOverNeed = precondition.Amount * activePlayer.ShovelWorkerCost;
                 Dictionary<RessourceType, int> check = new Dictionary<RessourceType, int>() { { RessourceType.Worker, totalWorkersOverNeed } };
                 canAffordShovel = CheckRessourceAndPowerCosts(game, activePlayer, check, false);
             }
             else
             {
-                Dictionary<RessourceType, int> check = new Dictionary<RessourceType, int>() { { RessourceType.Priest, Pre.Amount } };
+                Dictionary<RessourceType, int> check = new Dictionary<RessourceType, int>() { { RessourceType.Priest, precondition.Amount } };
                 canAffordShovel = CheckRessourceAndPowerCosts(game, activePlayer, check, false);
             }
             game.RoundDescription.CanAffordShovel = canAffordShovel;
