@@ -373,9 +373,9 @@ namespace garvoVo.Logic.TXM.Controller
                 game.RoundDescription.EnqueuedActions.Add(new EndTurnAction { CheckChangedPlayer = true });
             }
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
 
         }
 
@@ -385,9 +385,9 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 if (game.RoundDescription.EnqueuedActions.Count != 0)
                 {
-                    var kv = game.RoundDescription.EnqueuedActions[0];
+                    var nextAction = game.RoundDescription.EnqueuedActions[0];
                     game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                    ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                    ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                     return;
                 }
             }
@@ -396,9 +396,9 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 if (game.RoundDescription.EnqueuedActions.Count != 0)
                 {
-                    var kv = game.RoundDescription.EnqueuedActions[0];
+                    var nextAction = game.RoundDescription.EnqueuedActions[0];
                     game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                    ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                    ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                     return;
                 }
                 else
@@ -412,9 +412,9 @@ namespace garvoVo.Logic.TXM.Controller
             if (game.RoundDescription.EnqueuedActions.Count != 0)
             {
 
-                var kv = game.RoundDescription.EnqueuedActions[0];
+                var nextAction = game.RoundDescription.EnqueuedActions[0];
                 game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                 return;
             }
 
@@ -639,17 +639,17 @@ namespace garvoVo.Logic.TXM.Controller
         private static void CalculateRessourceScore(Game game, ITXMMessageManager messageManager)
         {
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                int ressources = kv.Ressources[(int)RessourceType.ManaPool3] + (kv.Ressources[(int)RessourceType.ManaPool2] / 2) + kv.Ressources[(int)RessourceType.Priest] + kv.Ressources[(int)RessourceType.Workers] + kv.Ressources[(int)RessourceType.Coins];
+                int ressources = player.Ressources[(int)RessourceType.ManaPool3] + (player.Ressources[(int)RessourceType.ManaPool2] / 2) + player.Ressources[(int)RessourceType.Priest] + player.Ressources[(int)RessourceType.Workers] + player.Ressources[(int)RessourceType.Coins];
 
-                if (kv.Faction != FactionType.Alchemists)
+                if (player.Faction != FactionType.Alchemists)
                 {
-                    kv.ScoreDetail.RessourceScore = ressources / 3;
+                    player.ScoreDetail.RessourceScore = ressources / 3;
                 }
                 else
                 {
-                    kv.ScoreDetail.RessourceScore = ressources / 2;
+                    player.ScoreDetail.RessourceScore = ressources / 2;
                 }
             }
 
@@ -662,10 +662,10 @@ namespace garvoVo.Logic.TXM.Controller
                 game.AreaRankings[i].Clear();
 
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                areas[kv.Id] = MapController.GetLargestCombinedFields(game.Map, kv);
-                kv.ScoreDetail.AreaScore = 0;
+                areas[player.Id] = MapController.GetLargestCombinedFields(game.Map, player);
+                player.ScoreDetail.AreaScore = 0;
             }
 
             List<KeyValuePair<Guid, int>> sortedarea = areas.ToList();
@@ -717,13 +717,13 @@ namespace garvoVo.Logic.TXM.Controller
             Dictionary<Guid, int> airvalue = new Dictionary<Guid, int>();
             Dictionary<Guid, int> earthvalue = new Dictionary<Guid, int>();
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                kv.ScoreDetail.ClearCult();
-                firevalue[kv.Id] = kv.Ressources[(int)RessourceType.CultFire];
-                watervalue[kv.Id] = kv.Ressources[(int)RessourceType.CultWater];
-                airvalue[kv.Id] = kv.Ressources[(int)RessourceType.CultAir];
-                earthvalue[kv.Id] = kv.Ressources[(int)RessourceType.CultEarth];
+                player.ScoreDetail.ClearCult();
+                firevalue[player.Id] = player.Ressources[(int)RessourceType.CultFire];
+                watervalue[player.Id] = player.Ressources[(int)RessourceType.CultWater];
+                airvalue[player.Id] = player.Ressources[(int)RessourceType.CultAir];
+                earthvalue[player.Id] = player.Ressources[(int)RessourceType.CultEarth];
             }
             SpecificCultCalculation(game, firevalue, RessourceType.CultFire, game.FireRankings);
             SpecificCultCalculation(game, watervalue, RessourceType.CultWater, game.WaterRankings);
@@ -1053,18 +1053,18 @@ namespace garvoVo.Logic.TXM.Controller
 
             game.PowerActions[powerActionIndex].Exhausted = true;
 
-            var _PowerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
+            var powerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
 
             if (requestPlayer.SpecialAbilities.Contains(SpecialAbility.DiscountedSpecialActions))
             {
-                _PowerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
+                powerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
 
                 var prec = new MinRessourcesPrecondition()
                 {
                     MinRessources = new Dictionary<RessourceType, int>()
                 };
 
-                foreach (var kv in (_PowerAction.Preconditions[0] as MinRessourcesPrecondition).MinRessources)
+                foreach (var kv in (powerAction.Preconditions[0] as MinRessourcesPrecondition).MinRessources)
                 {
                     prec.MinRessources[kv.Key] = kv.Value;
                     if (kv.Key == RessourceType.ManaPool3)
@@ -1073,13 +1073,13 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                 }
 
-                _PowerAction.Preconditions[0] = prec;
+                powerAction.Preconditions[0] = prec;
 
 
 
             }
 
-            ActionController.CheckAndExecuteAction(_PowerAction, game, requestPlayer, messageManager);
+            ActionController.CheckAndExecuteAction(powerAction, game, requestPlayer, messageManager);
 
         }
 
@@ -1113,18 +1113,18 @@ namespace garvoVo.Logic.TXM.Controller
 
             game.PowerActions[powerActionIndex].Exhausted = true;
 
-            var _PowerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
+            var powerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
 
             if (requestPlayer.SpecialAbilities.Contains(SpecialAbility.DiscountedSpecialActions))
             {
 
-                _PowerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
+                powerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
 
             }
 
 
 
-            ActionController.ExecutePayment(_PowerAction.PaymentDict, game, requestPlayer, messageManager);
+            ActionController.ExecutePayment(powerAction.PaymentDict, game, requestPlayer, messageManager);
             ActionController.DoFollowupAction(new OptionalAction(), game, requestPlayer, messageManager, true);
 
         }
@@ -1506,9 +1506,9 @@ namespace garvoVo.Logic.TXM.Controller
 
 
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
         }
 
         private static void IncomePhase(Game game, ITXMMessageManager messageManager)
@@ -1558,9 +1558,9 @@ namespace garvoVo.Logic.TXM.Controller
                 }
             }
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
         }
 
         private static void FirstScrollSelectionPhase(Game game, ITXMMessageManager messageManager)
@@ -1585,10 +1585,10 @@ namespace garvoVo.Logic.TXM.Controller
                 game.RoundDescription.EnqueuedActions.Add(new ExchangeRoundScrollAction());
                 game.RoundDescription.EnqueuedActions.Add(new EndTurnAction { CheckChangedPlayer = true });
             }
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
 
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[reversedOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[reversedOrder[0]], messageManager);
         }
 
 
