@@ -79,7 +79,7 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 activeplayer.Ressources[(int)RessourceType.Power1] += Action.Amount;
                 activeplayer.Ressources[(int)RessourceType.Power3] -= Action.Amount;
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power3] = Action.Amount;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -113,7 +113,7 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                 }
 
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power1] = Action.Amount;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -139,7 +139,7 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
             activeplayer.Ressources[(int)game.RoundDescription.SelectedRessource] -= Action.Amount;
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             AmountUsed[(int)game.RoundDescription.SelectedRessource] = Action.Amount;
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
 
@@ -223,7 +223,7 @@ namespace garvoVo.Logic.TXM.Controller
             if (!ToPayRessources.ContainsKey(RessourceType.Coin)) { ToPayRessources[RessourceType.Coin] = 0; }
             ToPayRessources[RessourceType.Coin] += 2;
 
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             if (activeplayer.Ressources[(int)RessourceType.Worker] < ToPayRessources[RessourceType.Worker])
             {
                 int OldWorkerAmount = activeplayer.Ressources[(int)RessourceType.Worker];
@@ -454,7 +454,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                     }
                 }
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power1] = 5;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -535,7 +535,7 @@ namespace garvoVo.Logic.TXM.Controller
             }
             messageManager.DisplayNewBuildSpecialAbility(activeplayer.Id, game.RoundDescription.SelectedColor);
             activeplayer.Ressources[(int)RessourceType.Coin] -= Costs;
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             AmountUsed[(int)RessourceType.Coin] = Costs;
             activeplayer.Ressources[(int)RessourceType.PriestsLeft]++;
             MapController.SetOpenFieldsInRange(game, activeplayer, false);

@@ -55,7 +55,7 @@ namespace garvoVo.Logic.TXM.Controller
                             int payedWithAdvancedPower = powerNeeded;
                             activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                             activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
-                            int[] payedArr = new int[20];
+                            int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                             payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                             payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                             messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
@@ -68,7 +68,7 @@ namespace garvoVo.Logic.TXM.Controller
                             activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                             activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                             activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
-                            int[] payedArr = new int[20];
+                            int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                             payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                             payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                             payedArr[(int)RessourceType.Power2] = burnedPower;
@@ -98,7 +98,7 @@ namespace garvoVo.Logic.TXM.Controller
                         activeplayer.Ressources[(int)RessourceType.Power3] -= power3PayWorkerAmount;
                         activeplayer.Ressources[(int)RessourceType.Power2] -= power2PayWorkerAmount;
                         activeplayer.Ressources[(int)RessourceType.Power1] += power3PayWorkerAmount + powerNeeded;
-                        int[] payedArr = new int[20];
+                        int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                         payedArr[(int)RessourceType.Worker] = paidShovelCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                         payedArr[(int)RessourceType.Power3] = power3PayWorkerAmount;
                         payedArr[(int)RessourceType.Power2] = power2PayWorkerAmount;
@@ -115,7 +115,7 @@ namespace garvoVo.Logic.TXM.Controller
                         throw new Exception("Cant have negative ressources");
                     if (shovelWorkersNeeded > 0)
                     {
-                        int[] payedArr = new int[20];
+                        int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                         payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
                         messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                     }
@@ -133,7 +133,7 @@ namespace garvoVo.Logic.TXM.Controller
             #region additional cost for reserved color placement
             if (action.AdditionalUnownedCost != null && !isUnchangedField)
             {
-                int[] additionalCost = new int[20];
+                int[] additionalCost = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 foreach (KeyValuePair<RessourceType,int> kv in action.AdditionalUnownedCost)
                 {
                     additionalCost[(int)kv.Key] = kv.Value;
@@ -149,7 +149,7 @@ namespace garvoVo.Logic.TXM.Controller
                         additionalCost[(int)kv.Key] += kv.Value;
                     }
                 }
-                for (int i = 0; i < 20;i++ )
+                for (int i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES;i++ )
                 {
                     if (additionalCost[i] == 0)
                         continue;
@@ -363,7 +363,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Worker] = 0;
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
-                                    int[] payedArr = new int[20];
+                                    int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                     payedArr[(int)RessourceType.Worker] = payedShovelsCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
@@ -377,7 +377,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
-                                    int[] payedArr = new int[20];
+                                    int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                     payedArr[(int)RessourceType.Worker] = payedShovelsCount * activeplayer.ShovelWorkerCost - shovelWorkersNeeded;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     payedArr[(int)RessourceType.Power2] = burnedPower;
@@ -393,7 +393,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                             if (shovelWorkersNeeded > 0)
                             {
-                                int[] payedArr = new int[20];
+                                int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                 payedArr[(int)RessourceType.Worker] = shovelWorkersNeeded;
                                 messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                             }
@@ -417,7 +417,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Priest] = 0;
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower;
-                                    int[] payedArr = new int[20];
+                                    int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                     payedArr[(int)RessourceType.Priest] = unpaidShovels - payedShovelsCount;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
@@ -432,7 +432,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     activeplayer.Ressources[(int)RessourceType.Power3] -= payedWithAdvancedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power2] -= burnedPower;
                                     activeplayer.Ressources[(int)RessourceType.Power1] += payedWithAdvancedPower + powerNeeded;
-                                    int[] payedArr = new int[20];
+                                    int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                     payedArr[(int)RessourceType.Priest] = unpaidShovels - payedShovelsCount;
                                     payedArr[(int)RessourceType.Power3] = payedWithAdvancedPower;
                                     payedArr[(int)RessourceType.Power2] = burnedPower;
@@ -450,7 +450,7 @@ namespace garvoVo.Logic.TXM.Controller
                             activeplayer.Ressources[(int)RessourceType.Priest] -= payedwithpriest;
                             if (payedwithpriest > 0)
                             {
-                                int[] payedArr = new int[20];
+                                int[] payedArr = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                 payedArr[(int)RessourceType.Priest] = payedwithpriest;
                                 messageManager.DisplayPayedRessources(activeplayer.Id, payedArr);
                             }

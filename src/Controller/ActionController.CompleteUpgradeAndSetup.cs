@@ -28,7 +28,7 @@ namespace garvoVo.Logic.TXM.Controller
                 if (activeplayer.Ressources[(int)RessourceType.Coin] >= action.NoNeighborCoinCost)
                 {
                     activeplayer.Ressources[(int)RessourceType.Coin] -= action.NoNeighborCoinCost;
-                    var costRessources = new int[20];
+                    var costRessources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                     costRessources[(int)RessourceType.Coin] = action.NoNeighborCoinCost;
                     messageManager.DisplayPayedRessources(activeplayer.Id, costRessources);
                 }
@@ -42,7 +42,7 @@ namespace garvoVo.Logic.TXM.Controller
                     var power3 = remainder;
                     activeplayer.Ressources[(int)RessourceType.ManaPool3] -= power3;
                     activeplayer.Ressources[(int)RessourceType.ManaPool1] += power3;
-                    var costRessources = new int[20];
+                    var costRessources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                     costRessources[(int)RessourceType.Coin] = coin;
                     costRessources[(int)RessourceType.ManaPool3] = power3;
                     messageManager.DisplayPayedRessources(activeplayer.Id, costRessources);
@@ -59,7 +59,7 @@ namespace garvoVo.Logic.TXM.Controller
                     activeplayer.Ressources[(int)RessourceType.ManaPool3] -= power3;
                     activeplayer.Ressources[(int)RessourceType.ManaPool2] -= power2;
                     activeplayer.Ressources[(int)RessourceType.ManaPool1] += remainder + power3;
-                    var costRessources = new int[20];
+                    var costRessources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                     costRessources[(int)RessourceType.Coin] = coin;
                     costRessources[(int)RessourceType.ManaPool3] = power3;
                     costRessources[(int)RessourceType.ManaPool2] = power2;

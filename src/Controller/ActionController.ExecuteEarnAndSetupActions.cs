@@ -383,7 +383,7 @@ namespace garvoVo.Logic.TXM.Controller
                             {
                                 cultGain += 3;
                                 activeplayer.Ressources[(int)RessourceType.Key]--;
-                                int[] usedRessources = new int[20];
+                                int[] usedRessources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                                 usedRessources[(int)RessourceType.Key] = 1;
                                 messageManager.DisplayPayedRessources(activeplayer.Id, usedRessources);
                             }

@@ -383,9 +383,9 @@ namespace garvoVo.Logic.TXM.Controller
             if (!PreconditionController.CheckRessourceAndPowerCosts(game, activeplayer, costdir, true))
                 throw new Exception("Cant afford this action, even with power");
 
-            var costs = new int[20];
+            var costs = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             //add cost
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < (int)RessourceType.NUM_RESOURCE_TYPES; i++)
             {
                 var cost = game.RoundDescription.AdditionalActionCostAsArray[i];
                 if (cost != 0)
@@ -441,7 +441,7 @@ namespace garvoVo.Logic.TXM.Controller
                     continue;
                 costs[(int)cost.Key] += amount;
             }
-            Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, 20);
+            Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, (int)RessourceType.NUM_RESOURCE_TYPES);
 
             messageManager.DisplayPayedRessources(activeplayer.Id, costs);
         }

@@ -1150,7 +1150,7 @@ namespace garvoVo.Logic.TXM.Controller
                 throw new Exception("Can't do this exchange action");
             }
 
-            int[] paidressources = new int[20];
+            int[] paidressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
 
             if (game.ExchangeActions[exchangeActionIndex].PaymentDict.Count > 0)
             {
@@ -1240,7 +1240,7 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 { RessourceType.ManaPool3, 5 }
             };
-            int[] paidressources = new int[20];
+            int[] paidressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
 
             if (PaymentDict.Count > 0)
             {

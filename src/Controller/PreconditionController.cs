@@ -13,7 +13,7 @@ namespace garvoVo.Logic.TXM.Controller
     {
         public static bool CheckAllPreconditions(TXMActionBase action, Game game, Player player)
         {
-            Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, 20);
+            Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, (int)RessourceType.NUM_RESOURCE_TYPES);
             foreach (PreconditionBase precon in action.Preconditions)
             {
                 if (action.Type == ActionType.Terraform && (action as TerraformAction).FreeAmount > 0 && precon.Type == PreconditionType.CanAffordShovelOrHouse)
@@ -290,7 +290,7 @@ namespace garvoVo.Logic.TXM.Controller
         {
             if (resetcosts)
             {
-                Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, 20);
+                Array.Clear(game.RoundDescription.AdditionalActionCostAsArray, 0, (int)RessourceType.NUM_RESOURCE_TYPES);
             }
             int powerNeeded = 0;
             powerNeeded = game.RoundDescription.AdditionalActionCostAsArray[(int)RessourceType.ManaPool3];
