@@ -387,7 +387,7 @@ namespace garvoVo.Logic.TXM.Controller
             messageManager.DisplayCityBonusSelected(activeplayer.Id,game.RoundDescription.SelectedInteger);
             if (game.RoundDescription.MermaidCityAction)
             {
-                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 24)
+                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v24)
                 {
                     game.RoundDescription.MermaidCityAction = false;
 

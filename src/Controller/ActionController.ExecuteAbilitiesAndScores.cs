@@ -15,7 +15,7 @@ namespace garvoVo.Logic.TXM.Controller
 		{
 			if (activeplayer.Ressources[(int)RessourceType.Priest] == 0)
 			{ 
-        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
         {
           game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction() { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.Priest, 1 } }, ForceRiverwalkerPriest = true });
         }
@@ -104,7 +104,7 @@ namespace garvoVo.Logic.TXM.Controller
 
 			if (!okay)
 			{
-        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
         {
           game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction() { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.Priest, 1 } }, ForceRiverwalkerPriest = true });
         }

@@ -91,7 +91,7 @@ namespace garvoVo.Logic.TXM.Controller
                         gainedRessources[RessourceType.Priest] = activeplayer.Ressources[(int)RessourceType.PriestPool];
                     }
                 }
-                else if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version > 39 && game.NetworkGameInfos.Version < 42)
+                else if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version > TutelAriVersions.v39 && game.NetworkGameInfos.Version < 42)
                 {
                     if (!earnRessourceAction.ForceRiverwalkerPriest
                         && activeplayer.Faction == FactionType.Riverwalkers && gainedRessources[RessourceType.Priest] > 0)
@@ -208,7 +208,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
                 earnRessourceAction.MergedResourceDict.Clear();
                 #endregion
-                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
                 {
                     #region removing income from the last action and adding it here
                     for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
@@ -470,7 +470,6 @@ namespace garvoVo.Logic.TXM.Controller
                     bonusScrollNumbers.Add(i);
                 }
             }
-            // ---> #intuitmsg5
             messageManager.DisplayCoinBonusScrolls(bonusScrollNumbers);
             DoFollowupAction(action, game, activeplayer, messageManager, true);
         }
@@ -487,7 +486,6 @@ namespace garvoVo.Logic.TXM.Controller
             }
             else
             {
-                // ---> #intuitmsg7
                 messageManager.DisplayScrollReturned(activeplayer.Id, activeplayer.CurrentRoundScrollIndex);
                 foreach (TXMActionBase passAction in game.RoundScrolls[activeplayer.CurrentRoundScrollIndex].PassActions)
                 {
@@ -542,7 +540,6 @@ namespace garvoVo.Logic.TXM.Controller
             game.RoundDescription.ActionToComplete = action;
             game.RoundDescription.ActionHappened = true;
 
-            // ---> #intuitmsg16
             messageManager.InteractionChooseVulcanColor(activeplayer.Id);
         }
         #endregion
