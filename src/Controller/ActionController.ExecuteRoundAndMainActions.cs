@@ -35,47 +35,47 @@ namespace garvoVo.Logic.TXM.Controller
                 }
                 else if (item.Key == RessourceType.Shovel)
                 {
-                    var a = max * item.Value;
-                    if (a > 0 && activeplayer.Homefield == FieldColor.Volcano)
+                    var shovels = max * item.Value;
+                    if (shovels > 0 && activeplayer.Homefield == FieldColor.Volcano)
                     {
                         if (activeplayer.Faction == FactionType.Acolytes)
                         {
                             if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
                             {
-                                for (int i = 0; i < a; i++)
+                                for (int i = 0; i < shovels; i++)
                                 {
                                     game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = 1 });
                                 }
-                                game.RoundDescription.EnqueuedActions.Insert(a, new UpdateMapAction());
-                                game.RoundDescription.EnqueuedActions.Insert(a + 1, new EndTurnAction());
+                                game.RoundDescription.EnqueuedActions.Insert(shovels, new UpdateMapAction());
+                                game.RoundDescription.EnqueuedActions.Insert(shovels + 1, new EndTurnAction());
                             }
                             else
                             {
-                                game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = a });
+                                game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = shovels });
                                 game.RoundDescription.EnqueuedActions.Insert(1, new UpdateMapAction());
                                 game.RoundDescription.EnqueuedActions.Insert(2, new EndTurnAction());
                             }
                         }
                         else
                         {
-                            activeplayer.Ressources[(int)RessourceType.ManaPool1] += a;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool1] += shovels;
                             messageManager.DisplayRessourceEarned(activeplayer.Id, new Dictionary<RessourceType, int>
                                                                                        {
                                                                                            {
                                                                                                RessourceType.ManaPool1,
-                                                                                               a
+                                                                                               shovels
                                                                                            }
                                                                                        }, IncomeSource.None);
                             game.RoundDescription.EnqueuedActions.Insert(0, new UpdateMapAction());
                             game.RoundDescription.EnqueuedActions.Insert(1, new EndTurnAction());
                         }
                     }
-                    else if (a > 0 && activeplayer.OpenFieldsInRange.Count > 0)
+                    else if (shovels > 0 && activeplayer.OpenFieldsInRange.Count > 0)
                     {
                         MapController.SetOpenFieldsInRange(game, activeplayer, true);
                         if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v24)
                         {
-                            if ((activeplayer.Faction != FactionType.Giants || a >= 2) && activeplayer.Homefield != FieldColor.Volcano)
+                            if ((activeplayer.Faction != FactionType.Giants || shovels >= 2) && activeplayer.Homefield != FieldColor.Volcano)
                             {
                                 if (activeplayer.Faction != FactionType.Giants)
                                 {
@@ -83,7 +83,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         Action = new TerraformAction
                                         {
-                                            FreeAmount = a,
+                                            FreeAmount = shovels,
                                             EndOfRound = true,
                                             Preconditions = new List<PreconditionBase> { new EmptyFieldInreachPrecondition { Unblocked = true, EndOfRound = true, FreeShovel = true } }
                                         },
@@ -99,7 +99,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         Action = new TerraformToColorAction
                                         {
-                                            FreeShovels = a,
+                                            FreeShovels = shovels,
                                             ShovelCost = 2,
                                             TargetColor = FieldColor.Wasteland,
                                             EndOfRound = true,
@@ -115,7 +115,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         else
                         {
-                            if (activeplayer.Faction != FactionType.Giants || a >= 2)
+                            if (activeplayer.Faction != FactionType.Giants || shovels >= 2)
                             {
                                 if (activeplayer.Homefield != FieldColor.Volcano)
                                 {
@@ -123,7 +123,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         game.RoundDescription.EnqueuedActions.Insert(0, new TerraformAction
                                         {
-                                            FreeAmount = a,
+                                            FreeAmount = shovels,
                                             EndOfRound = true,
                                             Preconditions = new List<PreconditionBase> { new EmptyFieldInreachPrecondition { Unblocked = true, EndOfRound = true, FreeShovel = true } }
                                         });
@@ -134,7 +134,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         game.RoundDescription.EnqueuedActions.Insert(0, new TerraformToColorAction
                                         {
-                                            FreeShovels = a,
+                                            FreeShovels = shovels,
                                             ShovelCost = 2,
                                             TargetColor = FieldColor.Wasteland,
                                             EndOfRound = true,
@@ -149,11 +149,11 @@ namespace garvoVo.Logic.TXM.Controller
                             {
                                 if (activeplayer.Faction == FactionType.Acolytes)
                                 {
-                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = a });
+                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = shovels });
                                 }
                                 else
                                 {
-                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, a } } });
+                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, shovels } } });
                                 }
                                 game.RoundDescription.EnqueuedActions.Insert(1, new UpdateMapAction());
                                 game.RoundDescription.EnqueuedActions.Insert(2, new EndTurnAction());
@@ -183,7 +183,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
                 if (activeplayer.Faction == FactionType.Riverwalkers && dictEarned.ContainsKey(RessourceType.Priest) && dictEarned[RessourceType.Priest] > 0)
                 {
-                    int cnt = 6 - activeplayer.SpecialAbilities.Count;
+                    int priestSpecialAbilityLeft = 6 - activeplayer.SpecialAbilities.Count;
                     int placeIndex = -1;
                     for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
                     {
@@ -194,7 +194,7 @@ namespace garvoVo.Logic.TXM.Controller
                         placeIndex = i;
                     }
                     placeIndex++;
-                    for (int i = 0; i < max && i < cnt; i++)
+                    for (int i = 0; i < max && i < priestSpecialAbilityLeft; i++)
                     {
                         game.RoundDescription.EnqueuedActions.Insert(placeIndex, new OptionalAction
                         {

@@ -17,23 +17,23 @@ namespace garvoVo.Logic.TXM.Controller
         {
             EarnNeighboringManaAction act = (EarnNeighboringManaAction)action;
 
-            int nei = 0;
+            int manaGain = 0;
             if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version < 11)
             {
-                nei = MapController.GetGetManaGain(game.Map, act.TargetField, activeplayer, false);
+                manaGain = MapController.GetGetManaGain(game.Map, act.TargetField, activeplayer, false);
             }
             else
             {
-                nei = MapController.GetGetManaGainNew(game.Map, act.TargetField, activeplayer, false);
+                manaGain = MapController.GetGetManaGainNew(game.Map, act.TargetField, activeplayer, false);
             }
             if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 31)
             {
-                if (nei > activeplayer.Score + 1)
+                if (manaGain > activeplayer.Score + 1)
                 {
-                    nei = (int)activeplayer.Score + 1;
+                    manaGain = (int)activeplayer.Score + 1;
                 }
             }
-            if (nei == 0)
+            if (manaGain == 0)
             {
                 DoFollowupAction(action, game, activeplayer, messageManager);
                 return;
@@ -41,15 +41,15 @@ namespace garvoVo.Logic.TXM.Controller
             game.RoundDescription.SomeoneCouldGetMana = true;
 
             Player neighboringPlayer = game.Players[game.Map.FieldsAsList[act.TargetField].Owner];
-            if (nei == 1 && (((neighboringPlayer.Faction != FactionType.Shapeshifters && neighboringPlayer.Faction != FactionType.Cultists) || game.RoundDescription.AlreadyGettingMana) && game.alwaysAskForManaAcceptance == false) || act.AlreadyAccepted)
+            if (manaGain == 1 && (((neighboringPlayer.Faction != FactionType.Shapeshifters && neighboringPlayer.Faction != FactionType.Cultists) || game.RoundDescription.AlreadyGettingMana) && game.alwaysAskForManaAcceptance == false) || act.AlreadyAccepted)
             {
                 game.RoundDescription.AlreadyGettingMana = true;
-                int scoreCost = nei - 1;
+                int scoreCost = manaGain - 1;
                 activeplayer.ScoreSacrificeForPower -= scoreCost;
                 game.RoundDescription.EnqueuedActions.Insert(0,
                     new EarnRessourceAction()
                     {
-                        RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, nei } },
+                        RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, manaGain } },
                         ScoreCost = scoreCost,
                         IncomeSource = IncomeSource.Syphon
                     }
@@ -63,14 +63,14 @@ namespace garvoVo.Logic.TXM.Controller
                         LocaString = "Optional_EarnNeighboringMana",
                         LocaValue = act.TargetField,
                         Action = new EarnNeighboringManaAction() { AlreadyAccepted = true, TargetField = act.TargetField },
-                        Preconditions= new List<PreconditionBase>() { new MinScorePrecondition() { Amount = nei - 1} }
+                        Preconditions= new List<PreconditionBase>() { new MinScorePrecondition() { Amount = manaGain - 1} }
                     }
                    );
             }
             else
             {
                 bool hasPowerTokens = activeplayer.Ressources[(int)RessourceType.ManaPool1] > 0 || activeplayer.Ressources[(int)RessourceType.ManaPool2] > 0;
-                int scoreCost = nei - 1;
+                int scoreCost = manaGain - 1;
                 if (((activeplayer.ManualPower == true || hasPowerTokens == false  || scoreCost > activeplayer.ScoreSacrificeForPower) || (neighboringPlayer.Faction == FactionType.Shapeshifters && activeplayer.RejectPowerFromShapeshifters == true && game.RoundDescription.AlreadyGettingMana == false) || (neighboringPlayer.Faction == FactionType.Cultists && activeplayer.RejectPowerFromCultist == true && game.RoundDescription.AlreadyGettingMana == false)))
                 {
                     if(activeplayer.ManualPower && hasPowerTokens)
@@ -83,7 +83,7 @@ namespace garvoVo.Logic.TXM.Controller
                             LocaString = "Optional_EarnNeighboringMana",
                             LocaValue = act.TargetField,
                             Action = new EarnNeighboringManaAction() { AlreadyAccepted = true, TargetField = act.TargetField },
-                            Preconditions = new List<PreconditionBase>() { new MinScorePrecondition() { Amount = nei - 1 } }
+                            Preconditions = new List<PreconditionBase>() { new MinScorePrecondition() { Amount = manaGain - 1 } }
                         });
                     }
                     DoFollowupAction(action, game, activeplayer, messageManager);
