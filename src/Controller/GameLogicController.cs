@@ -1722,15 +1722,15 @@ namespace garvoVo.Logic.TXM.Controller
             ActionController.CompleteAction(game, game.Players[playerId], messageManager);
         }
 
-        public static void Surrender(Game data, Guid surrenderid, ITXMMessageManager messageManager)
+        public static void Surrender(Game game, Guid surrenderid, ITXMMessageManager messageManager)
         {
-            data.Players[surrenderid].IsAI = true;
+            game.Players[surrenderid].IsAI = true;
 
-            data.Players[surrenderid].DroppedOut = true;
+            game.Players[surrenderid].DroppedOut = true;
 
             bool allAIPlayers = true;
 
-            foreach (var player in data.Players)
+            foreach (var player in game.Players)
             {
                 if (!player.Value.IsAI)
                 {
@@ -1740,14 +1740,14 @@ namespace garvoVo.Logic.TXM.Controller
             }
             if (allAIPlayers)
             {
-                data.GamePhase = GamePhases.End;
+                game.GamePhase = GamePhases.End;
 
 
-                data.MetaGameInfos.GameEnded = true;
-                CalculateScore(data);
+                game.MetaGameInfos.GameEnded = true;
+                CalculateScore(game);
                 List<KeyValuePair<Guid, int>> sortedPoints = new List<KeyValuePair<Guid, int>>();
 
-                foreach (var player in data.Players.Values)
+                foreach (var player in game.Players.Values)
                 {
                     sortedPoints.Add(new KeyValuePair<Guid, int>(player.Id, player.ScoreDetail.TotalScore));
                 }
