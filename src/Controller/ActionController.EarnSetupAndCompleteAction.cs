@@ -435,11 +435,11 @@ namespace garvoVo.Logic.TXM.Controller
         {
             // determine if there are enough miracles, if not, skip the interaction 
             bool isAvailableMiracle = false;
-            foreach (var miracleId in game.AllMiracles)
+            foreach (var miracle in game.AllMiracles)
             {
-                if (miracleId.Value.UsageAmount > 0)
+                if (miracle.Value.UsageAmount > 0)
                 {
-                    if (!activeplayer.ClaimedMiracles.Contains(miracleId.Key))
+                    if (!activeplayer.ClaimedMiracles.Contains(miracle.Key))
                     {
                         isAvailableMiracle = true;
                         break;

@@ -1922,16 +1922,16 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.Terraform)
                         {
-                            var optional = game.RoundDescription.ActionToComplete as TerraformAction;
+                            var terraform = game.RoundDescription.ActionToComplete as TerraformAction;
                             txmUctAi.ChooseTerraformField(game,
-                                game.Players[game.GetCurrentPlayer()], customMessageManager, optional.EndOfRound);
+                                game.Players[game.GetCurrentPlayer()], customMessageManager, terraform.EndOfRound);
 
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.TerraformToColor)
                         {
-                            var optional = game.RoundDescription.ActionToComplete as TerraformToColorAction;
+                            var terraform = game.RoundDescription.ActionToComplete as TerraformToColorAction;
                             txmUctAi.ChooseTerraformField(game,
-                                game.Players[game.GetCurrentPlayer()], customMessageManager, optional.EndOfRound);
+                                game.Players[game.GetCurrentPlayer()], customMessageManager, terraform.EndOfRound);
 
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.SetVulcanColor)
