@@ -373,9 +373,9 @@ namespace garvoVo.Logic.TXM.Controller
                 game.RoundDescription.EnqueuedActions.Add(new EndTurnAction { CheckChangedPlayer = true });
             }
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
 
         }
 
@@ -385,9 +385,9 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 if (game.RoundDescription.EnqueuedActions.Count != 0)
                 {
-                    var kv = game.RoundDescription.EnqueuedActions[0];
+                    var nextAction = game.RoundDescription.EnqueuedActions[0];
                     game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                    ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                    ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                     return;
                 }
             }
@@ -396,9 +396,9 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 if (game.RoundDescription.EnqueuedActions.Count != 0)
                 {
-                    var kv = game.RoundDescription.EnqueuedActions[0];
+                    var nextAction = game.RoundDescription.EnqueuedActions[0];
                     game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                    ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                    ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                     return;
                 }
                 else
@@ -412,9 +412,9 @@ namespace garvoVo.Logic.TXM.Controller
             if (game.RoundDescription.EnqueuedActions.Count != 0)
             {
 
-                var kv = game.RoundDescription.EnqueuedActions[0];
+                var nextAction = game.RoundDescription.EnqueuedActions[0];
                 game.RoundDescription.EnqueuedActions.RemoveAt(0);
-                ActionController.CheckAndExecuteAction(kv, game, game.Players[game.GetCurrentPlayer()], messageManager);
+                ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.GetCurrentPlayer()], messageManager);
                 return;
             }
 
@@ -468,12 +468,11 @@ namespace garvoVo.Logic.TXM.Controller
 
         public override Dictionary<Guid, int> GetCurrentGamePosition(Game game)
         {
-            var Game = game;
-            CalculateScore(Game);
+            CalculateScore(game);
 
             List<KeyValuePair<Guid, int>> sortedPoints = new List<KeyValuePair<Guid, int>>();
 
-            foreach (var player in Game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
                 sortedPoints.Add(new KeyValuePair<Guid, int>(player.Id, player.ScoreDetail.TotalScore));
             }
@@ -640,17 +639,17 @@ namespace garvoVo.Logic.TXM.Controller
         private static void CalculateRessourceScore(Game game, ITXMMessageManager messageManager)
         {
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                int ressources = kv.Ressources[(int)RessourceType.ManaPool3] + (kv.Ressources[(int)RessourceType.ManaPool2] / 2) + kv.Ressources[(int)RessourceType.Priest] + kv.Ressources[(int)RessourceType.Workers] + kv.Ressources[(int)RessourceType.Coins];
+                int ressources = player.Ressources[(int)RessourceType.ManaPool3] + (player.Ressources[(int)RessourceType.ManaPool2] / 2) + player.Ressources[(int)RessourceType.Priest] + player.Ressources[(int)RessourceType.Workers] + player.Ressources[(int)RessourceType.Coins];
 
-                if (kv.Faction != FactionType.Alchemists)
+                if (player.Faction != FactionType.Alchemists)
                 {
-                    kv.ScoreDetail.RessourceScore = ressources / 3;
+                    player.ScoreDetail.RessourceScore = ressources / 3;
                 }
                 else
                 {
-                    kv.ScoreDetail.RessourceScore = ressources / 2;
+                    player.ScoreDetail.RessourceScore = ressources / 2;
                 }
             }
 
@@ -663,10 +662,10 @@ namespace garvoVo.Logic.TXM.Controller
                 game.AreaRankings[i].Clear();
 
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                areas[kv.Id] = MapController.GetLargestCombinedFields(game.Map, kv);
-                kv.ScoreDetail.AreaScore = 0;
+                areas[player.Id] = MapController.GetLargestCombinedFields(game.Map, player);
+                player.ScoreDetail.AreaScore = 0;
             }
 
             List<KeyValuePair<Guid, int>> sortedarea = areas.ToList();
@@ -718,13 +717,13 @@ namespace garvoVo.Logic.TXM.Controller
             Dictionary<Guid, int> airvalue = new Dictionary<Guid, int>();
             Dictionary<Guid, int> earthvalue = new Dictionary<Guid, int>();
 
-            foreach (var kv in game.Players.Values)
+            foreach (var player in game.Players.Values)
             {
-                kv.ScoreDetail.ClearCult();
-                firevalue[kv.Id] = kv.Ressources[(int)RessourceType.CultFire];
-                watervalue[kv.Id] = kv.Ressources[(int)RessourceType.CultWater];
-                airvalue[kv.Id] = kv.Ressources[(int)RessourceType.CultAir];
-                earthvalue[kv.Id] = kv.Ressources[(int)RessourceType.CultEarth];
+                player.ScoreDetail.ClearCult();
+                firevalue[player.Id] = player.Ressources[(int)RessourceType.CultFire];
+                watervalue[player.Id] = player.Ressources[(int)RessourceType.CultWater];
+                airvalue[player.Id] = player.Ressources[(int)RessourceType.CultAir];
+                earthvalue[player.Id] = player.Ressources[(int)RessourceType.CultEarth];
             }
             SpecificCultCalculation(game, firevalue, RessourceType.CultFire, game.FireRankings);
             SpecificCultCalculation(game, watervalue, RessourceType.CultWater, game.WaterRankings);
@@ -737,20 +736,20 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static void SpecificCultCalculation(Game game, Dictionary<Guid, int> playervaluedict, RessourceType culttype, List<List<Guid>> rankings)
         {
-            List<KeyValuePair<Guid, int>> sortedfire = playervaluedict.Where(pair => pair.Value > 0).ToList();
+            List<KeyValuePair<Guid, int>> sortedvalues = playervaluedict.Where(pair => pair.Value > 0).ToList();
 
-            sortedfire.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
+            sortedvalues.Sort((pair1, pair2) => pair2.Value.CompareTo(pair1.Value));
 
             int[] Scores = new int[5] { 8, 4, 2, 0, 0 };
             int maxranks = 3;
-            if (sortedfire.Count < maxranks)
+            if (sortedvalues.Count < maxranks)
             {
-                maxranks = sortedfire.Count;
+                maxranks = sortedvalues.Count;
             }
 
             for (int index = 0; index < maxranks;)
             {
-                var num = sortedfire.FindAll(c => c.Value == sortedfire[index].Value).Count;
+                var num = sortedvalues.FindAll(c => c.Value == sortedvalues[index].Value).Count;
                 var score = 0;
                 for (int i = 0; i < num; i++)
                 {
@@ -760,8 +759,8 @@ namespace garvoVo.Logic.TXM.Controller
 
                 for (int i = 0; i < num; i++)
                 {
-                    game.Players[sortedfire[index + i].Key].ScoreDetail.CultScores[culttype] = score;
-                    rankings[index].Add(sortedfire[index + i].Key);
+                    game.Players[sortedvalues[index + i].Key].ScoreDetail.CultScores[culttype] = score;
+                    rankings[index].Add(sortedvalues[index + i].Key);
                 }
 
                 index += num;
@@ -798,11 +797,11 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
 
-            int tmpcounter = 0;
-            while (game.Players[game.PlayerOrder[game.CurrentPlayerIndex]].HasPassed && tmpcounter < game.Players.Count)
+            int passedCount = 0;
+            while (game.Players[game.PlayerOrder[game.CurrentPlayerIndex]].HasPassed && passedCount < game.Players.Count)
             {
                 game.DoubleActionCounter = 0;
-                tmpcounter++;
+                passedCount++;
                 game.CurrentPlayerIndex += 1;
 
                 if (game.CurrentPlayerIndex >= game.PlayerOrder.Count)
@@ -811,7 +810,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
             }
 
-            if (tmpcounter == game.Players.Count)
+            if (passedCount == game.Players.Count)
             {
                 game.GamePhase = GamePhases.EndofRound;
                 EndofRoundPhase(game, messageManager);
@@ -1054,18 +1053,18 @@ namespace garvoVo.Logic.TXM.Controller
 
             game.PowerActions[powerActionIndex].Exhausted = true;
 
-            var _PowerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
+            var powerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
 
             if (requestPlayer.SpecialAbilities.Contains(SpecialAbility.DiscountedSpecialActions))
             {
-                _PowerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
+                powerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
 
                 var prec = new MinRessourcesPrecondition()
                 {
                     MinRessources = new Dictionary<RessourceType, int>()
                 };
 
-                foreach (var kv in (_PowerAction.Preconditions[0] as MinRessourcesPrecondition).MinRessources)
+                foreach (var kv in (powerAction.Preconditions[0] as MinRessourcesPrecondition).MinRessources)
                 {
                     prec.MinRessources[kv.Key] = kv.Value;
                     if (kv.Key == RessourceType.ManaPool3)
@@ -1074,13 +1073,13 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                 }
 
-                _PowerAction.Preconditions[0] = prec;
+                powerAction.Preconditions[0] = prec;
 
 
 
             }
 
-            ActionController.CheckAndExecuteAction(_PowerAction, game, requestPlayer, messageManager);
+            ActionController.CheckAndExecuteAction(powerAction, game, requestPlayer, messageManager);
 
         }
 
@@ -1114,18 +1113,18 @@ namespace garvoVo.Logic.TXM.Controller
 
             game.PowerActions[powerActionIndex].Exhausted = true;
 
-            var _PowerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
+            var powerAction = TXMActionBase.CopyAction(game.PowerActions[powerActionIndex]);
 
             if (requestPlayer.SpecialAbilities.Contains(SpecialAbility.DiscountedSpecialActions))
             {
 
-                _PowerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
+                powerAction.PaymentDict[RessourceType.ManaPool3] -= 1;
 
             }
 
 
 
-            ActionController.ExecutePayment(_PowerAction.PaymentDict, game, requestPlayer, messageManager);
+            ActionController.ExecutePayment(powerAction.PaymentDict, game, requestPlayer, messageManager);
             ActionController.DoFollowupAction(new OptionalAction(), game, requestPlayer, messageManager, true);
 
         }
@@ -1151,7 +1150,7 @@ namespace garvoVo.Logic.TXM.Controller
                 throw new Exception("Can't do this exchange action");
             }
 
-            int[] paidressources = new int[20];
+            int[] paidressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
 
             if (game.ExchangeActions[exchangeActionIndex].PaymentDict.Count > 0)
             {
@@ -1168,7 +1167,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                     if (kv.Key == RessourceType.Priest)
                     {
-                        requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += kv.Value;
+                        requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += kv.Value;
                     }
 
                     if (requestPlayer.Ressources[(int)kv.Key] < 0)
@@ -1199,7 +1198,7 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         if (kv.Key == RessourceType.Priest)
                         {
-                            requestPlayer.Ressources[(int)RessourceType.PriestOnCult] -= kv.Value;
+                            requestPlayer.Ressources[(int)RessourceType.PriestsLeft] -= kv.Value;
                         }
                     }
                 }
@@ -1241,7 +1240,7 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 { RessourceType.ManaPool3, 5 }
             };
-            int[] paidressources = new int[20];
+            int[] paidressources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
 
             if (PaymentDict.Count > 0)
             {
@@ -1258,7 +1257,7 @@ namespace garvoVo.Logic.TXM.Controller
 
                     if (kv.Key == RessourceType.Priest)
                     {
-                        requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += kv.Value;
+                        requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += kv.Value;
                     }
 
                     if (requestPlayer.Ressources[(int)kv.Key] < 0)
@@ -1343,8 +1342,8 @@ namespace garvoVo.Logic.TXM.Controller
             messageManager.DisplayNewBuildSpecialAbility(requestPlayer.Id, color);
 
             requestPlayer.Ressources[(int)RessourceType.Coins] -= payment;
-            paidressources[0] = payment;
-            requestPlayer.Ressources[(int)RessourceType.PriestOnCult] += 1;
+            paidressources[(int)RessourceType.Coin] = payment;
+            requestPlayer.Ressources[(int)RessourceType.PriestsLeft] += 1;
 
             MapController.SetOpenFieldsInRange(game, requestPlayer, false);
             messageManager.DisplayPayedRessources(requestPlayer.Id, paidressources);
@@ -1507,9 +1506,9 @@ namespace garvoVo.Logic.TXM.Controller
 
 
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
         }
 
         private static void IncomePhase(Game game, ITXMMessageManager messageManager)
@@ -1559,9 +1558,9 @@ namespace garvoVo.Logic.TXM.Controller
                 }
             }
 
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[game.PlayerOrder[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[game.PlayerOrder[0]], messageManager);
         }
 
         private static void FirstScrollSelectionPhase(Game game, ITXMMessageManager messageManager)
@@ -1572,9 +1571,9 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
             game.RoundDescription.Clear();
-            List<Guid> tmp = game.PlayerOrder.AsEnumerable().Reverse().ToList();
+            List<Guid> reversedOrder = game.PlayerOrder.AsEnumerable().Reverse().ToList();
 
-            foreach (var playerId in tmp)
+            foreach (var playerId in reversedOrder)
             {
                 game.RoundDescription.EnqueuedActions.Add(new ChangeActivePlayerAction() { NewPlayerId = playerId });
 
@@ -1586,10 +1585,10 @@ namespace garvoVo.Logic.TXM.Controller
                 game.RoundDescription.EnqueuedActions.Add(new ExchangeRoundScrollAction());
                 game.RoundDescription.EnqueuedActions.Add(new EndTurnAction { CheckChangedPlayer = true });
             }
-            var kv = game.RoundDescription.EnqueuedActions.First();
+            var nextAction = game.RoundDescription.EnqueuedActions.First();
             game.RoundDescription.EnqueuedActions.RemoveAt(0);
 
-            ActionController.CheckAndExecuteAction(kv, game, game.Players[tmp[0]], messageManager);
+            ActionController.CheckAndExecuteAction(nextAction, game, game.Players[reversedOrder[0]], messageManager);
         }
 
 
@@ -1723,15 +1722,15 @@ namespace garvoVo.Logic.TXM.Controller
             ActionController.CompleteAction(game, game.Players[playerId], messageManager);
         }
 
-        public static void Surrender(Game data, Guid surrenderid, ITXMMessageManager messageManager)
+        public static void Surrender(Game game, Guid surrenderid, ITXMMessageManager messageManager)
         {
-            data.Players[surrenderid].IsAI = true;
+            game.Players[surrenderid].IsAI = true;
 
-            data.Players[surrenderid].DroppedOut = true;
+            game.Players[surrenderid].DroppedOut = true;
 
             bool allAIPlayers = true;
 
-            foreach (var player in data.Players)
+            foreach (var player in game.Players)
             {
                 if (!player.Value.IsAI)
                 {
@@ -1741,14 +1740,14 @@ namespace garvoVo.Logic.TXM.Controller
             }
             if (allAIPlayers)
             {
-                data.GamePhase = GamePhases.End;
+                game.GamePhase = GamePhases.End;
 
 
-                data.MetaGameInfos.GameEnded = true;
-                CalculateScore(data);
+                game.MetaGameInfos.GameEnded = true;
+                CalculateScore(game);
                 List<KeyValuePair<Guid, int>> sortedPoints = new List<KeyValuePair<Guid, int>>();
 
-                foreach (var player in data.Players.Values)
+                foreach (var player in game.Players.Values)
                 {
                     sortedPoints.Add(new KeyValuePair<Guid, int>(player.Id, player.ScoreDetail.TotalScore));
                 }
@@ -1923,16 +1922,16 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.Terraform)
                         {
-                            var optional = game.RoundDescription.ActionToComplete as TerraformAction;
+                            var terraform = game.RoundDescription.ActionToComplete as TerraformAction;
                             txmUctAi.ChooseTerraformField(game,
-                                game.Players[game.GetCurrentPlayer()], customMessageManager, optional.EndOfRound);
+                                game.Players[game.GetCurrentPlayer()], customMessageManager, terraform.EndOfRound);
 
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.TerraformToColor)
                         {
-                            var optional = game.RoundDescription.ActionToComplete as TerraformToColorAction;
+                            var terraform = game.RoundDescription.ActionToComplete as TerraformToColorAction;
                             txmUctAi.ChooseTerraformField(game,
-                                game.Players[game.GetCurrentPlayer()], customMessageManager, optional.EndOfRound);
+                                game.Players[game.GetCurrentPlayer()], customMessageManager, terraform.EndOfRound);
 
                         }
                         else if (game.RoundDescription.ActionToComplete.Type == ActionType.SetVulcanColor)
@@ -1998,8 +1997,8 @@ namespace garvoVo.Logic.TXM.Controller
                 RankedGameTimeMode = RankedGameTimeMode.Turnbased,
             };
 
-            var my = new GameLogicController();
-            var game = my.CreateNewGame(g);
+            var controller = new GameLogicController();
+            var game = controller.CreateNewGame(g);
             game.DictionaryToListRefactoringBugFixed = true;
             
             return new KeyValuePair<IBaseGameBase, IAdditionalGameData>(game, gameData);
@@ -2095,117 +2094,116 @@ namespace garvoVo.Logic.TXM.Controller
 
         public override TypeSwitch CreateServerEndTurnTypeSwitch<TMessageManager>(Game game, Guid garvoVoAccountId, TMessageManager msgman)
         {
-            Game g = game;
             ITXMMessageManager mm = (ITXMMessageManager)msgman;
             return new TypeSwitch()
 
                 .Case<RequestFactionActionSignal>((step) =>
                 {
-                    RequestFactionAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestFactionAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestFactionAction(garvoVoAccountId, step.ActionIndex);
                 })
                 .Case<RequestExchangeActionSignal>((step) =>
                 {
-                    RequestExchangeAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestExchangeAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestExchangeAction(garvoVoAccountId, step.ActionIndex,false);
 
                 })
 
                 .Case<RequestCompleteChooseFactionSignal>(step =>
                 {
-                    RequestCompleteChooseFaction(g, step.FactionType, garvoVoAccountId, mm);
+                    RequestCompleteChooseFaction(game, step.FactionType, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseFaction(step.FactionType, garvoVoAccountId);
                 })
 
                 .Case<RequestSpendPriestSignal>(step =>
                 {
-                    RequestSpendPriest(g, garvoVoAccountId, mm);
+                    RequestSpendPriest(game, garvoVoAccountId, mm);
                     mm.RequestSpendPriest(garvoVoAccountId);
                 })
                 .Case<RequestPlacePriestSignal>(step =>
                 {
-                    RequestPlacePriest(g, garvoVoAccountId, mm);
+                    RequestPlacePriest(game, garvoVoAccountId, mm);
                     mm.RequestPlacePriest(garvoVoAccountId);
                 })
                 .Case<RequestUpgradeShovelSignal>(step =>
                 {
-                    RequestUpgradeShovel(g, garvoVoAccountId, mm);
+                    RequestUpgradeShovel(game, garvoVoAccountId, mm);
                     mm.RequestUpgradeShovel(garvoVoAccountId);
                 })
                 .Case<RequestUpgradeShipSignal>(step =>
                 {
-                    RequestUpgradeShip(g, garvoVoAccountId, mm);
+                    RequestUpgradeShip(game, garvoVoAccountId, mm);
                     mm.RequestUpgradeShip(garvoVoAccountId);
                 })
 
                 .Case<RequestUpgradeBuildingSignal>(step =>
                 {
-                    RequestUpgradeBuilding(g, garvoVoAccountId, step.BuildingType, mm);
+                    RequestUpgradeBuilding(game, garvoVoAccountId, step.BuildingType, mm);
                     mm.RequestUpgradeBuilding(garvoVoAccountId, step.BuildingType);
                 })
 
                 .Case<RequestTerraformSignal>(step =>
                 {
-                    RequestTerraform(g, garvoVoAccountId, mm);
+                    RequestTerraform(game, garvoVoAccountId, mm);
                     mm.RequestTerraform(garvoVoAccountId);
                 })
 
                 .Case<RequestSpecialActionSignal>((step) =>
                 {
-                    RequestSpecialAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestSpecialAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestSpecialAction(garvoVoAccountId, step.ActionIndex,false);
 
                 })
                 .Case<RequestPowerActionSignal>((step) =>
                 {
-                    RequestPowerAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestPowerAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestPowerAction(garvoVoAccountId, step.ActionIndex);
 
                 })
                 .Case<RequestBlockPowerActionSignal>((step) =>
                 {
-                    RequestBlockPowerAction(g, garvoVoAccountId, step.ActionIndex, mm);
+                    RequestBlockPowerAction(game, garvoVoAccountId, step.ActionIndex, mm);
                     mm.RequestBlockPowerAction(garvoVoAccountId, step.ActionIndex);
                 })
                 .Case<RequestPassSignal>((step) =>
                 {
-                    RequestPass(g, garvoVoAccountId, mm);
+                    RequestPass(game, garvoVoAccountId, mm);
                     mm.RequestPass(garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseRessourceSignal>((step) =>
                 {
-                    RequestCompleteChooseRessource(g, step.ChosenRessource, garvoVoAccountId, mm);
+                    RequestCompleteChooseRessource(game, step.ChosenRessource, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseRessource(step.ChosenRessource, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseInteger2Signal>((step) =>
                 {
-                    RequestCompleteChooseInteger2(g, step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId, mm);
+                    RequestCompleteChooseInteger2(game, step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseInteger2(step.ChosenInteger1, step.ChosenInteger2, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseIntegerSignal>((step) =>
                 {
-                    RequestCompleteChooseInteger(g, step.Id, garvoVoAccountId, mm);
+                    RequestCompleteChooseInteger(game, step.Id, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseInteger(step.Id, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseColorSignal>((step) =>
                 {
-                    RequestCompleteChooseColor(g, step.FieldColor, garvoVoAccountId, mm);
+                    RequestCompleteChooseColor(game, step.FieldColor, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseColor(step.FieldColor, garvoVoAccountId);
                 })
                 .Case<RequestRiverwalkerExchangeActionSignal>((step) =>
                 {
-                    RequestRiverwalkerExchangeAction(g, garvoVoAccountId, step.FieldColor, mm);
+                    RequestRiverwalkerExchangeAction(game, garvoVoAccountId, step.FieldColor, mm);
                     mm.RequestRiverwalkerExchangeAction(step.FieldColor, garvoVoAccountId);
                 })
                 .Case<RequestCompleteChooseBooleanSignal>((step) =>
                 {
-                    RequestCompleteChooseBoolean(g, step.Boolean, garvoVoAccountId, mm);
+                    RequestCompleteChooseBoolean(game, step.Boolean, garvoVoAccountId, mm);
                     mm.RequestCompleteChooseBoolean(step.Boolean, garvoVoAccountId);
                 })
 
                 .Case<RequestSetPowerPreferencesSignal>((step) =>
                 {
-                    RequestSetPowerPreferences(g, garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater, mm);
+                    RequestSetPowerPreferences(game, garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater, mm);
                     mm.RequestSetPowerPreferences(garvoVoAccountId, step.Maxpower, step.Acolytes, step.Cultists, step.ManualPower, step.BlockAir, step.BlockFire, step.BlockEarth, step.BlockWater);
                 })
                 ;

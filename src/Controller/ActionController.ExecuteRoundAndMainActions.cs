@@ -21,61 +21,61 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     for (int i = 0; i < max * item.Value; i++)
                     {
-                        if (activeplayer.Ressources[7] > 0)
+                        if (activeplayer.Ressources[(int)RessourceType.ManaPool1] > 0)
                         {
-                            activeplayer.Ressources[7] -= 1;
-                            activeplayer.Ressources[8] += 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool1] -= 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool2] += 1;
                         }
-                        else if (activeplayer.Ressources[8] > 0)
+                        else if (activeplayer.Ressources[(int)RessourceType.ManaPool2] > 0)
                         {
-                            activeplayer.Ressources[8] -= 1;
-                            activeplayer.Ressources[9] += 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool2] -= 1;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool3] += 1;
                         }
                     }
                 }
                 else if (item.Key == RessourceType.Shovel)
                 {
-                    var a = max * item.Value;
-                    if (a > 0 && activeplayer.Homefield == FieldColor.Volcano)
+                    var shovels = max * item.Value;
+                    if (shovels > 0 && activeplayer.Homefield == FieldColor.Volcano)
                     {
                         if (activeplayer.Faction == FactionType.Acolytes)
                         {
                             if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
                             {
-                                for (int i = 0; i < a; i++)
+                                for (int i = 0; i < shovels; i++)
                                 {
                                     game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = 1 });
                                 }
-                                game.RoundDescription.EnqueuedActions.Insert(a, new UpdateMapAction());
-                                game.RoundDescription.EnqueuedActions.Insert(a + 1, new EndTurnAction());
+                                game.RoundDescription.EnqueuedActions.Insert(shovels, new UpdateMapAction());
+                                game.RoundDescription.EnqueuedActions.Insert(shovels + 1, new EndTurnAction());
                             }
                             else
                             {
-                                game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = a });
+                                game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = shovels });
                                 game.RoundDescription.EnqueuedActions.Insert(1, new UpdateMapAction());
                                 game.RoundDescription.EnqueuedActions.Insert(2, new EndTurnAction());
                             }
                         }
                         else
                         {
-                            activeplayer.Ressources[7] += a;
+                            activeplayer.Ressources[(int)RessourceType.ManaPool1] += shovels;
                             messageManager.DisplayRessourceEarned(activeplayer.Id, new Dictionary<RessourceType, int>
                                                                                        {
                                                                                            {
                                                                                                RessourceType.ManaPool1,
-                                                                                               a
+                                                                                               shovels
                                                                                            }
                                                                                        }, IncomeSource.None);
                             game.RoundDescription.EnqueuedActions.Insert(0, new UpdateMapAction());
                             game.RoundDescription.EnqueuedActions.Insert(1, new EndTurnAction());
                         }
                     }
-                    else if (a > 0 && activeplayer.OpenFieldsInRange.Count > 0)
+                    else if (shovels > 0 && activeplayer.OpenFieldsInRange.Count > 0)
                     {
                         MapController.SetOpenFieldsInRange(game, activeplayer, true);
                         if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v24)
                         {
-                            if ((activeplayer.Faction != FactionType.Giants || a >= 2) && activeplayer.Homefield != FieldColor.Volcano)
+                            if ((activeplayer.Faction != FactionType.Giants || shovels >= 2) && activeplayer.Homefield != FieldColor.Volcano)
                             {
                                 if (activeplayer.Faction != FactionType.Giants)
                                 {
@@ -83,7 +83,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         Action = new TerraformAction
                                         {
-                                            FreeAmount = a,
+                                            FreeAmount = shovels,
                                             EndOfRound = true,
                                             Preconditions = new List<PreconditionBase> { new EmptyFieldInreachPrecondition { Unblocked = true, EndOfRound = true, FreeShovel = true } }
                                         },
@@ -99,7 +99,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         Action = new TerraformToColorAction
                                         {
-                                            FreeShovels = a,
+                                            FreeShovels = shovels,
                                             ShovelCost = 2,
                                             TargetColor = FieldColor.Wasteland,
                                             EndOfRound = true,
@@ -115,7 +115,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                         else
                         {
-                            if (activeplayer.Faction != FactionType.Giants || a >= 2)
+                            if (activeplayer.Faction != FactionType.Giants || shovels >= 2)
                             {
                                 if (activeplayer.Homefield != FieldColor.Volcano)
                                 {
@@ -123,7 +123,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         game.RoundDescription.EnqueuedActions.Insert(0, new TerraformAction
                                         {
-                                            FreeAmount = a,
+                                            FreeAmount = shovels,
                                             EndOfRound = true,
                                             Preconditions = new List<PreconditionBase> { new EmptyFieldInreachPrecondition { Unblocked = true, EndOfRound = true, FreeShovel = true } }
                                         });
@@ -134,7 +134,7 @@ namespace garvoVo.Logic.TXM.Controller
                                     {
                                         game.RoundDescription.EnqueuedActions.Insert(0, new TerraformToColorAction
                                         {
-                                            FreeShovels = a,
+                                            FreeShovels = shovels,
                                             ShovelCost = 2,
                                             TargetColor = FieldColor.Wasteland,
                                             EndOfRound = true,
@@ -149,11 +149,11 @@ namespace garvoVo.Logic.TXM.Controller
                             {
                                 if (activeplayer.Faction == FactionType.Acolytes)
                                 {
-                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = a });
+                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnChosenCultAction { Amount = shovels });
                                 }
                                 else
                                 {
-                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, a } } });
+                                    game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.ManaPool1, shovels } } });
                                 }
                                 game.RoundDescription.EnqueuedActions.Insert(1, new UpdateMapAction());
                                 game.RoundDescription.EnqueuedActions.Insert(2, new EndTurnAction());
@@ -165,8 +165,8 @@ namespace garvoVo.Logic.TXM.Controller
                 {
                     if (item.Key == RessourceType.Priest && activeplayer.Faction != FactionType.Riverwalkers)
                     {
-                        max = Math.Min(max, activeplayer.Ressources[18]);
-                        activeplayer.Ressources[18] -= max;
+                        max = Math.Min(max, activeplayer.Ressources[(int)RessourceType.PriestsLeft]);
+                        activeplayer.Ressources[(int)RessourceType.PriestsLeft] -= max;
                     }
                     if (item.Key != RessourceType.Priest || activeplayer.Faction != FactionType.Riverwalkers)
                     {
@@ -183,7 +183,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
                 if (activeplayer.Faction == FactionType.Riverwalkers && dictEarned.ContainsKey(RessourceType.Priest) && dictEarned[RessourceType.Priest] > 0)
                 {
-                    int cnt = 6 - activeplayer.SpecialAbilities.Count;
+                    int priestSpecialAbilityLeft = 6 - activeplayer.SpecialAbilities.Count;
                     int placeIndex = -1;
                     for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
                     {
@@ -194,7 +194,7 @@ namespace garvoVo.Logic.TXM.Controller
                         placeIndex = i;
                     }
                     placeIndex++;
-                    for (int i = 0; i < max && i < cnt; i++)
+                    for (int i = 0; i < max && i < priestSpecialAbilityLeft; i++)
                     {
                         game.RoundDescription.EnqueuedActions.Insert(placeIndex, new OptionalAction
                         {
@@ -204,8 +204,8 @@ namespace garvoVo.Logic.TXM.Controller
                         });
                         dictEarned[RessourceType.Priest]--;
                     }
-                    dictEarned[RessourceType.Priest] = Math.Min(dictEarned[RessourceType.Priest], activeplayer.Ressources[18]);
-                    activeplayer.Ressources[18] -= dictEarned[RessourceType.Priest];
+                    dictEarned[RessourceType.Priest] = Math.Min(dictEarned[RessourceType.Priest], activeplayer.Ressources[(int)RessourceType.PriestsLeft]);
+                    activeplayer.Ressources[(int)RessourceType.PriestsLeft] -= dictEarned[RessourceType.Priest];
                     activeplayer.Ressources[(int)RessourceType.Priest] += dictEarned[RessourceType.Priest];
                     int lastOptionalIdx = placeIndex;
                     if (game.RoundDescription.EnqueuedActions.Count != lastOptionalIdx && game.RoundDescription.EnqueuedActions[lastOptionalIdx].Type == ActionType.Optional)
@@ -273,9 +273,9 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                     passedFields.Add(fieldid);
                 }
-                if (connectednessscore > 3 - activeplayer.Ressources[10])
+                if (connectednessscore > 3 - activeplayer.Ressources[(int)RessourceType.Bridge])
                 {
-                    connectednessscore = 3 - activeplayer.Ressources[10];
+                    connectednessscore = 3 - activeplayer.Ressources[(int)RessourceType.Bridge];
                 }
                 int amount = connectednessscore * scoreAction.Amount;
                 if (amount > 0)
@@ -310,7 +310,7 @@ namespace garvoVo.Logic.TXM.Controller
             field.Owner = activeplayer.Id;
             activeplayer.OwnedFields.Add(field.Id);
             MapController.CheckForCity(game.Map, game, activeplayer, field.Id, false);
-            activeplayer.Ressources[11]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             List<Guid> neighborIds = MapController.GetForeignNeighbors(game, field.Id, false);
             neighborIds = neighborIds.OrderBy(guid => game.PlayerOrder.IndexOf(guid)).ToList();
@@ -388,7 +388,7 @@ namespace garvoVo.Logic.TXM.Controller
             if (activeplayer.Faction == FactionType.Giants)
             {
                 if (terraformaction.FreeAmount < 2 &&
-                    activeplayer.Ressources[1] + (activeplayer.Ressources[9] + activeplayer.Ressources[8]/2) / 3 < activeplayer.ShovelWorkerCost)
+                    activeplayer.Ressources[(int)RessourceType.Worker] + (activeplayer.Ressources[(int)RessourceType.ManaPool3] + activeplayer.Ressources[(int)RessourceType.ManaPool2]/2) / 3 < activeplayer.ShovelWorkerCost)
                 {
                     DoFollowupAction(action, game, activeplayer, messageManager, true);
                     return;                    
@@ -411,7 +411,7 @@ namespace garvoVo.Logic.TXM.Controller
                     DoFollowupAction(action, game, activeplayer, messageManager, true);
                     return;
                 }
-                activeplayer.Ressources[7] += terraformaction.FreeAmount;
+                activeplayer.Ressources[(int)RessourceType.ManaPool1] += terraformaction.FreeAmount;
                 messageManager.DisplayRessourceEarned(activeplayer.Id, new Dictionary<RessourceType, int>{{RessourceType.ManaPool1, terraformaction.FreeAmount}}, IncomeSource.None);
                 game.RoundDescription.ShovelUsed = terraformaction.FreeAmount;
                 DoFollowupAction(action, game, activeplayer, messageManager, true);
@@ -467,7 +467,7 @@ namespace garvoVo.Logic.TXM.Controller
             game.RoundDescription.CurrentPlayerID = activeplayer.Id;
             game.RoundDescription.ReplyType = ReplyType.RessourceReply;
             game.RoundDescription.ActionToComplete = action;
-            activeplayer.Ressources[18]--;
+            activeplayer.Ressources[(int)RessourceType.PriestsLeft]--;
             game.RoundDescription.ActionHappened = true;
             messageManager.InteractionPlacePriestForCult(activeplayer.Id);
         }

@@ -91,7 +91,7 @@ namespace garvoVo.Logic.TXM.Controller
                         gainedRessources[RessourceType.Priest] = activeplayer.Ressources[(int)RessourceType.PriestPool];
                     }
                 }
-                else if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version > 39 && game.NetworkGameInfos.Version < 42)
+                else if (game.NetworkGameInfos != null && game.NetworkGameInfos.Version > TutelAriVersions.v39 && game.NetworkGameInfos.Version < 42)
                 {
                     if (!earnRessourceAction.ForceRiverwalkerPriest
                         && activeplayer.Faction == FactionType.Riverwalkers && gainedRessources[RessourceType.Priest] > 0)
@@ -208,7 +208,7 @@ namespace garvoVo.Logic.TXM.Controller
                 }
                 earnRessourceAction.MergedResourceDict.Clear();
                 #endregion
-                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
                 {
                     #region removing income from the last action and adding it here
                     for (int i = 0; i < game.RoundDescription.EnqueuedActions.Count; i++)
@@ -368,7 +368,7 @@ namespace garvoVo.Logic.TXM.Controller
                     int cultGain = 0;
                     for (int i = 0; i < pair.Value; i++)
                     {
-                        if (activeplayer.Ressources[(int)cultType] < 9 || (activeplayer.Ressources[(int)cultType] == 9 && activeplayer.Ressources[(int)RessourceType.CultMovement] > 0 && NoOneInSpot10(game, cultType)))
+                        if (activeplayer.Ressources[(int)cultType] < 9 || (activeplayer.Ressources[(int)cultType] == 9 && activeplayer.Ressources[(int)RessourceType.Key] > 0 && NoOneInSpot10(game, cultType)))
                         {
                             activeplayer.Ressources[(int)cultType]++;
                             if (activeplayer.Ressources[(int)cultType] == 3)
@@ -382,9 +382,9 @@ namespace garvoVo.Logic.TXM.Controller
                             else if (activeplayer.Ressources[(int)cultType] == 10)
                             {
                                 cultGain += 3;
-                                activeplayer.Ressources[(int)RessourceType.CultMovement]--;
-                                int[] usedRessources = new int[20];
-                                usedRessources[(int)RessourceType.CultMovement] = 1;
+                                activeplayer.Ressources[(int)RessourceType.Key]--;
+                                int[] usedRessources = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
+                                usedRessources[(int)RessourceType.Key] = 1;
                                 messageManager.DisplayPayedRessources(activeplayer.Id, usedRessources);
                             }
                         }
@@ -435,11 +435,11 @@ namespace garvoVo.Logic.TXM.Controller
         {
             // determine if there are enough miracles, if not, skip the interaction 
             bool isAvailableMiracle = false;
-            foreach (var miracleId in game.AllMiracles)
+            foreach (var miracle in game.AllMiracles)
             {
-                if (miracleId.Value.UsageAmount > 0)
+                if (miracle.Value.UsageAmount > 0)
                 {
-                    if (!activeplayer.ClaimedMiracles.Contains(miracleId.Key))
+                    if (!activeplayer.ClaimedMiracles.Contains(miracle.Key))
                     {
                         isAvailableMiracle = true;
                         break;
@@ -470,7 +470,6 @@ namespace garvoVo.Logic.TXM.Controller
                     bonusScrollNumbers.Add(i);
                 }
             }
-            // ---> #intuitmsg5
             messageManager.DisplayCoinBonusScrolls(bonusScrollNumbers);
             DoFollowupAction(action, game, activeplayer, messageManager, true);
         }
@@ -487,7 +486,6 @@ namespace garvoVo.Logic.TXM.Controller
             }
             else
             {
-                // ---> #intuitmsg7
                 messageManager.DisplayScrollReturned(activeplayer.Id, activeplayer.CurrentRoundScrollIndex);
                 foreach (TXMActionBase passAction in game.RoundScrolls[activeplayer.CurrentRoundScrollIndex].PassActions)
                 {
@@ -542,7 +540,6 @@ namespace garvoVo.Logic.TXM.Controller
             game.RoundDescription.ActionToComplete = action;
             game.RoundDescription.ActionHappened = true;
 
-            // ---> #intuitmsg16
             messageManager.InteractionChooseVulcanColor(activeplayer.Id);
         }
         #endregion

@@ -15,7 +15,7 @@ namespace garvoVo.Logic.TXM.Controller
 		{
 			if (activeplayer.Ressources[(int)RessourceType.Priest] == 0)
 			{ 
-        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
         {
           game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction() { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.Priest, 1 } }, ForceRiverwalkerPriest = true });
         }
@@ -104,7 +104,7 @@ namespace garvoVo.Logic.TXM.Controller
 
 			if (!okay)
 			{
-        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 39)
+        if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v39)
         {
           game.RoundDescription.EnqueuedActions.Insert(0, new EarnRessourceAction() { RessourceDict = new Dictionary<RessourceType, int>() { { RessourceType.Priest, 1 } }, ForceRiverwalkerPriest = true });
         }
@@ -152,7 +152,7 @@ namespace garvoVo.Logic.TXM.Controller
 		static void ExecuteEarnNewManaTokenAction(TXMActionBase action, Game game, Player activeplayer, ITXMMessageManager messageManager)
 		{
 			var cmd = (EarnNewManaTokenAction)action;
-			activeplayer.Ressources[(int)RessourceType.ManaToken] += cmd.Amount;
+			activeplayer.Ressources[(int)RessourceType.ManaPool1] += cmd.Amount;
 			messageManager.DisplayEarnNewManaToken(activeplayer.Id, cmd.Amount);
 			DoFollowupAction(action, game, activeplayer, messageManager, true);
 		}
@@ -173,7 +173,7 @@ namespace garvoVo.Logic.TXM.Controller
 		static void ExecuteMiracleTradehouseSpecialAction(TXMActionBase action, Game game, Player activeplayer, ITXMMessageManager messageManager)
 		{
 			var score = 0;
-			switch (activeplayer.Ressources[(int)RessourceType.Miracle10])
+			switch (activeplayer.Ressources[(int)RessourceType.Tradehouses])
 			{
 				case 1:
 					score = 2;

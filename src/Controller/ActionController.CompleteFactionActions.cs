@@ -14,7 +14,6 @@ namespace garvoVo.Logic.TXM.Controller
     { 
         private static void CompleteRiverwalkerPlaceHouseAction(Game game, Player activeplayer, ITXMMessageManager messageManager)
         {
-            RiverwalkerPlaceHouseAction Action = (RiverwalkerPlaceHouseAction)game.RoundDescription.ActionToComplete;
             MapField selectedField;
             selectedField = game.Map.FieldsAsList[game.RoundDescription.SelectedInteger];
 
@@ -30,7 +29,7 @@ namespace garvoVo.Logic.TXM.Controller
             ExecutePayment(activeplayer.BuildHouseAction.PaymentDict, game, activeplayer, messageManager);
             MapController.CheckForCity(game.Map, game, activeplayer, selectedField.Id, false);
 
-            activeplayer.Ressources[(int)RessourceType.TownTile]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             List<Guid> foreignNeighbors = MapController.GetForeignNeighbors(game, selectedField.Id, false);
             foreach (Guid ownerId in foreignNeighbors)
@@ -80,7 +79,7 @@ namespace garvoVo.Logic.TXM.Controller
             {
                 activeplayer.Ressources[(int)RessourceType.Power1] += Action.Amount;
                 activeplayer.Ressources[(int)RessourceType.Power3] -= Action.Amount;
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power3] = Action.Amount;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -114,7 +113,7 @@ namespace garvoVo.Logic.TXM.Controller
                     }
                 }
 
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power1] = Action.Amount;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -140,7 +139,7 @@ namespace garvoVo.Logic.TXM.Controller
             }
 
             activeplayer.Ressources[(int)game.RoundDescription.SelectedRessource] -= Action.Amount;
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             AmountUsed[(int)game.RoundDescription.SelectedRessource] = Action.Amount;
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
 
@@ -214,7 +213,7 @@ namespace garvoVo.Logic.TXM.Controller
             activeplayer.OwnedFields.Add(selectedField.Id);
 
             MapController.CheckForCity(game.Map, game, activeplayer, selectedField.Id, false);
-            activeplayer.Ressources[(int)RessourceType.TownTile]++;
+            activeplayer.Ressources[(int)RessourceType.Houses]++;
 
             messageManager.DisplayPlaceBuilding(activeplayer.Id, selectedField.Id, BuildingType.House);
 
@@ -224,9 +223,7 @@ namespace garvoVo.Logic.TXM.Controller
             if (!ToPayRessources.ContainsKey(RessourceType.Coin)) { ToPayRessources[RessourceType.Coin] = 0; }
             ToPayRessources[RessourceType.Coin] += 2;
 
-            Dictionary<RessourceType, int> OldToPayRessources = new Dictionary<RessourceType, int>(ToPayRessources);
-
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             if (activeplayer.Ressources[(int)RessourceType.Worker] < ToPayRessources[RessourceType.Worker])
             {
                 int OldWorkerAmount = activeplayer.Ressources[(int)RessourceType.Worker];
@@ -248,9 +245,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Worker] = OldWorkerAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -290,9 +287,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Coin] = OldCoinAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -317,7 +314,7 @@ namespace garvoVo.Logic.TXM.Controller
                 int OldPriestAmount = activeplayer.Ressources[(int)RessourceType.Priest];
                 ToPayRessources[RessourceType.Priest] -= activeplayer.Ressources[(int)RessourceType.Priest];
                 activeplayer.Ressources[(int)RessourceType.Priest] = 0;
-                activeplayer.Ressources[(int)RessourceType.OccupiedPriest] += OldPriestAmount;
+                activeplayer.Ressources[(int)RessourceType.PriestsLeft] += OldPriestAmount;
                 int powerToPay = ToPayRessources[RessourceType.Priest] * 5;
                 if (activeplayer.Ressources[(int)RessourceType.Power3] + (activeplayer.Ressources[(int)RessourceType.Power2] / 2) >= powerToPay)
                 {
@@ -333,9 +330,9 @@ namespace garvoVo.Logic.TXM.Controller
                     {
                         int burnedPower = activeplayer.Ressources[(int)RessourceType.Power3];
                         powerToPay -= burnedPower;
-                        int tileEarnedPower = powerToPay * 2;
+                        int powerFromPool2 = powerToPay * 2;
                         activeplayer.Ressources[(int)RessourceType.Power3] -= burnedPower;
-                        activeplayer.Ressources[(int)RessourceType.Power2] -= tileEarnedPower;
+                        activeplayer.Ressources[(int)RessourceType.Power2] -= powerFromPool2;
                         activeplayer.Ressources[(int)RessourceType.Power1] += (burnedPower + powerToPay);
                         AmountUsed[(int)RessourceType.Priest] = OldPriestAmount;
                         AmountUsed[(int)RessourceType.Power3] = burnedPower;
@@ -351,7 +348,7 @@ namespace garvoVo.Logic.TXM.Controller
                 if (ToPayRessources.ContainsKey(RessourceType.Priest))
                 {
                     activeplayer.Ressources[(int)RessourceType.Priest] -= ToPayRessources[RessourceType.Priest];
-                    activeplayer.Ressources[(int)RessourceType.OccupiedPriest] += ToPayRessources[RessourceType.Priest];
+                    activeplayer.Ressources[(int)RessourceType.PriestsLeft] += ToPayRessources[RessourceType.Priest];
                     AmountUsed[(int)RessourceType.Priest] = ToPayRessources[RessourceType.Priest];
                 }
             }
@@ -390,7 +387,7 @@ namespace garvoVo.Logic.TXM.Controller
             messageManager.DisplayCityBonusSelected(activeplayer.Id,game.RoundDescription.SelectedInteger);
             if (game.RoundDescription.MermaidCityAction)
             {
-                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > 24)
+                if (game.NetworkGameInfos == null || game.NetworkGameInfos.Version > TutelAriVersions.v24)
                 {
                     game.RoundDescription.MermaidCityAction = false;
 
@@ -457,7 +454,7 @@ namespace garvoVo.Logic.TXM.Controller
                         }
                     }
                 }
-                int[] AmountUsed = new int[20];
+                int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
                 AmountUsed[(int)RessourceType.Power1] = 5;
                 messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
             }
@@ -538,9 +535,9 @@ namespace garvoVo.Logic.TXM.Controller
             }
             messageManager.DisplayNewBuildSpecialAbility(activeplayer.Id, game.RoundDescription.SelectedColor);
             activeplayer.Ressources[(int)RessourceType.Coin] -= Costs;
-            int[] AmountUsed = new int[20];
+            int[] AmountUsed = new int[(int)RessourceType.NUM_RESOURCE_TYPES];
             AmountUsed[(int)RessourceType.Coin] = Costs;
-            activeplayer.Ressources[(int)RessourceType.OccupiedPriest]++;
+            activeplayer.Ressources[(int)RessourceType.PriestsLeft]++;
             MapController.SetOpenFieldsInRange(game, activeplayer, false);
 
             messageManager.DisplayPayedRessources(activeplayer.Id, AmountUsed);
