@@ -1151,7 +1151,7 @@ namespace garvoVo.Logic.TXM.AI
                 {
                     return false;
                 }
-                if (cost.Key == RessourceType.CultBalance && AllPayChosenCultActions(game, player, cost.Value).Count == 0)
+                if (cost.Key == RessourceType.AnyCult && AllPayChosenCultActions(game, player, cost.Value).Count == 0)
                 {
                     return false;
                 }

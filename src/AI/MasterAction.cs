@@ -358,13 +358,13 @@ namespace garvoVo.Logic.TXM.AI
 
     public static int MasterPlacePriestForCult(RessourceType cult)
     {
-      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      int cultIndex = (int)cult - (int)RessourceType.CultFire;
       return (int)MasterActionNum.PlaceSpendPriestCult + cultIndex;
     }
 
     public static int MasterSpendPriestForCult(RessourceType cult)
     {
-      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      int cultIndex = (int)cult - (int)RessourceType.CultFire;
       return (int)MasterActionNum.PlaceSpendPriestCult + cultIndex;
     }
 
@@ -397,7 +397,7 @@ namespace garvoVo.Logic.TXM.AI
     }
     public static int MasterEarnChosenCult(RessourceType cult)
     {
-      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      int cultIndex = (int)cult - (int)RessourceType.CultFire;
       return (int)MasterActionNum.AdvanceCult + cultIndex;
     }
 
@@ -433,7 +433,7 @@ namespace garvoVo.Logic.TXM.AI
 
     public static int MasterPayChosenCult(RessourceType cult)
     {
-      int cultIndex = (int)cult - (int)RessourceType.Fire2C;
+      int cultIndex = (int)cult - (int)RessourceType.CultFire;
       return (int)MasterActionNum.AcolytePayCult + cultIndex;
     }
 

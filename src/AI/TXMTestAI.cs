@@ -419,14 +419,14 @@ namespace garvoVo.Logic.TXM.AI
             {
                 int cost = TerraformSteps * (player.ShovelWorkerCost);
 
-                if (player.Ressources[(int)RessourceType.Workers] + (player.Ressources[(int)RessourceType.BookOfTransition] / 2 + player.Ressources[(int)RessourceType.Scroll]) / 3 >= cost)
+                if (player.Ressources[(int)RessourceType.Workers] + (player.Ressources[(int)RessourceType.ManaPool2] / 2 + player.Ressources[(int)RessourceType.ManaPool3]) / 3 >= cost)
                 {
                     messageManager.RequestCompleteChooseColor(player.Homefield, player.Id);
                     return;
                 }
                 else
                 {
-                    int freeShovelAmount = freeshovels + ((player.Ressources[(int)RessourceType.Workers] + (player.Ressources[(int)RessourceType.BookOfTransition] / 2 + player.Ressources[(int)RessourceType.Scroll]) / 3) / (player.ShovelWorkerCost));
+                    int freeShovelAmount = freeshovels + ((player.Ressources[(int)RessourceType.Workers] + (player.Ressources[(int)RessourceType.ManaPool2] / 2 + player.Ressources[(int)RessourceType.ManaPool3]) / 3) / (player.ShovelWorkerCost));
                     FieldColor NewColor = MapController.GetBestTerraformColor(game, TargetField, player.Homefield, freeShovelAmount);
                     messageManager.RequestCompleteChooseColor(NewColor, player.Id);
                     return;
@@ -434,14 +434,14 @@ namespace garvoVo.Logic.TXM.AI
             }
             else
             {
-                if (player.Ressources[(int)RessourceType.Priest] + (player.Ressources[(int)RessourceType.BookOfTransition] / 2 + player.Ressources[(int)RessourceType.Scroll]) / 5 >= TerraformSteps)
+                if (player.Ressources[(int)RessourceType.Priest] + (player.Ressources[(int)RessourceType.ManaPool2] / 2 + player.Ressources[(int)RessourceType.ManaPool3]) / 5 >= TerraformSteps)
                 {
                     messageManager.RequestCompleteChooseColor(player.Homefield, player.Id); 
                     return;
                 }
                 else
                 {
-                    int freeShovelAmount = freeshovels + (player.Ressources[(int)RessourceType.Priest] + (player.Ressources[(int)RessourceType.BookOfTransition] / 2 + player.Ressources[(int)RessourceType.Scroll]) / 5);
+                    int freeShovelAmount = freeshovels + (player.Ressources[(int)RessourceType.Priest] + (player.Ressources[(int)RessourceType.ManaPool2] / 2 + player.Ressources[(int)RessourceType.ManaPool3]) / 5);
                     FieldColor NewColor = MapController.GetBestTerraformColor(game, TargetField, player.Homefield, freeShovelAmount);
                     messageManager.RequestCompleteChooseColor(NewColor, player.Id);
                     return;

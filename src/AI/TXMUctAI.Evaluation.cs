@@ -260,8 +260,8 @@ namespace garvoVo.Logic.TXM.AI
                 thisScore += 30.4f * plr.Ressources[(int)RessourceType.Castle];
                 thisScore += 24.7f * plr.Ressources[(int)RessourceType.Temple];
                 thisScore += 28 * plr.Ressources[(int)RessourceType.Sanctuary];
-                thisScore += 0 * plr.Ressources[(int)RessourceType.PassRank1];// too random
-                thisScore += 1.6f * Math.Min(5, plr.Ressources[(int)RessourceType.Priest] + plr.Ressources[(int)RessourceType.Stronghold] );
+                thisScore += 0 * plr.Ressources[(int)RessourceType.Key];// too random
+                thisScore += 1.6f * Math.Min(5, plr.Ressources[(int)RessourceType.Priest] + plr.Ressources[(int)RessourceType.PriestsLeft] );
                 thisScore += 5 * plr.CurrentBoat;
                 if (plr.ShovelWorkerCost > 0) thisScore += 3 * (3 - plr.ShovelWorkerCost);
                 int totalPower = plr.Ressources[(int)RessourceType.ManaPool1] + plr.Ressources[(int)RessourceType.ManaPool2] + plr.Ressources[(int)RessourceType.ManaPool3];
@@ -419,8 +419,8 @@ namespace garvoVo.Logic.TXM.AI
             inputs[i++] = 2 * player.Ressources[(int)RessourceType.Castle] - 1;
             inputs[i++] = 0.66667f * (player.Ressources[(int)RessourceType.Temple] - 1.5f);
             inputs[i++] = 2 * player.Ressources[(int)RessourceType.Sanctuary] - 1;
-            inputs[i++] = player.Ressources[(int)RessourceType.PassRank1] - 1;
-            inputs[i++] = 0.28571f * (player.Ressources[(int)RessourceType.Stronghold] - 3.5f);
+            inputs[i++] = player.Ressources[(int)RessourceType.Key] - 1;
+            inputs[i++] = 0.28571f * (player.Ressources[(int)RessourceType.PriestsLeft] - 3.5f);
             inputs[i++] = 0.66667f * (player.CurrentBoat - 1.5f);
             inputs[i++] = player.ShovelWorkerCost > 0 ? 2 - player.ShovelWorkerCost : 0;
             int totalPower = player.Ressources[(int)RessourceType.ManaPool1] + player.Ressources[(int)RessourceType.ManaPool2] + player.Ressources[(int)RessourceType.ManaPool3];

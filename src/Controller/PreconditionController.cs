@@ -446,19 +446,19 @@ namespace garvoVo.Logic.TXM.Controller
 
         private static bool EvaluateCanIncreaseCultPrecondition(PreconditionBase precondition, Game game, Player activePlayer)
         {
-            if ((activePlayer.Ressources[(int)RessourceType.FireCult] < 9) || (activePlayer.Ressources[(int)RessourceType.FireCult] == 9 && activePlayer.Ressources[(int)RessourceType.CultOver9] > 0))
+            if ((activePlayer.Ressources[(int)RessourceType.FireCult] < 9) || (activePlayer.Ressources[(int)RessourceType.FireCult] == 9 && activePlayer.Ressources[(int)RessourceType.Key] > 0))
             {
                 return true;
             }
-            if ((activePlayer.Ressources[(int)RessourceType.EarthCult] < 9) || (activePlayer.Ressources[(int)RessourceType.EarthCult] == 9 && activePlayer.Ressources[(int)RessourceType.CultOver9] > 0))
+            if ((activePlayer.Ressources[(int)RessourceType.EarthCult] < 9) || (activePlayer.Ressources[(int)RessourceType.EarthCult] == 9 && activePlayer.Ressources[(int)RessourceType.Key] > 0))
             {
                 return true;
             }
-            if ((activePlayer.Ressources[(int)RessourceType.AirCult] < 9) || (activePlayer.Ressources[(int)RessourceType.AirCult] == 9 && activePlayer.Ressources[(int)RessourceType.CultOver9] > 0))
+            if ((activePlayer.Ressources[(int)RessourceType.AirCult] < 9) || (activePlayer.Ressources[(int)RessourceType.AirCult] == 9 && activePlayer.Ressources[(int)RessourceType.Key] > 0))
             {
                 return true;
             }
-            if ((activePlayer.Ressources[(int)RessourceType.WaterCult] < 9) || (activePlayer.Ressources[(int)RessourceType.WaterCult] == 9 && activePlayer.Ressources[(int)RessourceType.CultOver9] > 0))
+            if ((activePlayer.Ressources[(int)RessourceType.WaterCult] < 9) || (activePlayer.Ressources[(int)RessourceType.WaterCult] == 9 && activePlayer.Ressources[(int)RessourceType.Key] > 0))
             {
                 return true;
             }
